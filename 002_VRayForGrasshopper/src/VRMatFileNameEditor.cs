@@ -1,0 +1,19 @@
+/*
+ * Property-grid file-name editor whose open dialog keeps the base setup and then limits choices
+ * with the VRMat file filter from resources.
+ */
+using System.Drawing.Design;
+using System.Windows.Forms.Design;
+
+namespace VRayForGrasshopper
+{
+    internal class VRMatFileNameEditor : FileNameEditor
+    {
+        protected override void InitializeDialog(
+            System.Windows.Forms.OpenFileDialog openFileDialog)
+        {
+            base.InitializeDialog(openFileDialog);
+            openFileDialog.Filter = Resource.FileTypeFilter_VRMat;
+        }
+    }
+}
