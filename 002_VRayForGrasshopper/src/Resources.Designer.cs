@@ -1155,5 +1155,678 @@ namespace VRayForGrasshopper {
                 return ResourceManager.GetString("Renderer_VGeometry_Description", resourceCulture);
             }
         }
+        
+        public static System.Drawing.Bitmap Bitmap {
+            get {
+                object obj = ResourceManager.GetObject("Bitmap", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static string Camera_CameraOut_Description {
+            get {
+                return ResourceManager.GetString("Camera_CameraOut_Description", resourceCulture);
+            }
+        }
+        
+        public static string Camera_CameraOut_Name {
+            get {
+                return ResourceManager.GetString("Camera_CameraOut_Name", resourceCulture);
+            }
+        }
+        
+        public static string Camera_CameraOut_Nickname {
+            get {
+                return ResourceManager.GetString("Camera_CameraOut_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string Camera_FovOut_Description {
+            get {
+                return ResourceManager.GetString("Camera_FovOut_Description", resourceCulture);
+            }
+        }
+        
+        public static string Camera_FovOut_Name {
+            get {
+                return ResourceManager.GetString("Camera_FovOut_Name", resourceCulture);
+            }
+        }
+        
+        public static string Camera_FovOut_Nickname {
+            get {
+                return ResourceManager.GetString("Camera_FovOut_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_EnvironmentOverride_Description {
+            get {
+                return ResourceManager.GetString("RigDome_EnvironmentOverride_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_EnvironmentOverride_Name {
+            get {
+                return ResourceManager.GetString("RigDome_EnvironmentOverride_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_EnvironmentOverride_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_EnvironmentOverride_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Intensity_Description {
+            get {
+                return ResourceManager.GetString("RigDome_Intensity_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Intensity_Name {
+            get {
+                return ResourceManager.GetString("RigDome_Intensity_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Intensity_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_Intensity_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_InvertNormals_Description {
+            get {
+                return ResourceManager.GetString("RigDome_InvertNormals_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_InvertNormals_Name {
+            get {
+                return ResourceManager.GetString("RigDome_InvertNormals_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_InvertNormals_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_InvertNormals_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Multiplier_Description {
+            get {
+                return ResourceManager.GetString("RigDome_Multiplier_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Multiplier_Name {
+            get {
+                return ResourceManager.GetString("RigDome_Multiplier_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Multiplier_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_Multiplier_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_TexIntensity_Description {
+            get {
+                return ResourceManager.GetString("RigDome_TexIntensity_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_TexIntensity_Name {
+            get {
+                return ResourceManager.GetString("RigDome_TexIntensity_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_TexIntensity_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_TexIntensity_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Texture_Description {
+            get {
+                return ResourceManager.GetString("RigDome_Texture_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Texture_Name {
+            get {
+                return ResourceManager.GetString("RigDome_Texture_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_Texture_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_Texture_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_UseTexture_Description {
+            get {
+                return ResourceManager.GetString("RigDome_UseTexture_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_UseTexture_Name {
+            get {
+                return ResourceManager.GetString("RigDome_UseTexture_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigDome_UseTexture_Nickname {
+            get {
+                return ResourceManager.GetString("RigDome_UseTexture_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Color_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_Color_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Color_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_Color_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Color_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_Color_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_EnviromentOverride_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_EnviromentOverride_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_EnviromentOverride_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_EnviromentOverride_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_EnviromentOverride_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_EnviromentOverride_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_GiOn_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_GiOn_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_GiOn_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_GiOn_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_GiOn_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_GiOn_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_HorizonColor_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_HorizonColor_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_HorizonColor_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_HorizonColor_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_HorizonColor_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_HorizonColor_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Multiplier_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_Multiplier_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Multiplier_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_Multiplier_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Multiplier_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_Multiplier_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Preview_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_Preview_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Preview_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_Preview_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Preview_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_Preview_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Reverse_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_Reverse_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Reverse_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_Reverse_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_Reverse_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_Reverse_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_UseMap_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_UseMap_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_UseMap_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_UseMap_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_UseMap_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_UseMap_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_UseTexture_Description {
+            get {
+                return ResourceManager.GetString("RigSimple_UseTexture_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_UseTexture_Name {
+            get {
+                return ResourceManager.GetString("RigSimple_UseTexture_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSimple_UseTexture_Nickname {
+            get {
+                return ResourceManager.GetString("RigSimple_UseTexture_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_CausticSubdivs_Description {
+            get {
+                return ResourceManager.GetString("RigSun_CausticSubdivs_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_CausticSubdivs_Name {
+            get {
+                return ResourceManager.GetString("RigSun_CausticSubdivs_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_CausticSubdivs_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_CausticSubdivs_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_EmitRadius_Description {
+            get {
+                return ResourceManager.GetString("RigSun_EmitRadius_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_EmitRadius_Name {
+            get {
+                return ResourceManager.GetString("RigSun_EmitRadius_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_EmitRadius_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_EmitRadius_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Filter_Description {
+            get {
+                return ResourceManager.GetString("RigSun_Filter_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Filter_Name {
+            get {
+                return ResourceManager.GetString("RigSun_Filter_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Filter_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_Filter_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_GroundColor_Description {
+            get {
+                return ResourceManager.GetString("RigSun_GroundColor_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_GroundColor_Name {
+            get {
+                return ResourceManager.GetString("RigSun_GroundColor_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_GroundColor_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_GroundColor_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Intensity_Description {
+            get {
+                return ResourceManager.GetString("RigSun_Intensity_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Intensity_Name {
+            get {
+                return ResourceManager.GetString("RigSun_Intensity_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Intensity_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_Intensity_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Menu_FromDocSun {
+            get {
+                return ResourceManager.GetString("RigSun_Menu_FromDocSun", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Position_Description {
+            get {
+                return ResourceManager.GetString("RigSun_Position_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Position_Name {
+            get {
+                return ResourceManager.GetString("RigSun_Position_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Position_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_Position_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_SunOn_Description {
+            get {
+                return ResourceManager.GetString("RigSun_SunOn_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_SunOn_Name {
+            get {
+                return ResourceManager.GetString("RigSun_SunOn_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_SunOn_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_SunOn_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Target_Description {
+            get {
+                return ResourceManager.GetString("RigSun_Target_Description", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Target_Name {
+            get {
+                return ResourceManager.GetString("RigSun_Target_Name", resourceCulture);
+            }
+        }
+        
+        public static string RigSun_Target_Nickname {
+            get {
+                return ResourceManager.GetString("RigSun_Target_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string Rig_Additional_Description {
+            get {
+                return ResourceManager.GetString("Rig_Additional_Description", resourceCulture);
+            }
+        }
+        
+        public static string Rig_Additional_Name {
+            get {
+                return ResourceManager.GetString("Rig_Additional_Name", resourceCulture);
+            }
+        }
+        
+        public static string Rig_Additional_Nickname {
+            get {
+                return ResourceManager.GetString("Rig_Additional_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string Rig_Lighting_Description {
+            get {
+                return ResourceManager.GetString("Rig_Lighting_Description", resourceCulture);
+            }
+        }
+        
+        public static string Rig_Lighting_Name {
+            get {
+                return ResourceManager.GetString("Rig_Lighting_Name", resourceCulture);
+            }
+        }
+        
+        public static string Rig_Lighting_Nickname {
+            get {
+                return ResourceManager.GetString("Rig_Lighting_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Channel_Description {
+            get {
+                return ResourceManager.GetString("TexBitmap_Channel_Description", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Channel_Name {
+            get {
+                return ResourceManager.GetString("TexBitmap_Channel_Name", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Channel_Nickname {
+            get {
+                return ResourceManager.GetString("TexBitmap_Channel_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_ColorSpace_Description {
+            get {
+                return ResourceManager.GetString("TexBitmap_ColorSpace_Description", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_ColorSpace_Name {
+            get {
+                return ResourceManager.GetString("TexBitmap_ColorSpace_Name", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_ColorSpace_Nickname {
+            get {
+                return ResourceManager.GetString("TexBitmap_ColorSpace_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Offset_Description {
+            get {
+                return ResourceManager.GetString("TexBitmap_Offset_Description", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Offset_Name {
+            get {
+                return ResourceManager.GetString("TexBitmap_Offset_Name", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Offset_Nickname {
+            get {
+                return ResourceManager.GetString("TexBitmap_Offset_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Option_ColorSpace_Linear {
+            get {
+                return ResourceManager.GetString("TexBitmap_Option_ColorSpace_Linear", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Option_ColorSpace_sRGB {
+            get {
+                return ResourceManager.GetString("TexBitmap_Option_ColorSpace_sRGB", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Repeat_Description {
+            get {
+                return ResourceManager.GetString("TexBitmap_Repeat_Description", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Repeat_Name {
+            get {
+                return ResourceManager.GetString("TexBitmap_Repeat_Name", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Repeat_Nickname {
+            get {
+                return ResourceManager.GetString("TexBitmap_Repeat_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Rotation_Description {
+            get {
+                return ResourceManager.GetString("TexBitmap_Rotation_Description", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Rotation_Name {
+            get {
+                return ResourceManager.GetString("TexBitmap_Rotation_Name", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Rotation_Nickname {
+            get {
+                return ResourceManager.GetString("TexBitmap_Rotation_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Texture_Description {
+            get {
+                return ResourceManager.GetString("TexBitmap_Texture_Description", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Texture_Name {
+            get {
+                return ResourceManager.GetString("TexBitmap_Texture_Name", resourceCulture);
+            }
+        }
+        
+        public static string TexBitmap_Texture_Nickname {
+            get {
+                return ResourceManager.GetString("TexBitmap_Texture_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string VRayExporter_Path_Description {
+            get {
+                return ResourceManager.GetString("VRayExporter_Path_Description", resourceCulture);
+            }
+        }
+        
+        public static string VRayExporter_Path_Name {
+            get {
+                return ResourceManager.GetString("VRayExporter_Path_Name", resourceCulture);
+            }
+        }
+        
+        public static string VRayExporter_Path_Nickname {
+            get {
+                return ResourceManager.GetString("VRayExporter_Path_Nickname", resourceCulture);
+            }
+        }
+        
+        public static string VRayExporter_Render_Description {
+            get {
+                return ResourceManager.GetString("VRayExporter_Render_Description", resourceCulture);
+            }
+        }
+        
+        public static string VRayExporter_Render_Name {
+            get {
+                return ResourceManager.GetString("VRayExporter_Render_Name", resourceCulture);
+            }
+        }
+        
+        public static string VRayExporter_Render_Nickname {
+            get {
+                return ResourceManager.GetString("VRayExporter_Render_Nickname", resourceCulture);
+            }
+        }
     }
 }
