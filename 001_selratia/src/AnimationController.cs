@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using selratia;
 using Animation = colibri.Animation;
+using Action = colibri.Action;
 
 public class AnimationController: MonoBehaviour
 {

@@ -67,7 +67,7 @@ class ColorCorrectionsUI : MonoBehaviour
         panel.AddSeparator();
         // Exposure uses a range of -4 to 4; the four rows below use -100 to 100.
         panel.AddChild<RowWithLabel> ("Exposure", "main").Init (componentFactory.Create<NumberSlider> ("").Init (
-            envController.PostExposure, min: -4, max: 4),
+            envController.PostExposure, minValue: -4, maxValue: 4),
             label: "<b>Post Exposure</b>\nControls the post exposure value.");
         panel.AddChild<RowWithLabel>("Contrast", "main").Init (componentFactory.Create<NumberSlider> ("").Init (
                 envController.PostContrast, null, 0, -100, 100, true, false, true, true), 
@@ -84,9 +84,9 @@ class ColorCorrectionsUI : MonoBehaviour
 
 
         buttonsRow = panel.AddChild<RowSimple>("Buttons", "main").Init();
-        resetButton = buttonsRow.AddItem<IconButton>("Reset").Init(ResetCC, label: "Reset", imageSize:24, tooltip: "<b>Reset Color Correction State</b>\nResets the color corrections to their default state.");
-        loadButton = buttonsRow.AddItem<IconButton>("Load").Init(LoadCC, label: "Load", imageSize:24,tooltip: "<b>Load Color Correction</b>\nLoads color corrections preset file.");
-        saveButton = buttonsRow.AddItem<IconButton>("Save").Init(SaveCC,label: "Save",imageSize:24, tooltip: "<b>Save Color Correction</b>\nSaves the color corrections as a file that can be loaded back at a later stage.");
+        resetButton = buttonsRow.AddItem<IconButton>("Reset").Init(ResetCC, label: "Reset", size: 24, tooltipText: "<b>Reset Color Correction State</b>\nResets the color corrections to their default state.");
+        loadButton = buttonsRow.AddItem<IconButton>("Load").Init(LoadCC, label: "Load", size: 24, tooltipText: "<b>Load Color Correction</b>\nLoads color corrections preset file.");
+        saveButton = buttonsRow.AddItem<IconButton>("Save").Init(SaveCC,label: "Save", size: 24, tooltipText: "<b>Save Color Correction</b>\nSaves the color corrections as a file that can be loaded back at a later stage.");
 
         // These are the same objects that back the controls above, so loading a preset moves the
         // sliders and the dropdown.

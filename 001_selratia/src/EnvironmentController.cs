@@ -946,7 +946,7 @@ public class EnvironmentController : MonoBehaviour
         float sceneHeight = sceneSettings.outputSize.y;
         var camHorFitType = cameraController.GetComponent<CameraController>().ViewportFit.Value;
         // if image horizontal resolution is less than vertical
-        if (camHorFitType == CameraController.ViewportFitType.Auto)
+        if (camHorFitType == CameraController.ViewportFitType.Aspect)
         {
             // Works out to scene aspect divided by screen aspect: 1920x1080 on a 1280x1024 screen
             // gives 1.778/1.25 = 1.42.

@@ -21,6 +21,7 @@ using selratia.export;
 using static selratia.ExtensionMethods;
 using Unity.Collections;
 using SCG = System.Collections.Generic;
+using Camera = UnityEngine.Camera;
 
 public class ImageExporter : MonoBehaviour
 {

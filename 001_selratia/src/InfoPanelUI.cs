@@ -28,7 +28,7 @@ class InfoPanelUI : MonoBehaviour
             label: "<b>Switches between the preset navigation modes / keymaps.</b>\n");
 
         // Sketchup selects its own list; every other keymap falls back to the Rhino list.
-        string shortcutsString = (int)im.currentKeymap.Value == (int)InputManager.Keymap.Sketchup
+        string shortcutsString = (int)im.currentKeymap.Value == (int)InputManager.Keymap.SketchUp
             ? keyboardShortcuts.scketupShortcutsString
             : keyboardShortcuts.rhinoShortcutsString;
 
@@ -38,7 +38,7 @@ class InfoPanelUI : MonoBehaviour
         // at build time.
         im.currentKeymap.OnChange += (newKemap)=>
         {
-            var newShortcutsString = (int)newKemap == (int)InputManager.Keymap.Sketchup
+            var newShortcutsString = (int)newKemap == (int)InputManager.Keymap.SketchUp
                 ? keyboardShortcuts.scketupShortcutsString
                 : keyboardShortcuts.rhinoShortcutsString;
             shortcuts.Text = newShortcutsString;

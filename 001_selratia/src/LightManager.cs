@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
 using selratia;
+using Action = colibri.Action;
 
 public class LightManager {
 

@@ -14,6 +14,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using VUI;
+using Camera = UnityEngine.Camera;
 
 class SaveImageUI : MonoBehaviour
 {
@@ -255,13 +256,13 @@ class SaveImageUI : MonoBehaviour
 
 		panel.AddSeparator();
 
-    fpsRow = panel.AddChild<RowWithLabel>("Animation FPS", "main").Init(factory.Create<NumberSlider>("").Init(this.ExportAnimationFPS, min: 1, max: 60), tooltip: "<b>Frames per second</b>\nControls the number of frames per second when exporting sequences.");
-    accumulationFramesRow = panel.AddChild<RowWithLabel>("Frame Delay", "main").Init(factory.Create<NumberSlider>("").Init(this.AccumulateFrames, min: 2, max:60), tooltip: "<b>Animation Frame Delay</b>\nNumber of frames that each animation frame will be rendered for.\nSome effects need more than one frame to be resolved to final quality.\nThe Temporal Anti - aliasing for example benefits quite a bit from longer delays.");
+    fpsRow = panel.AddChild<RowWithLabel>("Animation FPS", "main").Init(factory.Create<NumberSlider>("").Init(this.ExportAnimationFPS, minValue: 1, maxValue: 60), tooltip: "<b>Frames per second</b>\nControls the number of frames per second when exporting sequences.");
+    accumulationFramesRow = panel.AddChild<RowWithLabel>("Frame Delay", "main").Init(factory.Create<NumberSlider>("").Init(this.AccumulateFrames, minValue: 2, maxValue: 60), tooltip: "<b>Animation Frame Delay</b>\nNumber of frames that each animation frame will be rendered for.\nSome effects need more than one frame to be resolved to final quality.\nThe Temporal Anti - aliasing for example benefits quite a bit from longer delays.");
 
 		exportButton = factory.Create<IconButton>("");
     // The button only starts the Export coroutine. It is switched off while an export runs and,
     // through the OutputFile handler, while the path is empty.
-    exportButton.Init(() => StartCoroutine(this.Export()), null, false, text:"Export", tooltip: "<b>Export image or sequence</b>\nExports a still image if Animation is disabled.\nExports an image sequence if Animation is enabled.");
+    exportButton.Init(() => StartCoroutine(this.Export()), null, false, label: "Export", tooltipText: "<b>Export image or sequence</b>\nExports a still image if Animation is disabled.\nExports an image sequence if Animation is enabled.");
     exportRow = panel.AddChild<RowWithLabel>("Button Row", "main").Init(exportButton, null, null, false);
 
     // When something changes, change the extension in the Output file name.
@@ -336,7 +337,7 @@ class SaveImageUI : MonoBehaviour
 		// The null-conditional call makes Abort do nothing when no animation export has
 		// subscribed.
 		RowWithLabel exportingRow = blockingFactory.Create<RowWithLabel>("Exporting")
-			.Init(blockingFactory.Create<IconButton>("AbortExportButton").Init(() => this.OnAnimationAbort?.Invoke(), text:"Abort", tooltip: "Abort the export process"), "", "Export in progress ...");
+			.Init(blockingFactory.Create<IconButton>("AbortExportButton").Init(() => this.OnAnimationAbort?.Invoke(), label: "Abort", tooltipText: "Abort the export process"), "", "Export in progress ...");
 
 		RectTransform exportingRowRT = exportingRow.GetComponent<RectTransform>();
 		// Both anchors sit at the horizontal centre and span the full height. The row is then
@@ -495,24 +496,24 @@ class SaveImageUI : MonoBehaviour
         int supersample = Mathf.Clamp(this.SuperSampling.GetValue(), 0, 3);
         // The preset index picks the size, e.g. index 3 passes 2048. The multiplier and the
         // computed width and height are not used here.
-        StartCoroutine(ImageExporter.CaptureSphericalScreen(ImageExporter.SaveTextureToFile, sizeMap[this.outputResolutionCube.GetValue()], outputPath, onFinish: onFinish));
+        StartCoroutine(ImageExporter.CaptureSphericalScreen(ImageExporter.SaveTextureToFile, sizeMap[this.outputResolutionCube.GetValue()], outputPath, next: onFinish));
       }
       else if (this.exportCaptureType.Value == ExportCaptureType.Cubemap6x1)
       {
         int supersample = Mathf.Clamp(this.SuperSampling.GetValue(), 0, 3);
-        StartCoroutine(ImageExporter.CaptureCubemap6x1Screen(ImageExporter.SaveTextureToFile, sizeMap[this.outputResolutionCube.GetValue()], outputPath, onFinish: onFinish));
+        StartCoroutine(ImageExporter.CaptureCubemap6x1Screen(ImageExporter.SaveTextureToFile, sizeMap[this.outputResolutionCube.GetValue()], outputPath, next: onFinish));
       }
       else if (this.exportCaptureType.Value == ExportCaptureType.Cubemap6x6)
       {
         int supersample = Mathf.Clamp(this.SuperSampling.GetValue(), 0, 3);
-        StartCoroutine(ImageExporter.CaptureCubemap6x6Screen(ImageExporter.SaveTextureToFile, sizeMap[this.outputResolutionCube.GetValue()], outputPath, onFinish: onFinish));
+        StartCoroutine(ImageExporter.CaptureCubemap6x6Screen(ImageExporter.SaveTextureToFile, sizeMap[this.outputResolutionCube.GetValue()], outputPath, next: onFinish));
       }
       else
       {
         // SuperSampling is zero-based, so its default of 0 becomes a factor of 1.
         int supersample = this.SuperSampling.GetValue() + 1;
         // Uses the width and height last computed by updateOutputResolution.
-        StartCoroutine(ImageExporter.CaptureScreenWithTargetSize(ImageExporter.SaveTextureToFile, supersample, (int)this.outputWidth.GetValue(), (int)this.outputHeight.GetValue(), outputPath, onFinish: onFinish));
+        StartCoroutine(ImageExporter.CaptureScreenWithTargetSize(ImageExporter.SaveTextureToFile, supersample, (int)this.outputWidth.GetValue(), (int)this.outputHeight.GetValue(), outputPath, next: onFinish));
       }
     }
   }

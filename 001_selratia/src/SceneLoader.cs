@@ -575,7 +575,7 @@ public class SceneLoader : MonoBehaviour, IPluginChangeHandler
 		return PluginChangeResult.Success;
 	}
 
-	public PluginChangeResult Handle(Action action, selratia.Animation animation)
+	public PluginChangeResult Handle(Action action, colibri.Animation animation)
 	{
 		animationController.Handle(action, animation);
 		return PluginChangeResult.Success;

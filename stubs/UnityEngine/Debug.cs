@@ -8,6 +8,7 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
+        public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
         public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
     }
 }

@@ -163,7 +163,7 @@ namespace VRScene
                 case bool b: return b ? "1" : "0";
                 case float f: return f.ToString("R", CultureInfo.InvariantCulture);
                 case double d: return d.ToString("R", CultureInfo.InvariantCulture);
-                case IFormattable n when value.GetType().IsPrimitive || value is Enum: return Convert.ToInt64(n).ToString(CultureInfo.InvariantCulture);
+                case IFormattable n when value.GetType().IsPrimitive || value is Enum: return System.Convert.ToInt64(n).ToString(CultureInfo.InvariantCulture);
                 case System.Collections.IEnumerable list: return "List(" + string.Join(", ", list.Cast<object>().Select(Format)) + ")";
                 default: return value.ToString();
             }

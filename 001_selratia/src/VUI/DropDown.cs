@@ -40,8 +40,8 @@ namespace VUI
         ///                {{"Label for option 1", "Value of option 1"}, {"Label for option 2", "Value of option 2"}, ...}
         ///                if value is null "Label for option 1" will be taken
         /// @param param container that will be set to the value given by the user
-        /// @param minWidth minimum width that the drop down requires
-        public DropDown Init(string[][] options, UIParam<int> param, int minWidth = 100, int minHeight = 24)
+        /// @param containerWidth minimum width that the drop down requires
+        public DropDown Init(string[][] options, UIParam<int> param, int containerWidth = 100, int minHeight = 24)
         {
             // Setting up main go:
             // -------------------
@@ -200,7 +200,7 @@ namespace VUI
             LayoutElement layout = MainGO.AddComponent<LayoutElement>();
             // flexibleWidth 1 lets a parent layout group widen the control beyond minWidth to fill
             // spare space.
-            layout.minWidth = minWidth;
+            layout.minWidth = containerWidth;
             layout.minHeight = minHeight;
             layout.flexibleWidth = 1;
 

@@ -57,7 +57,7 @@ namespace VUI
             // Input field
             var pathInputObject = new GameObject("FilePathInputField");
             pathInputObject.transform.SetParent(MainGO.transform, false);
-            var pathInputObjectInput = pathInputObject.AddComponent<InputField>();
+            var pathInputObjectInput = pathInputObject.AddComponent<UnityEngine.UI.InputField>();
             // Set before the listener below is attached, so this starting text is never validated
             // or written to the param.
             pathInputObjectInput.text = "Select output file path ...";

@@ -25,7 +25,7 @@ namespace VUI
 
             // isVisibleUI is created by its field initializer, so it already exists when it is
             // passed to the base Init here.
-            Init(false, "HideUI", isVisibleUI, null, true, true, 32, "Show/Hide the toolbar (F12)", "Show/Hide the toolbar (F12)", showTooltipAlways: true);
+            Init(false, "HideUI", isVisibleUI, null, true, true, 32, "Show/Hide the toolbar (F12)", "Show/Hide the toolbar (F12)");
             active = true;
             rectTransform = MainGO.GetComponent<RectTransform>();
             rectTransform.anchorMin = new Vector2(0.5f, 1f);

@@ -65,7 +65,7 @@ namespace VUI
                 background = MainGO.AddComponent<Image>();
                 background.color = StyleSheet.buttonBackgroundColor;
                 MainGO.AddComponent<Outline>().effectColor = StyleSheet.buttonBorderColor;
-                labelComponent = ComponentFactory.Create<Label>(MainGO, "Label").Init(label, showLabel:true, size:StyleSheet.fontSize);
+                labelComponent = ComponentFactory.Create<Label>(MainGO, "Label").Init(label, fontSize: StyleSheet.fontSize);
                 // The label starts in the given interactable state; the icon is only updated
                 // later, through SetInteractable.
                 labelComponent.SetInteractable(enabled);

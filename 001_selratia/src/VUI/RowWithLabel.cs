@@ -17,7 +17,7 @@ namespace VUI
         public Label labelComponent;        // mark it public, because it could be hidden by default and we need to access it
         Icon infoIcon;
 
-        public RowWithLabel Init(IComponent item, string label = null, string tooltipText = null, bool showLabel = true, string extraInfo = null)
+        public RowWithLabel Init(IComponent item, string label = null, string tooltip = null, bool showLabel = true, string extraInfo = null)
         {
             this.childComponent = item;
 
@@ -59,11 +59,11 @@ namespace VUI
                 // the same x in rows without a visible icon.
                 sizeSetter.minWidth = sizeDelta[0] * 2 + 32; // (atleast) two column width + desired margin
 
-                if (tooltipText == null)
+                if (tooltip == null)
                 {
-                    tooltipText = label;
+                    tooltip = label;
                 }
-                goLabel.AddComponent<Tooltip>().tolltipText = tooltipText;
+                goLabel.AddComponent<Tooltip>().tolltipText = tooltip;
             }
 
             // The item must already exist. It is moved in as the last child, with its local layout

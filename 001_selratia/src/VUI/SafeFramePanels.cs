@@ -1,7 +1,7 @@
 /*
  * Covers the screen area outside the camera's pixel rectangle with two black image panels. The
  * panels are shown only while the camera controller's viewport fit type is anything other than
- * Necessary. Init builds a full-stretch container and the two panels, subscribes to fit-type
+ * FullScreen. Init builds a full-stretch container and the two panels, subscribes to fit-type
  * changes and sets the initial visibility. SetInteractable then sizes the panels from
  * getPanelsRect each time they are shown; only sizes are computed, and placement comes from the
  * corner anchors. Update counter-scales the panels against the container's world scale so their
@@ -77,7 +77,7 @@ namespace VUI
 
             // Must stay last in Init, because it reads both panels and the camera fields set
             // above.
-            SetInteractable(camControler.ViewportFit.Value != CameraController.ViewportFitType.Necessary);
+            SetInteractable(camControler.ViewportFit.Value != CameraController.ViewportFitType.FullScreen);
             return this;
         }
 
@@ -115,7 +115,7 @@ namespace VUI
 
         private void onChangeViewportFitType(CameraController.ViewportFitType fitType)
         {
-            SetInteractable(fitType != CameraController.ViewportFitType.Necessary);
+            SetInteractable(fitType != CameraController.ViewportFitType.FullScreen);
         }
 
         public void updatePanelsSize()

@@ -74,7 +74,7 @@ namespace VUI
         /// accent whether active or not; when interactable and not hovered, it is iconColor if
         /// inactive and accent if active.
         /// </summary>
-        public static Color SelectColor(bool interactable, bool hovered, bool active = false)
+        public static Color SelectColor(bool interactable, bool hovered = false, bool active = false)
         {
             if (!interactable) return ColorsActive.disabledColor;
             return !active

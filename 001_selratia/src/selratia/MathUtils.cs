@@ -43,5 +43,10 @@ namespace selratia
                 throw new System.Exception("Could not find scene object: " + errorMessage);
             }
         }
+
+        public static bool NullOrWhitespace(string s)
+        {
+            return string.IsNullOrWhiteSpace(s);
+        }
     }
 }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using Unity.Mathematics;
 using UnityEngine;
 using float3 = Unity.Mathematics.float3;
+using SelratiaBitmap = selratia.ColibriBitmap;
 
 namespace selratia
 {

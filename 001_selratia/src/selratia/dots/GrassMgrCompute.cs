@@ -18,6 +18,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 using Random = System.Random;
+using Action = colibri.Action;
 
 namespace selratia.dots
 {

@@ -14,6 +14,7 @@ using Unity.Transforms;
 using UnityEngine;
 
 using Random = System.Random;
+using Action = colibri.Action;
 
 namespace selratia.dots
 {
@@ -234,7 +235,7 @@ namespace selratia.dots
 
         public void Render()
         {
-
+            components.ScatterRenderSystem.Update(entityManager);
         }
     }
 }

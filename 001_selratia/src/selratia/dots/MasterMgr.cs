@@ -30,6 +30,7 @@ using ColibriArea = Colibri_net.Colibri.Area;
 using ColibriSpotlight = Colibri_net.Colibri.Spotlight;
 using ColibriPointlight = Colibri_net.Colibri.Pointlight;
 using ColibriDirectionalLight = Colibri_net.Colibri.DirectionalLight;
+using Action = colibri.Action;
 
 namespace selratia.dots {
     /// <summary>

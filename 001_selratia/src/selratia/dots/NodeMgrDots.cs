@@ -15,6 +15,7 @@ using Unity.Transforms;
 using Unity.Rendering;
 using Unity.Mathematics;
 using Unity.Collections;
+using SelratiaNode = selratia.ColibriNode;
 
 namespace selratia.dots
 {
@@ -969,7 +970,7 @@ namespace selratia.dots
         /// Rebuilds every queued instancer from scratch, then sizes and creates the ground planes.
         /// Planes come after the instancers, so their copies already count toward the scene bounds.
         /// </summary>
-        public void ExecuteChanges()
+        public unsafe void ExecuteChanges()
         {
 
             foreach (var instancer in delayedInstances)

@@ -15,6 +15,8 @@ using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
+using Action = colibri.Action;
+using LodType = selratia.ColibriNode.LodType;
 
 namespace selratia.dots
 {

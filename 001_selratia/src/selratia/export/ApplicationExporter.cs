@@ -3,6 +3,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace selratia.export
 {
@@ -18,7 +19,7 @@ namespace selratia.export
 			);
 
 			if (outputFile != "")
-#elif UNITY_EDITOR_OSX || UNITY_STANDALONE_OSX
+#else
 			var outputFile = NativeAPI.SaveFolder(
 				"Export project as standalone application",
 				null
@@ -73,7 +74,7 @@ namespace selratia.export
 		{
 #if UNITY_EDITOR_WIN || UNITY_STANDALONE_WIN
 			DoExportWIN(onProgress, outputFile, sceneFile);
-#elif UNITY_EDITOR_OSX || UNITY_STANDALONE_OSX
+#else
 			DoExportOSX(onProgress, outputFile, sceneFile);
 #endif
 		}

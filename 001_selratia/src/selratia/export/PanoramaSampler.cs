@@ -13,6 +13,7 @@ using UnityEngine;
 
 namespace selratia.export
 {
+    using Camera = UnityEngine.Camera;
     public class PanoramaSampler
     {
         private readonly CameraController camController;
@@ -23,12 +24,12 @@ namespace selratia.export
         private readonly int cubemapFaceSize;
         private readonly texture2DFunc texture2D;
 
-        public PanoramaSampler(CameraController camController, int cubemapFaceSize, bool bilinear = true)
+        public PanoramaSampler(CameraController camController, int cubemapFaceSize, bool filter = true)
         {
             this.camController = camController;
             this.cam = this.camController.GetComponent<Camera>();
             this.cubemapFaceSize = cubemapFaceSize;
-            if (bilinear)
+            if (filter)
             {
                 texture2D = texture2DNearest;
             }

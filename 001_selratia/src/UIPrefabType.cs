@@ -1,0 +1,7 @@
+/*
+ * The UI prefabs UIPrefabs can instantiate.
+ */
+public enum UIPrefabType
+{
+    DROP_DOWN
+}
