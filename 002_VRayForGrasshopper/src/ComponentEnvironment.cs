@@ -9,6 +9,7 @@
  */
 using System;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Collections.Generic;
 
 using Grasshopper.Kernel;
@@ -82,7 +83,7 @@ namespace VRayForGrasshopper
 			if (!BeginUpdateRenderer(renderer, register))
 				return;
 
-			var settingsEnvironment = FetchPlugin<SettingsEnvironment>(renderer, register, nameof(settingsEnvironment), false);
+			var settingsEnvironment = FetchPlugin<SettingsEnvironment>(renderer, register, "settingsEnvironment", false);
 
 			if (IsParamChanged(VRayEnvironmentComponent.Inputs.Background))
 			{

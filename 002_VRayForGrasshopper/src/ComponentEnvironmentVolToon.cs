@@ -8,6 +8,7 @@
  */
 using System;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Collections.Generic;
 
 using Grasshopper.Kernel;
@@ -89,7 +90,7 @@ namespace VRayForGrasshopper
 			if (!BeginUpdateRenderer(renderer, register))
 				return;
 
-			VolumeVRayToon volumeToon = GetPlugin<VolumeVRayToon>(renderer, register, "volumeToon", canBeRestarted:true);
+			VolumeVRayToon volumeToon = GetPlugin<VolumeVRayToon>(renderer, register, "volumeToon");
 
 			// Each input is tested on its own, so a change to one setting writes only that
 			// property.

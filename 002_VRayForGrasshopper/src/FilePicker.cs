@@ -239,6 +239,9 @@ namespace VRayForGrasshopper
             return true;
         }
 
+        // One file through the same dialog as Prompt_Plural.
+        protected override GH_GetterResult Prompt_Singular(ref T value) { List<T> values = null; var r = Prompt_Plural(ref values); if (values?.Count > 0) value = values[0]; return r; }
+
         /// <summary>
         /// Serves the extra-values menu entry: it opens a dialog in the folder of the current first
         /// path and appends to values every selected file that T can cast from, creating the list

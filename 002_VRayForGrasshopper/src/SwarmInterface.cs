@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using VRayAEC.NativeMethods;
+using static VRayAEC.NativeMethods;
 using VRay;
 
 namespace VRayForGrasshopper

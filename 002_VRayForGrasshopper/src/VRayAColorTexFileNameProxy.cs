@@ -152,7 +152,7 @@ namespace VRayForGrasshopper
         /// Data counts as valid whenever the owner's state is anything but Empty.
         /// </summary>
         [Description("Validity of target data")]
-        public bool Valid { get { return _owner.State != VRayColorTexFileNameState.Empty; } }
+        public bool Valid { get { return _owner.State != VRayAColorTexFileNameGoo.States.None; } }
 
         [Browsable(false)]
         public string UserString
@@ -195,7 +195,7 @@ namespace VRayForGrasshopper
             }
 
             // Success means the parse left the owner in a non-Empty state.
-            return _owner.State != VRayColorTexFileNameState.Empty;
+            return _owner.State != VRayAColorTexFileNameGoo.States.None;
         }
         public string MutateString(string @in)
         {

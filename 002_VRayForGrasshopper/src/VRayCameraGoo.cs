@@ -96,7 +96,7 @@ namespace VRayForGrasshopper
 			renderView.OrthographicWidth = (float)OrthographicWidth;
 			// The scene offset is used only when the render mode casts to -1 or is a CUDA or OptiX
 			// production mode.
-			renderView.UseSceneOffset = ((int)renderMode == -1 || renderMode == RenderMode.RENDER_MODE_PRODUCTION_CUDA || renderMode == RenderMode.RENDER_MODE_PRODUCTION_OPTIX);
+			renderView.UseSceneOffset = ((int)renderMode == -1 || renderMode == RenderMode.PROD_GPU_CUDA || renderMode == RenderMode.PROD_GPU_OPTIX);
 			// Eye distance 63/1000 = 0.063 scene units.
 			renderView.StereoEyeDistance = 63.0f / 1000.0f;
 			renderView.StereoOn = (int)stereoMode;
@@ -125,8 +125,8 @@ namespace VRayForGrasshopper
 				return;
 
 			var renderView = renderer.GetInstanceOrCreate<RenderView>("renderView");
-			var physCamera = GetPlugin<CameraPhysical>(renderer, register, fetchOnly: true);
-			var settingsCamera = GetPlugin<SettingsCamera>(renderer, register, fetchOnly: true);
+			var physCamera = GetPlugin<CameraPhysical>(renderer, register);
+			var settingsCamera = GetPlugin<SettingsCamera>(renderer, register);
 
 			// Type is checked together with the placement inputs because Transform branches on
 			// IsOrtho and IsVR, which both depend on type.

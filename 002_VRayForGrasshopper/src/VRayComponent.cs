@@ -25,7 +25,7 @@ using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Rhino.Runtime;
 
-using CosmosInterface;
+using static VRayForGrasshopper.CosmosInterface;
 
 using VRay.Plugins;
 using System.Drawing;
@@ -67,6 +67,9 @@ namespace VRayForGrasshopper
             previewData = new PreviewData();
             principalPluginNames = new string[0];
         }
+
+        // The form the camera components call: name is the resource key, nickname the sub-category.
+        protected VRayComponent(string name, string nickname, string guid, GH_Exposure exposure, System.Drawing.Bitmap iconImage) : this(name, nickname, guid, iconImage, exposure) { }
 
         public override bool IsBakeCapable
         {

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Collections.Generic;
 
 using Grasshopper.Kernel;
@@ -72,7 +73,7 @@ namespace VRayForGrasshopper
 			if (sun != null)
 				sun.UpdateRenderer(renderer, register);
 
-			VolumeAerialPerspective volumeAeralPerspective = GetPlugin<VolumeAerialPerspective>(renderer, register, "volumeAeralPerspective", canBeRestarted: true);
+			VolumeAerialPerspective volumeAeralPerspective = GetPlugin<VolumeAerialPerspective>(renderer, register, "volumeAeralPerspective");
 
 			if (IsParamChanged(VRayEnvVolAeralPerspectiveComponent.Inputs.Sun))
 			{

@@ -115,7 +115,7 @@ namespace VRayForGrasshopper
 				Plugin mesh = GetPlugin<GeomStaticMesh>(renderer, register, "mesh");
 				// In interactive mode the old mesh plugin is unregistered before a new one is
 				// fetched under the same "mesh" name.
-				if (mesh != null && IsInteractive(renderer))
+				if (mesh != null && renderer.IsInteractive())
 					register.Unregister(OwnerGuid, new string[] { (mesh as Plugin).GetName() }, renderer);
 
 				node.Geometry = WrapInDisplacement(CreateGeomStaticMesh(renderer, register), renderer, register);
@@ -369,7 +369,7 @@ namespace VRayForGrasshopper
 			string outputFile = saveDialog.FileName;
 			ExportTypes exportType = ExportType(outputFile);
 			// A file extension that ExportType does not recognise ends the export silently.
-			if (exportType == ExportTypes.Undefined)
+			if (exportType == ExportTypes.None)
 				return;
 
 			Message = Resource.Generic_Message_Exporting;
@@ -638,7 +638,7 @@ namespace VRayForGrasshopper
 				for (int j = 0; j < geomMesh.VertexColors.Count; ++j)
 				{
 					System.Drawing.Color srColor = geomMesh.VertexColors[j];
-					Color frColor = (Color)ToVRay(srColor);
+					Color frColor = (Color)srColor.ToVRay();
 					geomCoords.Add(new Vector(frColor.R, frColor.G, frColor.B));
 				}
 

@@ -37,7 +37,7 @@ namespace VRayForGrasshopper
     using Color4f = Rhino.Display.Color4f;
     using Transform = Rhino.Geometry.Transform;
 
-    public static class VRayGlobal
+    public static partial class VRayGlobal
     {
         /// <summary>
         /// Evaluated once during static initialisation and tests only bit 0 of the integer value.
@@ -361,7 +361,7 @@ namespace VRayForGrasshopper
                 {
                     case RenderMode.RT_GPU_CUDA:
                     case RenderMode.RT_CPU:
-                    case RenderMode.RT_GPU_RTX:
+                    case RenderMode.RT_GPU_OPTIX:
                         return true;
                 }
             }
@@ -1045,7 +1045,7 @@ namespace VRayForGrasshopper
                 // renderer only holds scenes for export.
                 m_VolatileRenderer.AutoCommit = false;
                 m_VolatileRenderer.KeepInteractiveRunning = false;
-                m_VolatileRenderer.RenderMode = RenderMode.PRODUCTION;
+                m_VolatileRenderer.RenderMode = RenderMode.PROD_CPU;
                 // Disposed when the host closes, and the field is reset so that nothing uses a
                 // disposed renderer.
                 RhinoApp.Closing += (sender, e) =>
@@ -1270,7 +1270,7 @@ namespace VRayForGrasshopper
         internal static IEnumerable<Node> FilterOutLODNodes(IEnumerable<Node> nodes, VRayProxyCosmosGoo goo)
         {
             if (goo == null) yield break;
-            var package = CosmosInterface.GetPackage(goo.packId, nofail: true);
+            var package = CosmosInterface.GetPackage(goo.packId, query: true);
             if (package == null) yield break;
 
             // Every LOD of the package except the first, as strings. Nodes tagged with any of

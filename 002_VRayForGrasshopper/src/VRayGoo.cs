@@ -20,7 +20,7 @@ using Rhino.Geometry;
 using VRay;
 using VRay.Plugins;
 
-using CosmosInterface;
+using static VRayForGrasshopper.CosmosInterface;
 
 
 namespace VRayForGrasshopper {

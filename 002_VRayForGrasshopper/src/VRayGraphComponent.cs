@@ -305,7 +305,7 @@ namespace VRayForGrasshopper
 			var d = 1.0 * points[index].X - x;
 
 			var t = double.NaN;
-			System.Numerics.Complex[] roots = CubicEquationSolver.Solve(a, b, c, d);
+			var roots = CubicEquationSolver.Solve(a, b, c, d);
 			foreach (var r in roots)
 			{
 				if (!VRayGlobal.NearZero(r.Imaginary))

@@ -16,6 +16,7 @@ using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Data;
 using VRay;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using Grasshopper.Kernel.Parameters;
 using Rhino;
 using System.Windows.Forms;

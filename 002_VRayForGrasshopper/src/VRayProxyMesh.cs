@@ -334,8 +334,8 @@ namespace VRayForGrasshopper
             // DrawViewportWires.
             switch (cache.previewType)
             {
-                case VRayProxyMeshComponent.PreviewTypes.Mesh:
-                case VRayProxyMeshComponent.PreviewTypes.Both:
+                case VRayProxyMeshComponent.PreviewTypes.ProxyPreview:
+                case VRayProxyMeshComponent.PreviewTypes.WholeMesh:
                     args.Pipeline.DrawMeshShaded(cache.fileInfo.WholeMesh, args.Material);
                     break;
             }

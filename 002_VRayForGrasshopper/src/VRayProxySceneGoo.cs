@@ -142,10 +142,10 @@ namespace VRayForGrasshopper
             args.Pipeline.PushModelTransform(args.Pipeline.ModelTransform * Transform);
             switch (cache.previewType)
             {
-                case VRayProxySceneComponent.PreviewTypes.ProxyPreview:
+                case VRayProxySceneComponent.PreviewTypes.PreviewFaces:
                 // Both modes draw the same preview mesh; the box and point modes draw nothing here
                 // and are handled by the wire pass.
-                case VRayProxySceneComponent.PreviewTypes.WholeMesh:
+                case VRayProxySceneComponent.PreviewTypes.AllFaces:
                     args.Pipeline.DrawMeshShaded(cache.fileInfo.PreviewMesh, args.Material);
                     break;
             }

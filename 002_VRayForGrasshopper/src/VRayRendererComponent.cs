@@ -434,7 +434,7 @@ namespace VRayForGrasshopper
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             // Created only to read the default update frequency for the last input.
-            VRayRendererGoo defaultInput = new VRayRendererGoo();
+            VRayRendererGoo defaultInput = new VRayRendererGoo(null);
 
             pManager.AddParameter(enginePicker, Resource.Renderer_Engine_Name, Resource.Renderer_Engine_Nickname, Resource.Renderer_Engine_Description, GH_ParamAccess.item);
             pManager.AddParameter(samplerPicker, Resource.Renderer_Sampler_Name, Resource.Renderer_Sampler_Nickname, Resource.Renderer_Sampler_Description, GH_ParamAccess.item);
@@ -1403,9 +1403,9 @@ namespace VRayForGrasshopper
         /// </summary>
         private void CheckQualityOption()
         {
-            if (qualityPicker.OlderVersion)
+            if (this.qualityPicker.OlderVersion)
             {
-                qualityPicker.m_CachedOptions = QualityOptionValues;
+                this.qualityPicker.m_CachedOptions = QualityOptionValues;
             }
 
             // Index 2 is Inputs.Quality.
@@ -1669,9 +1669,9 @@ namespace VRayForGrasshopper
                     case VRayRenderer.RendererState.AwaitingChanges:
                         {
                             var renderMode = Renderer.RenderMode;
-                            if (renderMode == RenderMode.RTProgressive
-                                || renderMode == RenderMode.RTGPUCUDA
-                                || renderMode == RenderMode.RTGPURTXCUDA)
+                            if (renderMode == RenderMode.RT_CPU
+                                || renderMode == RenderMode.RT_GPU_CUDA
+                                || renderMode == RenderMode.RT_GPU_OPTIX)
                             {
                                 return true;
                             }

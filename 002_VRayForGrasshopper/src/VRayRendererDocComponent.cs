@@ -18,6 +18,7 @@ using System.Linq;
 using System.Windows.Forms;
 using VRay;
 using VRay.Plugins;
+using Transform = Rhino.Geometry.Transform;
 
 namespace VRayForGrasshopper
 {
@@ -164,15 +165,15 @@ namespace VRayForGrasshopper
 					{
 						// List-typed runtime properties are not copied; the document plugin keeps
 						// whatever values it has for them.
-						case VRayParameterType.ParamList:		// Skip those for now
-						case VRayParameterType.ListColor:
+						case VRayParameterType.TypeList:		// Skip those for now
+						case VRayParameterType.TypeColorList:
 
-						case VRayParameterType.ListVector:
-						case VRayParameterType.ListMatrix:
-						case VRayParameterType.ListTransform:
+						case VRayParameterType.TypeVectorList:
+						case VRayParameterType.TypeMatrixList:
+						case VRayParameterType.TypeTransformList:
 
-						case VRayParameterType.ListInt:
-						case VRayParameterType.ListFloat:
+						case VRayParameterType.TypeIntList:
+						case VRayParameterType.TypeFloatList:
 							continue;
 					}
 

@@ -18,6 +18,7 @@ using VRay;
 using VRay.Plugins;
 
 using VRayAEC;
+using Plugin = VRay.Plugins.Plugin;
 
 namespace VRayForGrasshopper {
 	public class VRayRendererGoo : VRayGoo {

@@ -160,7 +160,7 @@ namespace VRayForGrasshopper
                 {
                     // The mode is checked for each target, so within one call every target is read
                     // the same way.
-                    if (scattering.Mode == VRayScatterComponent.ScatteringMode.Spline)
+                    if (scattering.Mode == VRayScatteringGoo.ScatteringMode.Spline)
                     {
                         Curve curve;
 

@@ -667,7 +667,7 @@ namespace VRayForGrasshopper
                     NoRenderLicensePreCheck = true,
                     AllowInvalidCharactersInPluginNames = true,
                 });
-                renderer.RenderMode = RenderMode.Interactive;
+                renderer.RenderMode = RenderMode.RT_CPU;
                 renderer.NumThreads = 1;
 
                 // setup dr if dr2 is not available
@@ -800,7 +800,7 @@ namespace VRayForGrasshopper
             switch (e.NewState)
             {
                 // attach viewport events on ready state
-                case RendererState.Ready:
+                case VRayRenderer.RendererState.AwaitingChanges:
                     if (viewportGuid == Guid.Empty)
                     {
                         var rhinoViewport = VRayGlobal.ActiveRhinoViewport;
@@ -813,10 +813,10 @@ namespace VRayForGrasshopper
                     }
                     break;
 
-                case RendererState.Error:
-                case RendererState.Aborted:
-                case RendererState.Done:
-                case RendererState.RenderingPaused:
+                case VRayRenderer.RendererState.Error:
+                case VRayRenderer.RendererState.Stopped:
+                case VRayRenderer.RendererState.RTFinished:
+                case VRayRenderer.RendererState.Paused:
                     if (viewportGuid != Guid.Empty)
                     {
                         DisplayPipeline.CalculateBoundingBox -= OnViewportChange;

@@ -30,6 +30,9 @@ namespace VRayForGrasshopper
             UVW
         }
 
+        public enum BitmapMode { File, Channel }
+        public enum TransferFunction { SRGB, Gamma1Point8 }
+
         /// <summary>
         /// Static, so every instance shares one UVW channel goo; the first constructed component
         /// creates it, passing itself in, and later constructors skip the block.

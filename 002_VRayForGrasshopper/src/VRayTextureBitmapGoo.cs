@@ -116,7 +116,7 @@ namespace VRayForGrasshopper
             EndUpdateRenderer(renderer, register);
         }
 
-        public override string TexPluginName
+        public string TexPluginName
         {
             get 
             {

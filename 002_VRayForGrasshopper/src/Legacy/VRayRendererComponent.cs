@@ -22,7 +22,7 @@ namespace VRayForGrasshopper.Legacy
         {
             // A target that is not the legacy renderer leaves component null.
             var component = target as VRayRendererComponent;
-            var newComponent = new VRayForGrasshopper.VRayRendererComponent2();
+            var newComponent = new VRayForGrasshopper.VRayRendererComponent();
 
             RewireIncomming(component, newComponent, new int[,]
             {

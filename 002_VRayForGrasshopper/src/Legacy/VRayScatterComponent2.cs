@@ -55,7 +55,7 @@ namespace VRayForGrasshopper.Legacy
             pManager.AddNumberParameter("", "", "", GH_ParamAccess.item);
             // This index-3 input is the one VRayScatterComponent1Upgrader leaves unconnected.
             // Later inputs sit one index higher than in VRayScatterComponent1.
-            AddAColorTexParameter(pManager, "", "", "", GH_ParamAccess.item);
+            AddAColorTexParameter(pManager, "", "", "", GH_ParamAccess.item, null);
             pManager.AddParameter(new VRayOptionPicker<GH_Integer>(), "", "", "", GH_ParamAccess.item);
             pManager.AddParameter(new VRayOptionPicker<GH_Integer>(), "", "", "", GH_ParamAccess.item);
             pManager.AddIntervalParameter("", "", "", GH_ParamAccess.item);

@@ -986,7 +986,7 @@ namespace VRayAEC
 		/// from the bound parameter's metadata, so that path needs a scene, and a failed lookup
 		/// returns false.
 		/// </summary>
-		public bool ExportToPlugin(Plugin p, string paramName = null) {
+		public bool ExportToPlugin(VRay.Plugins.Plugin p, string paramName = null) {
 			if(value == null)
 				return true;
 			if(paramName == null && !NativeMethods.VRayAEC_Scene_ParamMeta(scene.NativeHandle, paramId, out paramName, out var desc, out var animatable, out var animated))
@@ -1023,12 +1023,12 @@ namespace VRayAEC
 				// decides. Any other property type leaves success false.
 				case ValueTypes.Float3: {
 						switch(p.GetRenderer().GetPluginMeta(p.Gettype()).GetPropertyMeta(paramName).Type) {
-							case VRayParameterType.Color:
-							case VRayParameterType.AColor:
-							case VRayParameterType.Texture:
+							case VRayParameterType.TypeColor:
+							case VRayParameterType.TypeAColor:
+							case VRayParameterType.TypeTexture:
 								success = p.SetValue(paramName, Color); break;
-							case VRayParameterType.Vector:
-							case VRayParameterType.TextureVector:
+							case VRayParameterType.TypeVector:
+							case VRayParameterType.TypeTextureVector:
 								success = p.SetValue(paramName, Vector); break;
 						}
 						break;
@@ -1045,8 +1045,8 @@ namespace VRayAEC
 				case ValueTypes.Float3List: {
 						var farray = value as float[];
 						switch(p.GetRenderer().GetPluginMeta(p.Gettype()).GetPropertyMeta(paramName).Type) {
-							case VRayParameterType.ColorList:
-							case VRayParameterType.TextureList: {
+							case VRayParameterType.TypeColorList:
+							case VRayParameterType.TypeTextureList: {
 									var carray = new Color[farray.Length / 3];
 									for(int i = 0; i < carray.Length; i++) {
 										carray[i] = new Color(farray[i * 3], farray[i * 3 + 1], farray[i * 3 + 2]);
@@ -1054,7 +1054,7 @@ namespace VRayAEC
 									success = p.SetValue(paramName, carray);
 									break;
 								}
-							case VRayParameterType.VectorList: {
+							case VRayParameterType.TypeVectorList: {
 									var varray = new Vector[farray.Length / 3];
 									for(int i = 0; i < varray.Length; i++) {
 										varray[i] = new Vector(farray[i * 3], farray[i * 3 + 1], farray[i * 3 + 2]);
@@ -1077,7 +1077,7 @@ namespace VRayAEC
 				// "x"] with a plugin Tex1 gives [Tex1, 0.5f, 0f].
 				case ValueTypes.StringList: {
 						if(value is string[] sarray && sarray.Length > 0) {
-							if(p.GetRenderer().GetPluginMeta(p.Gettype()).GetPropertyMeta(paramName).Type == VRayParameterType.StringList) {
+							if(p.GetRenderer().GetPluginMeta(p.Gettype()).GetPropertyMeta(paramName).Type == VRayParameterType.TypeStringList) {
 								success = p.SetValue(paramName, (object)sarray);
 							} else {
 								var carray = new List<object>(sarray.Length);
