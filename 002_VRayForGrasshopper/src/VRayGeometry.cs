@@ -61,7 +61,7 @@ namespace VRayForGrasshopper
 			// settings plugin it names, exist before the node links to them.
 			material.AddToRenderer(renderer, register);
 
-			Node node = FetchPlugin<Node>(renderer, register);
+			Node node = FetchPlugin<Node>(renderer, register, "node");
 
 			node.Material = (IPluginRef)material.GetPrincipalPlugin(renderer);
 			// CreateGeomStaticMesh returns null for geometry that meshes to no vertices, and
@@ -80,7 +80,7 @@ namespace VRayForGrasshopper
 			if (!BeginUpdateRenderer(renderer, register))
 				return;
 
-			Node node = GetPlugin<Node>(renderer, register);
+			Node node = GetPlugin<Node>(renderer, register, "node");
 			// With no node registered yet, an update becomes a full add.
 			if (node == null) { AddToRenderer(renderer, register); return; }
 			// Restores the node's link to the registered "mesh" plugin if the geometry reference

@@ -705,7 +705,7 @@ namespace VRayForGrasshopper
             var paths = new HashSet<string>();
             // The install's material library tree, three levels deep, is searched before every
             // other folder LocateFile knows.
-            paths.UnionWith(GetSubDirectories(Path.Combine(InstallPath, "library", "Materials"), 3));
+            paths.UnionWith(GetSubDirectories(InstallPath == null ? null : Path.Combine(InstallPath, "library", "Materials"), 3));
             string beforeFixup = fileName;
             // fileName is overwritten with whatever LocateFile returns, even when nothing was
             // found.

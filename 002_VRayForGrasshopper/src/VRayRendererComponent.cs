@@ -1356,7 +1356,7 @@ namespace VRayForGrasshopper
             var extension = Path.GetExtension(filePath);
             // The base name is the path with its extension text removed, which the frame suffix
             // and the extension are then appended to.
-            var baseName = filePath.Replace(extension, "");
+            var baseName = Path.ChangeExtension(filePath, null);
 
             VRayGlobal.ScopedValueProtect<int> frameCheck = VRayGlobal.ScopedValue(timeline.CurrentFrame, 0, (orgVal) => timeline.CurrentFrame = orgVal);
 

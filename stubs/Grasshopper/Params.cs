@@ -34,7 +34,7 @@ namespace Grasshopper.Kernel
     }
 
     interface IGH_OwnedParam { void SetOwner(GH_Component owner, GH_ParamKind kind); }
-    interface IGH_PersistentParam { void SetPersistentObjects(IEnumerable<object> values); }
+    public interface IGH_PersistentParam { void SetPersistentObjects(IEnumerable<object> values); }
 
     public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param, IGH_OwnedParam, IGH_OwnerLink, IGH_PreviewObject where T : class, IGH_Goo
     {

@@ -66,6 +66,7 @@ namespace Grasshopper.Kernel.Special
             var doc = new GH_Document();
             foreach (var o in document.SelectedObjects()) { document.RemoveObject(o, false); doc.AddObject(o, false); }
             CreateFromDocument(doc);
+            document.AddObject(this, false);
         }
 
         public override void ComputeData()

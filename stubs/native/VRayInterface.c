@@ -1,5 +1,6 @@
-/* Stand-in for the host render plug-in's native module (VRayInterface.dll): plain answers, no callbacks. */
-#include <stddef.h>
+/* Stand-in for the host render plug-in's native module (VRayInterface.dll): plain answers, no callbacks but the asset library's folder. */
+#include <stdio.h>
+#include <stdlib.h>
 
 void VRayInterface_SetVFBState(void *renderer) { }
 void VRayInterface_GroupWindow(void *window, void *group) { }
@@ -17,7 +18,8 @@ void VRayInterface_SetExternalAnimation(int type, const double *matrices, int fr
 void VRayInterface_ExportMaterial(void *renderer, const char *material, void *fetch, void *done) { }
 void VRayInterface_EnumMaterialNames(void *cb) { }
 void VRayInterface_SetSceneMaterialChangedCallback(void *cb) { }
-void VRayInterface_CosmosWorkingDirectory(void *cb) { }
+/* The asset library's download folder (nothing is ever downloaded): "cosmos" under the home folder. */
+void VRayInterface_CosmosWorkingDirectory(void (*cb)(const char *)) { char dir[4096]; const char *home = getenv("HOME"); snprintf(dir, sizeof dir, "%s/cosmos/", home ? home : "/tmp"); cb(dir); }
 void VRayInterface_CosmosEnumAllTags(void *cb) { }
 void VRayInterface_CosmosEnumAllPackages(void *cb) { }
 int VRayInterface_CosmosGetPackageInfo(const char *id, int rev, const char *name, void *cb) { return 0; }

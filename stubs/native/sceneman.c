@@ -1,10 +1,11 @@
-/* Stand-in for the native AEC scene library (sceneman.dll): the entry points reached; no callbacks, a swarm never connects. */
+/* Stand-in for the native AEC scene library (sceneman.dll): the entry points reached; the quality preset answers one parameter, no other callbacks, a swarm never connects. */
 #include <stdlib.h>
 
 typedef int (*preset_cb)(const char *plugin, const char *param, float value, void *ud);
 typedef void (*file_param_cb)(const char *plugin, const char *param, void *ud);
 
-int VRayAEC_EnumQualityPreset(int level, int gpu, int inv, float param, preset_cb cb, void *ud) { return 1; }
+/* One plain parameter per quality level (0 Low .. 5 HighPlus): the sampler's noise threshold halves with each level. */
+int VRayAEC_EnumQualityPreset(int level, int gpu, int inv, float param, preset_cb cb, void *ud) { cb("SettingsDMCSampler", "adaptive_threshold", 0.04f / (1 << level), ud); return 1; }
 int VRayAEC_EnumInteractivityPreset(int level, preset_cb cb, void *ud) { return 1; }
 void VRayAEC_Meta_EnumFileParams(file_param_cb cb, int flags, void *ud) { }
 

@@ -239,7 +239,7 @@ namespace VRayForGrasshopper.Legacy
 			var persistentBaseType = typeof(GH_PersistentParam<>);
 			do
 			{
-				if (t.GUID == persistentBaseType.GUID)
+				if (t.IsGenericType && t.GetGenericTypeDefinition() == persistentBaseType) // Mono gives Type.GUID empty for types without a Guid attribute
 				{
 					return t.GenericTypeArguments[0];
 				}

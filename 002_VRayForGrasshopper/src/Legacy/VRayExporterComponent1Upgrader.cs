@@ -26,7 +26,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var old = target as VRayExporterComponent1;
-            var upgraded = new VRayExporterComponent();
+            var upgraded = new VRayForGrasshopper.VRayExporterComponent();
 
             RewireIncomming(old, upgraded, new[,]
             {

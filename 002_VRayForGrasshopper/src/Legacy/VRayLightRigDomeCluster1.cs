@@ -34,7 +34,7 @@ namespace VRayForGrasshopper.Legacy
         }
 
         /// <summary>
-        /// The component upgrader wires these two outputs to inputs 8 and 10 of exportFile
+        /// The component upgrader wires these two outputs to inputs 6 and 8 of exportFile
         /// components.
         /// </summary>
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)

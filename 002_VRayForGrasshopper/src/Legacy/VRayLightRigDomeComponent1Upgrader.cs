@@ -24,7 +24,7 @@ namespace VRayForGrasshopper.Legacy
             var old = target as VRayLightRigDomeComponent1;
             var upgraded = new VRayLightRigDomeComponent2();
 
-            var exportFile = new Guid("D55BD53D-A509-4379-A684-B322E601DFE3");
+            var exportFile = new Guid("F8780273-89F7-4EFF-966B-F8F0A15A77D4");
 
             // Attributes.Parent is null for a recipient that has no owning component, and the
             // check below skips such recipients.

@@ -31,7 +31,7 @@ namespace VRayForGrasshopper.Legacy
         }
 
         /// <summary>
-        /// After the component upgrade, output 0 and output 1 feed inputs 8 and 10 of exportFile
+        /// After the component upgrade, output 0 and output 1 feed inputs 6 and 8 of exportFile
         /// components.
         /// </summary>
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)

@@ -24,7 +24,7 @@ namespace VRayForGrasshopper.Legacy
             var old = target as VRayLightRigSimpleComponent1;
             var upgraded = new VRayLightRigSimpleComponent2();
 
-            var exportFile = new Guid("D55BD53D-A509-4379-A684-B322E601DFE3");
+            var exportFile = new Guid("F8780273-89F7-4EFF-966B-F8F0A15A77D4");
 
             // A recipient whose Attributes.Parent is null has no owning component, and the check
             // below skips it.

@@ -1,7 +1,7 @@
 /*
  * Replaces a VRayLightRigSimpleComponent3 with a VRayLightRigSimpleCluster1. Inputs are remapped
- * by index. Each downstream exportFile component then gets both cluster outputs on its inputs 8
- * and 10 instead of old output 0, and Replace swaps the objects.
+ * by index. Each downstream renderer (exportFile) then gets both cluster outputs on its inputs 6
+ * and 8 instead of old output 0, and Replace swaps the objects.
  */
 using System;
 using System.Collections.Generic;
@@ -30,7 +30,7 @@ namespace VRayForGrasshopper.Legacy
                 {0, 0}, {1, 2}, {2, 1}, {3, 3}, {4, 5}, {5, 4}, {6, 6}
             });
 
-            var exportFile = new Guid("88152519-4C68-4CA0-ADBD-4F553359E478");
+            var exportFile = new Guid("F8780273-89F7-4EFF-966B-F8F0A15A77D4"); // the current renderer: lights 6, environment 8
             var lats = new List<IGH_Param>();
 
             foreach (var rcp in old.Params.Output[0].Recipients)
@@ -38,8 +38,8 @@ namespace VRayForGrasshopper.Legacy
                 var att = rcp.Attributes.Parent;
                 if (att == null || att.DocObject.ComponentGuid != exportFile) continue;
                 var comp = att.DocObject as IGH_Component;
-                comp.Params.Input[8].AddSource(upgraded.Params.Output[0]);
-                comp.Params.Input[10].AddSource(upgraded.Params.Output[1]);
+                comp.Params.Input[6].AddSource(upgraded.Params.Output[0]);
+                comp.Params.Input[8].AddSource(upgraded.Params.Output[1]);
                 lats.Add(rcp);
             }
 

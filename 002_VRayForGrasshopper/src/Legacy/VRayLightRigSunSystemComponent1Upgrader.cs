@@ -28,7 +28,7 @@ namespace VRayForGrasshopper.Legacy
             {
                 // Attributes.Parent is null for a recipient with no owning component, and such
                 // recipients are skipped.
-                if (att != null && att.DocObject.ComponentGuid == new Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
+                if (att != null && att.DocObject.ComponentGuid == new Guid("F8780273-89F7-4EFF-966B-F8F0A15A77D4"))
                 {
                     RewireIncomming(old, document.FindComponent(att.InstanceGuid), new[,]
                     {

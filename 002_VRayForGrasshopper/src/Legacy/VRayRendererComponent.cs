@@ -1,6 +1,6 @@
 /*
- * Upgrades the legacy renderer to its replacement. Inputs 0 to 7 keep their positions and 8 to 10
- * shift up by one, which leaves new input 8 free. The loop then fills that slot directly from each
+ * Upgrades the legacy renderer to the current one. Inputs are mapped by the table below, which
+ * leaves new input 8 (environment) free. The loop then fills that slot directly from each
  * light rig wired into old input 7, taking the rig's own input at an index that depends on the rig
  * type. The legacy class only re-declares the old eleven inputs and one output so saved files can
  * be read.
@@ -14,7 +14,7 @@ namespace VRayForGrasshopper.Legacy
     public class VRayRendererComponentUpgrader : VRayComponentUpgrader
     {
         public VRayRendererComponentUpgrader()
-            : base(new DateTime(2019, 6, 21), "7FA19F45-03EE-4A74-B9A6-55162C2C6001", "D55BD53D-A509-4379-A684-B322E601DFE3")
+            : base(new DateTime(2019, 6, 21), "7FA19F45-03EE-4A74-B9A6-55162C2C6001", "F8780273-89F7-4EFF-966B-F8F0A15A77D4")
         {
         }
 
@@ -24,20 +24,8 @@ namespace VRayForGrasshopper.Legacy
             var component = target as VRayRendererComponent;
             var newComponent = new VRayForGrasshopper.VRayRendererComponent();
 
-            RewireIncomming(component, newComponent, new int[,]
-            {
-                { 0, 0 },
-                { 1, 1 },
-                { 2, 2 },
-                { 3, 3 },
-                { 4, 4 },
-                { 5, 5 },
-                { 6, 6 },
-                { 7, 7 },
-                { 8, 9 },
-                { 9, 10 },
-                { 10, 11 },
-            });
+            // The current renderer has one option picker fewer: old 4..8 move down one, 9 and 10 stay.
+            RewireIncomming(component, newComponent, new int[,] { { 0, 0 }, { 1, 1 }, { 2, 2 }, { 4, 3 }, { 5, 4 }, { 6, 5 }, { 7, 6 }, { 8, 7 }, { 9, 9 }, { 10, 10 } });
 
             // new int[1, 2] is a single row of zeros, so this carries output 0 to output 0.
             RewireOutgoing(component, newComponent, new int[1, 2]);
@@ -46,17 +34,17 @@ namespace VRayForGrasshopper.Legacy
             {
                 // A source whose parent is not a VRayLightRig yields null here, fails every type
                 // test below and is skipped by keeping index at -1.
-                var rig = document.FindComponent(source.Attributes.Parent.InstanceGuid) as VRayLightRig;
+                var rig = document.FindComponent(source.Attributes.GetTopLevel.InstanceGuid) as VRayLightRig;
 
                 var index = -1;
                 // Example: a simple rig wired into old input 7 has its input 8 connected to new
                 // input 8, while a sun or dome rig contributes its input 6. The unqualified
                 // sun-system name here is the legacy class.
-                if (rig is VRayLightRigSimpleComponent)
+                if (rig is VRayLightRigSimpleComponent1)
                     index = 8;
-                else if (rig is VRayLightRigSunSystemComponent)
+                else if (rig is VRayLightRigSunSystemComponent1)
                     index = 6;
-                else if (rig is VRayLightRigDomeComponent)
+                else if (rig is VRayLightRigDomeComponent1)
                     index = 6;
 
                 if (index != -1)

@@ -29,7 +29,7 @@ namespace VRayForGrasshopper.Legacy
             var oldComponent = target as VRayScatterComponent2;
             var newComponent = new VRayScatterComponent3();
 
-            var staticGeometryProxy = new VRayStaticGeometryComponent();
+            var staticGeometryProxy = new VRayForGrasshopper.VRayStaticGeometryComponent();
             staticGeometryProxy.Attributes.Pivot = new System.Drawing.PointF(
                 oldComponent.Attributes.Pivot.X - 200,
                 oldComponent.Attributes.Pivot.Y - 200);

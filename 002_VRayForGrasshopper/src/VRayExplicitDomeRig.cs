@@ -1,0 +1,29 @@
+/*
+ * The dome-light rig's background switch that VRayLightRigDomeCluster emits by its id (ce46b74e-...):
+ * from the rig's Visible and Background Intensity it gives the texture multiplier of the background,
+ * the intensity while visible, else 0. Hidden: it lives only inside the cluster.
+ */
+using System;
+using Grasshopper.Kernel;
+
+namespace VRayForGrasshopper
+{
+    public class VRayExplicitDomeRig : GH_Component
+    {
+        public VRayExplicitDomeRig() : base("Dome Rig Background", "DomeBg", "Background multiplier of the dome rig", "V-Ray", "Lighting") { }
+        public override Guid ComponentGuid => new Guid("ce46b74e-00c9-43c4-805a-193b69ea4a11");
+        public override GH_Exposure Exposure => GH_Exposure.hidden;
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddBooleanParameter("Visible", "V", "Background visible", GH_ParamAccess.item, true);
+            pManager.AddNumberParameter("Intensity", "I", "Background intensity", GH_ParamAccess.item, 1.0);
+        }
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("Multiplier", "M", "Texture multiplier", GH_ParamAccess.item);
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            bool visible = true; double intensity = 1.0;
+            DA.GetData(0, ref visible); DA.GetData(1, ref intensity);
+            DA.SetData(0, visible ? intensity : 0.0);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Linq;
+using Grasshopper.Kernel;
+using VRayForGrasshopper;
+using Xunit;
+
+public class VRMatTests
+{
+    // What the material's "Save as .vrmat" menu item does once its file dialog returns; the file then comes back through the VRMat parameter.
+    [Fact]
+    public void SavedMaterialLoadsBack()
+    {
+        var d = new Definition(); var (render, _) = d.Sample();
+        var material = d.Doc.Objects.OfType<VRayMaterialSimpleComponent>().Single();
+        d.Set(material, 3, 2.5); d.Solve();
+        var goos = material.Params.Output[0].VolatileData.AllData(true).Cast<VRayMaterialGoo>().ToArray();
+        Assert.Equal(1, VRayGlobal.SaveAsVRMat(goos, d.PathOf("m.vrmat")));
+        d.Set(material, 3, 1.3);
+        var param = new VRayMaterialVRMatFloatingParam(); d.Doc.AddObject(param, false);
+        param.FilePath = d.PathOf("m.vrmat");
+        var input = d.Doc.Objects.OfType<VRayStaticGeometryComponent>().Single().Params.Input[1];
+        input.RemoveAllSources(); input.AddSource(param); input.ExpireSolution(false); d.Solve();
+        Assert.Equal(2.5, d.Export(render).Single(p => p.Type == "BRDFVRayMtl").Value("fresnel_ior").Number, 6);
+    }
+}
