@@ -145,12 +145,12 @@ public class AppArgs
 			if (argument == "-recursiverenderdir")
 			{
 				var dir = System.IO.Path.GetFullPath(arguments[i + 1]);
-				// The render directory also becomes the output directory until a later
+				// The render directory's sibling out (created on the first capture) becomes the output directory until a later
 				// -recursiverenderoutputdir replaces it; every .vrscene file in all subfolders is
 				// listed now, at parse time.
 				useSceneResolution = true;
-				recursiveRenderOutputDir = dir;
-				if (!System.IO.Directory.Exists(recursiveRenderOutputDir))
+				recursiveRenderOutputDir = System.IO.Path.GetFullPath(dir + "/../out");
+				if (!System.IO.Directory.Exists(dir))
                 {
 					throw new System.Exception("Scpecifed render directory does not exist: " + dir);
 				}

@@ -105,7 +105,7 @@ public class ImageExporter : MonoBehaviour
         yield return WaitForNumFrames(waitNumFramesBeforeCapture);
 
         var camera = GameObject.Find("Camera").GetComponent<CameraController>();
-        var colorBuffer = camera.Capture(cropWidth, cropHeight, superSize);
+        var colorBuffer = camera.Capture(cropWidth * superSize, cropHeight * superSize, 0);
         var hasOpacity = Path.GetExtension(outputPath) != ".exr"; // if we export to exr we have an opacity channel
         // Output size is the capture divided by superSize, e.g. a 3840x2160 buffer at superSize 2
         // shrinks to 1920x1080.

@@ -284,71 +284,7 @@ public class SceneLoader : MonoBehaviour, IPluginChangeHandler
 				}
 				return;
 			}
-
-
-			if (appArgs.sceneFile != null)
-			{
-				LoadScene(appArgs.sceneFile);
-
-				//necessary for tests
-				if (appArgs.ouputImagePath != null)
-				{
-					DisableEffectsForTests();
-					OnPostOptimize += () =>
-					{
-						StartCoroutine(ImageExporter.CaptureScreen(ImageExporter.SaveTextureToFile,
-							2, appArgs.ouputImagePath, Application.Quit, appArgs.testsInterval));
-					};
-				}
-			}
-			else if (appArgs.recursiveRenderFiles != null && appArgs.recursiveRenderFiles.Length != 0)
-			{
-				DisableEffectsForTests();
-				int currentScene = -1;
-
-				//this has to be defined as delegate var, so that it can call itself
-				System.Action func = null;
-				func = () =>
-				{
-					currentScene++;
-					if (currentScene < appArgs.recursiveRenderFiles.Length)
-					{
-						LoadScene(appArgs.recursiveRenderFiles[currentScene]);
-					}
-					else
-					{
-						print("Finished rendering " + appArgs.recursiveRenderFiles.Length + " scenes");
-						Application.Quit();
-					}
-				};
-
-				func();
-
-				OnPostOptimize += () =>
-				{
-					string fileName = Path.GetFileNameWithoutExtension(appArgs.recursiveRenderFiles[currentScene]);
-					string saveTo = Path.GetFullPath(appArgs.recursiveRenderOutputDir + "/../out/" + fileName + ".jpg");
-					StartCoroutine(ImageExporter.CaptureScreen(ImageExporter.SaveTextureToFile, 1, saveTo, func,
-						appArgs.testsInterval));
-				};
-			}
-			if (appArgs.ouputImagePath != null)
-			{
-				appArgs.noServer = true;
-			}
-
-			if (appArgs.resolution.x > 0 && appArgs.resolution.y > 0)
-			{
-				Screen.SetResolution(appArgs.resolution.x, appArgs.resolution.y, false);
-			}
-
-			if (!appArgs.noServer)
-				NativeAPI.Start();
-
-			if (appArgs.stayOnTop)
-			{
-				NativeAPI.CbSetWindowOnTop(true);
-			}
+			StartBehindLicenceCheck();
 		}
 
 		loadingText.text = "";
@@ -383,6 +319,75 @@ public class SceneLoader : MonoBehaviour, IPluginChangeHandler
 			ReloadScene();
 		};
 	}
+
+	/// <summary>The start's part that runs once NativeAPI.Init has passed the licence check.</summary>
+	internal void StartBehindLicenceCheck()
+	{
+		if (appArgs.sceneFile != null)
+		{
+			LoadScene(appArgs.sceneFile);
+
+			//necessary for tests
+			if (appArgs.ouputImagePath != null)
+			{
+				DisableEffectsForTests();
+				OnPostOptimize += () =>
+				{
+					StartCoroutine(ImageExporter.CaptureScreen(ImageExporter.SaveTextureToFile,
+						2, appArgs.ouputImagePath, Application.Quit, appArgs.testsInterval));
+				};
+			}
+		}
+		else if (appArgs.recursiveRenderFiles != null && appArgs.recursiveRenderFiles.Length != 0)
+		{
+			DisableEffectsForTests();
+			int currentScene = -1;
+
+			//this has to be defined as delegate var, so that it can call itself
+			System.Action func = null;
+			func = () =>
+			{
+				currentScene++;
+				if (currentScene < appArgs.recursiveRenderFiles.Length)
+				{
+					LoadScene(appArgs.recursiveRenderFiles[currentScene]);
+				}
+				else
+				{
+					print("Finished rendering " + appArgs.recursiveRenderFiles.Length + " scenes");
+					Application.Quit();
+				}
+			};
+
+			func();
+
+			OnPostOptimize += () =>
+			{
+				string fileName = Path.GetFileNameWithoutExtension(appArgs.recursiveRenderFiles[currentScene]);
+				string saveTo = Path.Combine(Directory.CreateDirectory(appArgs.recursiveRenderOutputDir).FullName, fileName + ".jpg");
+				StartCoroutine(ImageExporter.CaptureScreen(ImageExporter.SaveTextureToFile, 1, saveTo, func,
+					appArgs.testsInterval));
+			};
+		}
+		if (appArgs.ouputImagePath != null)
+		{
+			appArgs.noServer = true;
+		}
+
+		if (appArgs.resolution.x > 0 && appArgs.resolution.y > 0)
+		{
+			Screen.SetResolution(appArgs.resolution.x, appArgs.resolution.y, false);
+		}
+
+		if (!appArgs.noServer)
+			NativeAPI.Start();
+
+		if (appArgs.stayOnTop)
+		{
+			NativeAPI.CbSetWindowOnTop(true);
+		}
+	}
+
 
 	public AppArgs appArgs = new AppArgs();
 

@@ -44,6 +44,7 @@ namespace selratia
         public static int Init()
         {
             refused = true;
+            Log("No licence: the scene library does not start", LogLevel.Error);
             return 1;
         }
 
@@ -56,10 +57,14 @@ namespace selratia
 
         public static bool HasConnectedHost() => false;
 
+        /// <summary>Tears the library down: it is again as before Init, holding no scene.</summary>
         public static void Destroy()
         {
             Clear();
+            messages.Clear();
             scene = new List<ScenePlugin>();
+            lastFile = null;
+            refused = ServerStarted = WindowOnTop = false;
         }
 
         public static void UpdateSettings(CbSettings settings) => Settings = settings;

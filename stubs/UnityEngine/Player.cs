@@ -54,6 +54,17 @@ namespace UnityEngine
             }
         }
 
+        // back to a fresh start in this process: no scene objects, coroutines or loaded assets; frame time, input, screen and settings as at launch
+        public static void Reset()
+        {
+            GameObject.all.Clear(); coroutines.Clear(); toDestroy.Clear(); Resources.loaded.Clear(); Shader.globals.Clear();
+            quit = false; exitCode = 0; Time.frameCount = 0; Time.time = Time.deltaTime = 0;
+            Screen.SetResolution(1280, 720, false); Application.targetFrameRate = -1; QualitySettings.vSyncCount = 1; QualitySettings.SetQualityLevel(2);
+            lock (InputSystem.InputControl.all) InputSystem.InputControl.all.Clear();
+            InputSystem.Keyboard.current = new InputSystem.Keyboard(); InputSystem.Mouse.current = new InputSystem.Mouse();
+            EventSystems.EventSystem.current = null; Unity.Entities.World.DefaultGameObjectInjectionWorld = null;
+        }
+
         static IEnumerable<MonoBehaviour> Behaviours() => GameObject.all.ToList().SelectMany(g => g.components.OfType<MonoBehaviour>().ToList()).Where(m => !m.destroyed);
 
         static object Call(MonoBehaviour m, string name)
@@ -212,7 +223,7 @@ namespace UnityEngine
     {
         // the player's Resources folder: placeholder files stand for the assets by path (any extension)
         public static string Folder { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
-        static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
+        internal static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type type)
