@@ -182,10 +182,11 @@ namespace VRayForGrasshopper
 			VRayInterface_CosmosGetPackageInfo(id, rev, name, (i, r, top, avail, n, count, tokens, files, types) =>
 				info(i, r, top, avail, n, count, Strings(tokens, count), Strings(files, count), Ints(types, count))) != 0;
 
-		/// <summary>The native call returns once the download has ended; a finished download raises SceneCosmosDownload.</summary>
+		/// <summary>The native call returns once the download has ended; a finished download drops the cached package and raises SceneCosmosDownload.</summary>
 		public static bool CosmosDownloadPackage(string id, int rev, string folder)
 		{
 			bool done = VRayInterface_CosmosDownloadPackage(id, rev, folder) != 0;
+			if (done) CosmosInterface.DropPackage(new CosmosInterface.ID(id, rev)); // its availability changed
 			if (done) SceneCosmosDownload?.Invoke(null, EventArgs.Empty);
 			return done;
 		}

@@ -5,7 +5,7 @@ using Grasshopper.Kernel;
 
 namespace VRayForGrasshopper
 {
-  public abstract class VRayLightRigGoo : VRayGoo
+  public abstract class VRayLightRigGoo : VRayLightGoo
   {
     public VRayLightRigGoo(GH_ActiveObject component, int iteration = 0)
       : base(component, iteration)

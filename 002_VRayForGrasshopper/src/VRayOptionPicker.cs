@@ -182,8 +182,8 @@ namespace VRayForGrasshopper
 
         protected override void OnExtractParameter(object sender, EventArgs ea)
         {
-            // Only output params can be extracted; for any other kind the menu item does nothing.
-            if (Kind != GH_ParamKind.output)
+            // Only input params can be extracted; for any other kind the menu item does nothing.
+            if (Kind != GH_ParamKind.input)
                 return;
 
             VRayOptionPicker<T> vop = new VRayOptionPicker<T>(this);

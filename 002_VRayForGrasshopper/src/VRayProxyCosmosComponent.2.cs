@@ -343,6 +343,7 @@ namespace VRayForGrasshopper
 
 		private async Task DownloadPackages(IEnumerable<CosmosInterface.ID> ids)
 		{
+			ids=ids.ToList(); // read once: a done event re-solves this component and clears the data the lazy list reads
 			if(!ids.Any())
 				return;
 

@@ -296,8 +296,8 @@ namespace VRayForGrasshopper
                     if (proxyGeom == null)
                     {
                         var geom = FetchPlugin<VRay.Plugins.GeomMeshFile>(renderer, register, proxyGeomName);
-                        // GeometryFiles and MaterialFiles are indexed in step with LODs.
-                        geom.File = package.GeometryFiles[i];
+                        // GeometryFiles and MaterialFiles hold one slot per level: indexed by the level, not the loop.
+                        geom.File = package.GeometryFiles[lod];
                         proxyGeom = geom;
                     }
 
@@ -306,7 +306,7 @@ namespace VRayForGrasshopper
                     {
                         try
                         {
-                            using (var proxyMaterialStruct = new VRay.VRMat.StructuredVRMat(package.MaterialFiles[i]))
+                            using (var proxyMaterialStruct = new VRay.VRMat.StructuredVRMat(package.MaterialFiles[lod]))
                             {
                                 // Only a material file with exactly one top-level plugin is used;
                                 // otherwise, or if loading throws, proxyMaterial stays null.

@@ -708,6 +708,7 @@ namespace VRayForGrasshopper
                     };
 
                     renderer.EnableLiveLinkClient(liveLinkParams);
+                    connected = true; // no host events are hooked with DR2: the live-link client is the connection
                     SetMessage(Resource.LiveLink_Message_Connected);
                     register.Clear();
                 }

@@ -53,7 +53,7 @@ namespace VRayForGrasshopper
             texRamp.Interpolation = interpolation;
             // For example, the default colours Black and White become a two-element object array
             // of renderer colours.
-            texRamp.Colors = colors.Select(clr => VRayGlobal.ToVRay(clr)).Cast<object>().ToArray();
+            texRamp.Colors = colors.Select(clr => (AColor)VRayGlobal.ToVRay(clr)).Cast<object>().ToArray();
             texRamp.Positions = positions.Cast<object>().ToArray();
             texRamp.Uvwgen = uvw.GetPrincipalPlugin(renderer);
 
@@ -80,7 +80,7 @@ namespace VRayForGrasshopper
 
             if (IsParamChanged(VRayTexRampComponent.Inputs.Colors))
             {
-                texRamp.Colors = colors.Select(clr => VRayGlobal.ToVRay(clr)).Cast<object>().ToArray();
+                texRamp.Colors = colors.Select(clr => (AColor)VRayGlobal.ToVRay(clr)).Cast<object>().ToArray();
             }
 
             if (IsParamChanged(VRayTexRampComponent.Inputs.Positions))

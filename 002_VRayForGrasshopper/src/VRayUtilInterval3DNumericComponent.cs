@@ -41,13 +41,13 @@ namespace VRayForGrasshopper
             // Input 0 (default 0.0) is used as the start of U and input 1 (default 1.0) as its
             // end; V uses inputs 2 and 3 and W uses 4 and 5 in the same way, so an unwired
             // component gives 0 to 1 on every axis.
-            pManager.AddNumberParameter(Resource.Interval3D_UMax_Name, Resource.Interval3D_UMax_Nickname, Resource.Interval3D_UMax_Description, GH_ParamAccess.item, 0.0);
-            pManager.AddNumberParameter(Resource.Interval3D_UMin_Name, Resource.Interval3D_UMin_Nickname, Resource.Interval3D_UMin_Description, GH_ParamAccess.item, 1.0);
+            pManager.AddNumberParameter(Resource.Interval3D_UMin_Name, Resource.Interval3D_UMin_Nickname, Resource.Interval3D_UMin_Description, GH_ParamAccess.item, 0.0);
+            pManager.AddNumberParameter(Resource.Interval3D_UMax_Name, Resource.Interval3D_UMax_Nickname, Resource.Interval3D_UMax_Description, GH_ParamAccess.item, 1.0);
 
-            pManager.AddNumberParameter(Resource.Interval3D_VMax_Name, Resource.Interval3D_VMax_Nickname, Resource.Interval3D_VMax_Description, GH_ParamAccess.item, 0.0);
-            pManager.AddNumberParameter(Resource.Interval3D_VMin_Name, Resource.Interval3D_VMin_Nickname, Resource.Interval3D_VMin_Description, GH_ParamAccess.item, 1.0);
-            pManager.AddNumberParameter(Resource.Interval3D_WMax_Name, Resource.Interval3D_WMax_Nickname, Resource.Interval3D_WMax_Description, GH_ParamAccess.item, 0.0);
-            pManager.AddNumberParameter(Resource.Interval3D_WMin_Name, Resource.Interval3D_WMin_Nickname, Resource.Interval3D_WMin_Description, GH_ParamAccess.item, 1.0);
+            pManager.AddNumberParameter(Resource.Interval3D_VMin_Name, Resource.Interval3D_VMin_Nickname, Resource.Interval3D_VMin_Description, GH_ParamAccess.item, 0.0);
+            pManager.AddNumberParameter(Resource.Interval3D_VMax_Name, Resource.Interval3D_VMax_Nickname, Resource.Interval3D_VMax_Description, GH_ParamAccess.item, 1.0);
+            pManager.AddNumberParameter(Resource.Interval3D_WMin_Name, Resource.Interval3D_WMin_Nickname, Resource.Interval3D_WMin_Description, GH_ParamAccess.item, 0.0);
+            pManager.AddNumberParameter(Resource.Interval3D_WMax_Name, Resource.Interval3D_WMax_Nickname, Resource.Interval3D_WMax_Description, GH_ParamAccess.item, 1.0);
         }
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {

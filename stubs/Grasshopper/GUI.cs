@@ -205,12 +205,14 @@ namespace Grasshopper.GUI
         public event TextChangedEventHandler TextChanged;
         public GH_MenuTextBox(ToolStrip menu, string text, bool lockOnFocus)
         {
-            OriginalText = text; TextBoxItem = new ToolStripTextBox { Text = text };
+            OriginalText = text; TextBoxItem = new MenuBox(menu) { Text = text };
             TextBoxItem.KeyDown += (s, e) => KeyDown?.Invoke(this, e);
             TextBoxItem.TextChanged += (s, e) => TextChanged?.Invoke(this, TextBoxItem.Text);
             menu?.Items.Add(TextBoxItem);
         }
         public ToolStripTextBox TextBoxItem { get; }
+        // The box knows its menu as soon as it is added, as in a shown menu.
+        sealed class MenuBox : ToolStripTextBox { public MenuBox(ToolStrip menu) { Parent = menu; } }
         public string OriginalText { get; }
         public string Text { get => TextBoxItem.Text; set => TextBoxItem.Text = value; }
     }

@@ -157,8 +157,18 @@ namespace Grasshopper.Kernel
         protected abstract GH_GetterResult Prompt_Plural(ref List<T> values);
         protected virtual ToolStripMenuItem Menu_CustomSingleValueItem() => null;
         protected virtual ToolStripMenuItem Menu_CustomMultiValueItem() => null;
-        protected virtual void Menu_AppendPromptOne(ToolStripDropDown menu) { if (Menu_CustomSingleValueItem() is ToolStripMenuItem i) menu.Items.Add(i); }
-        protected virtual void Menu_AppendPromptMore(ToolStripDropDown menu) { if (Menu_CustomMultiValueItem() is ToolStripMenuItem i) menu.Items.Add(i); }
+        // "Set one/multiple": the prompts' answers replace the persistent data and the solution reruns.
+        protected virtual void Menu_AppendPromptOne(ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, "Set one " + TypeName, (s, e) => { var v = PersistentDataCount == 1 ? PersistentData.get_FirstItem(false) : null; if (Prompt_Singular(ref v) == GH_GetterResult.success) Prompted(new List<T> { v }); });
+            if (Menu_CustomSingleValueItem() is ToolStripMenuItem i) menu.Items.Add(i);
+        }
+        protected virtual void Menu_AppendPromptMore(ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, "Set multiple " + TypeName, (s, e) => { var v = new List<T>(); if (Prompt_Plural(ref v) == GH_GetterResult.success) Prompted(v); });
+            if (Menu_CustomMultiValueItem() is ToolStripMenuItem i) menu.Items.Add(i);
+        }
+        void Prompted(List<T> values) { PersistentData.Clear(); foreach (var v in values) PersistentData.Append(v); ExpireSolution(true); }
         protected virtual void Menu_AppendManageCollection(ToolStripDropDown menu) => Menu_AppendItem(menu, "Manage " + TypeName + " collection", null, PersistentDataCount > 0);
         protected virtual void Menu_AppendDestroyPersistent(ToolStripDropDown menu) =>
             Menu_AppendItem(menu, "Clear values", (s, e) => { PersistentData.Clear(); ExpireSolution(true); }, PersistentDataCount > 0);
@@ -204,6 +214,9 @@ namespace Grasshopper.Kernel.Parameters
         public override Guid ComponentGuid => id;
         protected override GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
         protected override GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
+        // A stock parameter's standard single-value entry is its custom item, which a derived parameter may take (its prompt is cancelled here).
+        protected override ToolStripMenuItem Menu_CustomSingleValueItem() => new ToolStripMenuItem("Set one " + TypeName);
+        protected override void Menu_AppendPromptOne(ToolStripDropDown menu) { if (Menu_CustomSingleValueItem() is ToolStripMenuItem i) menu.Items.Add(i); }
     }
     public class Param_GenericObject : GH_StockParam<IGH_Goo> { public Param_GenericObject() : base("Data", "d513bed1-6d98-4b7c-a2f3-df70cf53f462") { } }
     public class Param_Number : GH_StockParam<GH_Number> { public Param_Number() : base("Number", "a663c7a2-6330-4ade-a382-0074b45570e4") { } }

@@ -101,8 +101,13 @@ namespace Rhino.Input
 {
     public static class RhinoGet
     {
-        // No command line: the prompt is answered with the value it was given.
-        public static Commands.Result GetNumber(string prompt, bool acceptNothing, ref double outputNumber) => Commands.Result.Cancel;
+        // The command line: numbers the user typed ahead answer the prompts in turn; with none left the prompt is cancelled.
+        public static readonly Queue<double> Typed = new Queue<double>();
+        public static Commands.Result GetNumber(string prompt, bool acceptNothing, ref double outputNumber)
+        {
+            if (Typed.Count == 0) return Commands.Result.Cancel;
+            outputNumber = Typed.Dequeue(); return Commands.Result.Success;
+        }
     }
 }
 

@@ -56,11 +56,14 @@ namespace Grasshopper.Kernel.Special
             foreach (var h in outputs) Params.RegisterOutputParam(Hooked(h, h.Sources.FirstOrDefault()));
             foreach (var p in Params.Input) p.Optional = true;
         }
-        static IGH_Param Hooked(GH_ClusterHook h, IGH_Param inner) => new Param_GenericObject
+        // An outer parameter is of the stock type of the parameter its hook feeds (a point input gives a point parameter), else generic.
+        static IGH_Param Hooked(GH_ClusterHook h, IGH_Param inner)
         {
-            Name = h.CustomName ?? inner?.Name ?? h.Name, NickName = h.CustomNickName ?? inner?.NickName ?? h.NickName,
-            Description = h.CustomDescription ?? inner?.Description ?? h.Description, Access = GH_ParamAccess.tree
-        };
+            var p = inner?.GetType().BaseType is Type b && b.IsGenericType && b.GetGenericTypeDefinition() == typeof(GH_StockParam<>) ? (IGH_Param)Activator.CreateInstance(inner.GetType()) : new Param_GenericObject();
+            p.Name = h.CustomName ?? inner?.Name ?? h.Name; p.NickName = h.CustomNickName ?? inner?.NickName ?? h.NickName;
+            p.Description = h.CustomDescription ?? inner?.Description ?? h.Description; p.Access = GH_ParamAccess.tree;
+            return p;
+        }
         public void CreateFromSelection(GH_Document document, bool a, bool b, bool c)
         {
             var doc = new GH_Document();

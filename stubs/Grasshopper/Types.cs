@@ -163,6 +163,7 @@ namespace Grasshopper.Kernel.Types
             Transform t => new GH_Transform(t),
             Mesh m => new GH_Mesh(m),
             Brep b => new GH_Brep(b),
+            Surface s => new GH_Surface(s.ToBrep()),
             Curve c => new GH_Curve(c),
             _ => new GH_ObjectWrapper(o)
         };
@@ -299,11 +300,15 @@ namespace Grasshopper.Kernel.Types
         public bool QC_Bool() => m_value.ToArgb() != Color.Black.ToArgb(); public int QC_Int() => m_value.ToArgb(); public Color QC_Col() => m_value;
     }
 
-    public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo
+    public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo, IGH_PreviewData
     {
         protected GH_GeometricGoo() { }
         protected GH_GeometricGoo(T v) : base(v) { }
         public abstract BoundingBox Boundingbox { get; }
+        // Preview: meshes and breps draw shaded; wires are not drawn.
+        public BoundingBox ClippingBox => Boundingbox;
+        public void DrawViewportWires(GH_PreviewWireArgs args) { }
+        public void DrawViewportMeshes(GH_PreviewMeshArgs args) { if (m_value is Mesh m) args.Pipeline.DrawMeshShaded(m, args.Material); else if (m_value is Brep b) args.Pipeline.DrawBrepShaded(b, args.Material); }
         public Guid ReferenceID { get; set; }
         public override bool IsValid => m_value != null;
         public override string TypeDescription => TypeName;

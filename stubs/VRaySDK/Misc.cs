@@ -16,19 +16,22 @@ namespace VRay.Plugins
     {
         public class ScatterData { public List<int> topo = new List<int>(); public List<Transform> transforms = new List<Transform>(); }
 
-        /// <summary>A plain scatter: instances of the root models (parent -1) in turn, placed on target mesh vertices picked by the seed.</summary>
+        /// <summary>A plain scatter: instances of the root models (parent -1) in turn, placed on target mesh vertices picked by the seed;
+        /// each instance lists its model's objects (the root's children, or the root alone) with the instance transform.</summary>
         public static ScatterData ReadScatterData(GeomScatter scatter)
         {
             var data = new ScatterData();
-            var roots = (scatter.ModelParents ?? new int[0]).Select((p, i) => (p, i)).Where(x => x.p == -1).Select(x => x.i).ToList();
+            var parents = scatter.ModelParents ?? new int[0];
+            var roots = parents.Select((p, i) => (p, i)).Where(x => x.p == -1).Select(x => x.i).ToList();
             var points = (scatter.Targets ?? new object[0]).OfType<Node>().Where(n => n.Geometry is GeomStaticMesh)
                 .SelectMany(n => ((GeomStaticMesh)n.Geometry).Vertices?.Select(v => n.Transform * v) ?? new Vector[0]).ToList();
             int count = scatter.InstanceCountLimit > 0 ? scatter.InstanceCountLimit : scatter.SurfaceRandomCount;
             var random = new Random(scatter.Seed);
             for (int k = 0; k < count && roots.Count > 0 && points.Count > 0; k++)
             {
-                data.topo.Add(roots[k % roots.Count]);
-                data.transforms.Add(new Transform(Matrix.Identity, points[random.Next(points.Count)]));
+                int root = roots[k % roots.Count]; var t = new Transform(Matrix.Identity, points[random.Next(points.Count)]);
+                var objects = parents.Select((p, i) => (p, i)).Where(x => x.p == root).Select(x => x.i).DefaultIfEmpty(root);
+                foreach (var o in objects) { data.topo.Add(o); data.transforms.Add(t); }
             }
             return data;
         }

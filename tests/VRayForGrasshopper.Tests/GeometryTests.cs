@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Grasshopper.Kernel;
+using Rhino.Geometry;
+using VRayForGrasshopper;
+using VRScene;
+using Xunit;
+
+// Helpers for the scene-building tests: a Render component fed by components, and the viewport preview of an output.
+public static class P5b
+{
+    public static IGH_Component Render(Definition d, int input, params IGH_Component[] from)
+    {
+        var render = (IGH_Component)d.Add(Program.Render);
+        foreach (var c in from) d.Wire(c, 0, render, input);
+        d.Solve();
+        return render;
+    }
+    public static List<ScenePlugin> Export(Definition d, int input, params IGH_Component[] from) => d.Export(Render(d, input, from));
+    public static IEnumerable<ScenePlugin> OfType(this List<ScenePlugin> s, string type) => s.Where(p => p.Type == type);
+    public static T Out<T>(IGH_Component c, int output = 0) => (T)c.Params.Output[output].VolatileData.AllData(true).First();
+    // Draws the component's output as the canvas does, returns how many draw calls reached the display.
+    public static int Preview(IGH_Component c)
+    {
+        var pipeline = new Rhino.Display.DisplayPipeline { Viewport = new Rhino.Display.RhinoViewport() };
+        foreach (var p in c.Params.Output.SelectMany(o => o.VolatileData.AllData(true)).OfType<IGH_PreviewData>())
+        {
+            p.DrawViewportWires(new GH_PreviewWireArgs(pipeline, Color.Black, 1));
+            p.DrawViewportMeshes(new GH_PreviewMeshArgs(pipeline, new Rhino.Display.DisplayMaterial()));
+        }
+        return pipeline.DrawCount;
+    }
+    // Clicks the enabled item with this text anywhere in the object's context menu, sub-menus too.
+    public static bool Click(IGH_DocumentObject o, string text)
+    {
+        var menu = new System.Windows.Forms.ContextMenuStrip(); o.AppendMenuItems(menu);
+        IEnumerable<System.Windows.Forms.ToolStripMenuItem> All(System.Windows.Forms.ToolStripItemCollection items) =>
+            items.OfType<System.Windows.Forms.ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(All(i.DropDownItems)));
+        var item = All(menu.Items).FirstOrDefault(i => i.Text.Replace("&", "") == text && i.Enabled);
+        item?.PerformClick(); return item != null;
+    }
+    public static Mesh Quad(double z = 0)
+    {
+        var m = new Mesh(); m.Vertices.Add(0, 0, z); m.Vertices.Add(1, 0, z); m.Vertices.Add(1, 1, z); m.Vertices.Add(0, 1, z);
+        m.Faces.AddFace(0, 1, 2, 3); return m;
+    }
+    public static Box UnitBox => new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1));
+}
+
+public class GeometryTests
+{
+    const int Geometries = (int)VRayRendererComponent.Inputs.Geometries;
+
+    [Fact]
+    public void StaticGeometryFromMeshBrepAndSurface()
+    {
+        var d = new Definition();
+        var mesh = d.Add<VRayStaticGeometryComponent>(); var brep = d.Add<VRayStaticGeometryComponent>(); var surface = d.Add<VRayStaticGeometryComponent>();
+        d.Set(mesh, 0, P5b.Quad()); d.Set(brep, 0, Brep.CreateFromBox(P5b.UnitBox)); d.Set(surface, 0, new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3)));
+        d.Set(surface, 2, false);
+        Assert.True(P5b.Click(brep, "High"));
+        var scene = P5b.Export(d, Geometries, mesh, brep, surface);
+        Assert.Empty(d.Errors);
+        var faces = scene.OfType("GeomStaticMesh").Select(p => p.Value("faces").Numbers().Count() / 3).OrderBy(n => n);
+        Assert.Equal(new[] { 2, 2, 12 }, faces);
+        Assert.Equal(new[] { "0", "1", "1" }, scene.OfType("Node").Select(p => p["visible"]).OrderBy(v => v));
+        Assert.True(P5b.Preview(brep) > 0);
+    }
+
+    [Fact]
+    public void InstancerPlacesOneInstancePerTransform()
+    {
+        var d = new Definition();
+        var geometry = d.Add<VRayStaticGeometryComponent>(); d.Set(geometry, 0, P5b.Quad());
+        var instancer = d.Add<VRayInstancerComponent>();
+        d.Wire(geometry, 0, instancer, 0);
+        d.Set(instancer, 1, Transform.Translation(new Vector3d(5, 0, 0)), Transform.Translation(new Vector3d(0, 5, 0)), Transform.Translation(new Vector3d(0, 0, 5)));
+        var scene = P5b.Export(d, Geometries, instancer);
+        Assert.Empty(d.Errors);
+        var inst = scene.OfType("Instancer").Single();
+        Assert.Contains("Vector(0, 5, 0)", inst["instances"]);
+        Assert.True(P5b.Click(instancer, Resource.Menu_Preview_BBoxes));
+        Assert.True(P5b.Preview(instancer) > 0);
+    }
+
+    [Fact]
+    public void ProxyMeshReadsTheExportersVRMesh()
+    {
+        var d = new Definition(); var (_, exporter) = d.Sample();
+        d.Set(exporter, 1, d.PathOf("box.vrmesh")); d.Solve();
+        Assert.True(d.Click(exporter, "Export"));
+        var proxy = d.Add<VRayProxyMeshComponent>();
+        d.Set(proxy, 0, d.PathOf("box.vrmesh")); d.Set(proxy, 2, 2.0);
+        var scene = P5b.Export(d, Geometries, proxy);
+        Assert.Empty(d.Errors);
+        Assert.EndsWith("box.vrmesh\"", scene.OfType("GeomMeshFile").Single()["file"]);
+        Assert.True(P5b.Click(proxy, Resource.ProxyMesh_Menu_Preview_WholeMesh));
+        Assert.True(P5b.Preview(proxy) > 0);
+    }
+
+    [Fact]
+    public void ProxySceneReferencesTheVRScene()
+    {
+        var d = new Definition(); var (_, exporter) = d.Sample();
+        Assert.True(d.Click(exporter, "Export"));
+        var proxy = d.Add<VRayProxySceneComponent>();
+        d.Set(proxy, 0, d.PathOf("scene.vrscene")); d.Set(proxy, 1, false);
+        var scene = P5b.Export(d, Geometries, proxy);
+        Assert.Empty(d.Errors);
+        var vrscene = scene.OfType("VRayScene").Single();
+        Assert.EndsWith("scene.vrscene\"", vrscene["filepath"]);
+        Assert.True(P5b.Preview(proxy) > 0);
+    }
+
+    [Fact]
+    public void ClipperCutsWithAPlane()
+    {
+        var d = new Definition();
+        var clipper = d.Add<VRayGeomClipperComponent>();
+        d.Set(clipper, 0, 0); d.Set(clipper, 1, new Plane(new Point3d(0, 0, 1), Vector3d.ZAxis));
+        var scene = P5b.Export(d, Geometries, clipper);
+        Assert.Empty(d.Errors);
+        var clip = scene.OfType("VRayClipper").Single();
+        Assert.Equal("0", clip["invert_inside"]);
+        Assert.Contains("Vector(0, 0, 1)", clip["transform"]);
+        P5b.Preview(clipper); // a plane clipper has nothing to draw
+    }
+
+    [Fact]
+    public void InfinitePlaneTakesItsHeightFromGeometry()
+    {
+        var d = new Definition();
+        var plane = d.Add<VRayInfinitePlaneComponent>();
+        d.Set(plane, 0, Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(-3, 1))));
+        d.Set(plane, 2, true); d.Set(plane, 4, true);
+        var scene = P5b.Export(d, Geometries, plane);
+        Assert.Empty(d.Errors);
+        var node = scene.OfType("Node").Single(n => scene.Any(g => g.Type == "GeomPlane" && n["geometry"] == g.Name));
+        Assert.Contains("Vector(0, 0, -3)", node["transform"]);
+        Assert.Equal("MtlWrapper", scene.Single(p => p.Name == node["material"]).Type);
+        Assert.True(P5b.Preview(plane) > 0);
+    }
+}
