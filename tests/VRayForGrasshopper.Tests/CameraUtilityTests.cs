@@ -25,14 +25,21 @@ public class CameraUtilityTests
     {
         var d = new Definition();
         var camera = d.Add<VRayCameraComponent>();
-        d.Set(camera, 0, 1); d.Set(camera, 1, 1); d.Set(camera, 7, true); d.Set(camera, 8, System.Drawing.Color.FromArgb(255, 0, 0));
+        d.Set(camera, 1, 1); d.Set(camera, 7, true); d.Set(camera, 8, System.Drawing.Color.FromArgb(255, 0, 0));
         d.Set(camera, 9, 4.0); d.Set(camera, 10, 125.0); d.Set(camera, 11, 200.0); d.Set(camera, 14, 12.0);
+        d.Solve();
+        // the type comes from the picker "Show controls" puts beside the input, its second option chosen from its menu
+        Assert.True(P5b.Click(camera, Resource.Component_Menu_ShowControls));
+        var type = d.Doc.Objects.OfType<IGH_Param>().Single(p => p.Recipients.Contains(camera.Params.Input[0]));
+        var menu = new ContextMenuStrip(); type.AppendMenuItems(menu);
+        menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == Resource.OptionPicker_Menu_SetOption).DropDownItems[1].PerformClick();
         var scene = P5b.Export(d, (int)VRayRendererComponent.Inputs.Camera, camera);
         Assert.Empty(d.Errors);
         var physical = scene.OfType("CameraPhysical").Single();
-        Assert.Equal("1", physical["exposure"]); Assert.Equal("4", physical["f_number"]); Assert.Equal("200", physical["ISO"] ?? physical["iso"]);
+        Assert.Equal("1", physical["exposure"]); Assert.Equal("4", physical["f_number"]); Assert.Equal("200", physical["iso"]);
         Assert.Equal("Color(1, 0, 0)", physical["white_balance"]); Assert.Equal("1", physical["use_dof"]);
         Assert.Equal("1", scene.OfType("RenderView").Single()["stereo_on"]);
+        Assert.Equal("7", scene.OfType("SettingsCamera").Single()["type"]); // orthographic
         Assert.Equal(Math.Log(1000, 2), Number(camera, 2), 6);
         Assert.True(P5b.Preview(camera) > 0);
     }
@@ -107,6 +114,18 @@ public class CameraUtilityTests
         Assert.Equal(graph.curve.Solution(0.3), Number(graph), 6);
         Assert.True(P5b.Click(graph, Resource.Graph_Menu_AddKey));
         Assert.Equal(0.3, graph.curve.points[3].X); Assert.Equal(Number(graph), graph.curve.points[3].Y, 6);
+        // double-click the last knot (the graph's top right corner) and answer its dialog with y = 0.5
+        var timer = new Timer { Interval = 20 };
+        timer.Tick += (s, e) =>
+        {
+            var form = Application.OpenForms.OfType<VRayGraphPointForm>().FirstOrDefault(); if (form == null) return;
+            timer.Stop(); form.textInput2.Value = 0.5; form.DialogResult = DialogResult.OK;
+        };
+        var a = (VRayGraphAttributes)graph.Attributes; timer.Start();
+        var corner = new System.Drawing.PointF(a.Pivot.X + a.Size.Width, a.Pivot.Y);
+        a.RespondToMouseDoubleClick(Grasshopper.Instances.ActiveCanvas, new Grasshopper.GUI.GH_CanvasMouseEvent(new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0), corner));
+        d.Set(graph, 0, 1.0); d.Solve();
+        Assert.Equal(0.5, Number(graph), 6);
     }
 
     [Fact]
@@ -120,6 +139,10 @@ public class CameraUtilityTests
         Type(box, "4", Keys.Return); d.Solve();
         Assert.Equal(4, P5b.Out<GH_Integer>(timeline, 1).Value);
         Assert.Equal(1.0, Number(timeline, 2), 6);
+        // start and end make the range that "play range" plays; one past the last frame is no range
+        Assert.True(Program.Item(timeline, Resource.Timeline_Menu_PlayRange).Enabled);
+        d.Set(timeline, 2, 5); d.Solve();
+        Assert.False(Program.Item(timeline, Resource.Timeline_Menu_PlayRange).Enabled);
     }
 
     [Fact]

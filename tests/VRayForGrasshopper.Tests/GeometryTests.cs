@@ -41,6 +41,21 @@ public static class P5b
         var item = All(menu.Items).FirstOrDefault(i => i.Text.Replace("&", "") == text && i.Enabled);
         item?.PerformClick(); return item != null;
     }
+    // The user answers the next file dialog: types the path into its file name box and presses Open/Save.
+    public static void Answer(string path)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 20 };
+        timer.Tick += (s, e) =>
+        {
+            var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Controls.OfType<System.Windows.Forms.ComboBox>().Any()); if (form == null) return;
+            timer.Dispose();
+            form.Controls.OfType<System.Windows.Forms.ComboBox>().First(c => c.GetType() == typeof(System.Windows.Forms.ComboBox) && c.DropDownStyle == System.Windows.Forms.ComboBoxStyle.DropDown).Text = path;
+            form.Controls.OfType<System.Windows.Forms.Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+        };
+        timer.Start();
+    }
+    public static void DoubleClick(IGH_DocumentObject o) =>
+        ((Grasshopper.Kernel.Attributes.GH_Attributes<IGH_Param>)o.Attributes).RespondToMouseDoubleClick(Grasshopper.Instances.ActiveCanvas, new Grasshopper.GUI.GH_CanvasMouseEvent(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 2, 0, 0, 0), o.Attributes.Pivot));
     public static Mesh Quad(double z = 0)
     {
         var m = new Mesh(); m.Vertices.Add(0, 0, z); m.Vertices.Add(1, 0, z); m.Vertices.Add(1, 1, z); m.Vertices.Add(0, 1, z);
@@ -67,6 +82,9 @@ public class GeometryTests
         Assert.Equal(new[] { 2, 2, 12 }, faces);
         Assert.Equal(new[] { "0", "1", "1" }, scene.OfType("Node").Select(p => p["visible"]).OrderBy(v => v));
         Assert.True(P5b.Preview(brep) > 0);
+        P5b.Answer(d.PathOf("brep.vrmesh")); Assert.True(P5b.Click(brep, "Export..."));
+        var data = VRay.Proxy.ReadFullData(new VRay.Proxy.ReadParams { file = d.PathOf("brep.vrmesh") }, new VRay.Proxy.ReadDataFlags { Vertices = true });
+        Assert.Equal(24, data.vertices.Length);
     }
 
     [Fact]
@@ -92,7 +110,11 @@ public class GeometryTests
         d.Set(exporter, 1, d.PathOf("box.vrmesh")); d.Solve();
         Assert.True(d.Click(exporter, "Export"));
         var proxy = d.Add<VRayProxyMeshComponent>();
-        d.Set(proxy, 0, d.PathOf("box.vrmesh")); d.Set(proxy, 2, 2.0);
+        d.Set(proxy, 2, 2.0);
+        // the file comes from a picker made by "Show controls", through its open dialog
+        Assert.True(P5b.Click(proxy, Resource.Component_Menu_ShowControls));
+        var picker = d.Doc.Objects.OfType<VRayDefaultFilePicker>().Single(p => p.Recipients.Contains(proxy.Params.Input[0]));
+        P5b.Answer(d.PathOf("box.vrmesh")); P5b.DoubleClick(picker);
         var scene = P5b.Export(d, Geometries, proxy);
         Assert.Empty(d.Errors);
         Assert.EndsWith("box.vrmesh\"", scene.OfType("GeomMeshFile").Single()["file"]);
@@ -111,6 +133,9 @@ public class GeometryTests
         Assert.Empty(d.Errors);
         var vrscene = scene.OfType("VRayScene").Single();
         Assert.EndsWith("scene.vrscene\"", vrscene["filepath"]);
+        // no host renderer here to export the host document's scene: the menu item warns and keeps the file
+        Assert.True(P5b.Click(proxy, Resource.ProxyScene_Menu_GetFromRhino));
+        Assert.NotEmpty(((GH_ActiveObject)proxy).RuntimeMessages(GH_RuntimeMessageLevel.Warning));
         Assert.True(P5b.Preview(proxy) > 0);
     }
 
