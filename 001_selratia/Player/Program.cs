@@ -35,6 +35,7 @@ public static class Program
         decal.AddComponent<DecalProjector>();
         var grass = Resources.Load<GameObject>("3D/vgrass_02/asset");
         grass.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "grass" };
+        grass.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("VRayMtl");
 
         // created in this order because Awake runs as a component is added: the camera's scripts look up the others
         var root = new GameObject("RootNode", typeof(SceneLoader), typeof(AnimationController));

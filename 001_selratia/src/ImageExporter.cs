@@ -106,13 +106,12 @@ public class ImageExporter : MonoBehaviour
 
         var camera = GameObject.Find("Camera").GetComponent<CameraController>();
         var colorBuffer = camera.Capture(cropWidth * superSize, cropHeight * superSize, 0);
-        var hasOpacity = Path.GetExtension(outputPath) != ".exr"; // if we export to exr we have an opacity channel
+        var hasOpacity = Path.GetExtension(outputPath) == ".exr"; // if we export to exr we have an opacity channel
         // Output size is the capture divided by superSize, e.g. a 3840x2160 buffer at superSize 2
         // shrinks to 1920x1080.
         var resultWidth = colorBuffer.width / superSize;
         var resultHeigth = colorBuffer.height / superSize;
-        // hasOpacity is false only for ".exr"; a null outputPath gives a null extension and so
-        // true.
+        // hasOpacity is true only for ".exr"; a null outputPath (the default ".png") gives false.
         var superScaledColorBuffer = TextureScale.Bilinear(colorBuffer, resultWidth, resultHeigth, hasOpacity);
         writeTex(
             superScaledColorBuffer,
@@ -160,7 +159,7 @@ public class ImageExporter : MonoBehaviour
 
         var camera = GameObject.Find("Camera").GetComponent<CameraController>();
         var colorBuffer = camera.Capture(targetWidth * superSize, targetHeight * superSize, 0);
-        var hasOpacity = Path.GetExtension(outputPath) != ".exr"; // if we export to exr we have an opacity channel
+        var hasOpacity = Path.GetExtension(outputPath) == ".exr"; // if we export to exr we have an opacity channel
         var resultWidth = colorBuffer.width / superSize;
         var resultHeigth = colorBuffer.height / superSize;
         var superScaledColorBuffer = TextureScale.Bilinear(colorBuffer, resultWidth, resultHeigth, hasOpacity);

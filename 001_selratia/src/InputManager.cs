@@ -473,9 +473,9 @@ internal class InputManager : MonoBehaviour
 	private void checkForLoadScene()
 	{
 		bool ctrlPressed = UnityEngine.InputSystem.Keyboard.current.leftCtrlKey.isPressed;
-		// Only left Ctrl counts for loading, while clearing accepts either Ctrl. Both checks fire
-		// on every frame the keys are held.
-		if ((keys.loadScene1.isPressed || keys.loadScene2.isPressed) & ctrlPressed)
+		// Only left Ctrl counts for loading, while clearing accepts either Ctrl. Loading fires once
+		// per press; clearing fires on every frame the keys are held.
+		if ((keys.loadScene1.wasPressedThisFrame || keys.loadScene2.wasPressedThisFrame) & ctrlPressed)
 		{
 			fpsController.PushInteractionTimed(1.9f);
 			FindObjectOfType<SceneLoader>().LoadScene(null);

@@ -183,7 +183,7 @@ public class LightManager {
         if (!selratia.MathUtils.Equals(metersScale, this.metersScale, 1e-06f) || !selratia.MathUtils.Equals(photometricScale, this.photometricScale, 1e-06f)) {
             this.metersScale = metersScale;
             this.photometricScale = photometricScale;
-            foreach (var l in lights.Values) {
+            foreach (var l in new List<LightData>(lights.Values)) {
                 // dynamic picks the Handle overload for the stored light's runtime type. Replace
                 // is not Delete, so each known light takes the update path and is recomputed with
                 // the new scales.
@@ -243,6 +243,7 @@ public class LightManager {
 
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
+            lightData.cbLight = light;
             if (action == Action.Delete) {
                 UnityEngine.Object.Destroy(lightData.unityLight); 
                 lights.Remove(light.name);
@@ -270,6 +271,7 @@ public class LightManager {
         var diagonal = new Vector2(width / 2, height / 2).magnitude;
         var offset = Mathf.Sqrt(lightIntensityLumens / 2000);
         lightData.metersRange = 2 * (diagonal + offset);
+        lights[light.name] = lightData;
         hdLightType.range = lightData.metersRange;
 
         Convert.TransformLocal(hdLightType.transform, light.transform, true);
@@ -318,6 +320,7 @@ public class LightManager {
         var lightIntensityLumens = CalculateLightMult(params2) * 10000 * Mathf.Pow(fullAngle / Mathf.PI, 2);
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
+            lightData.cbLight = light;
             if (action == Action.Delete) {
                 UnityEngine.Object.Destroy(lightData.unityLight); 
                 lights.Remove(light.name);
@@ -348,6 +351,7 @@ public class LightManager {
         // Range is √lumens, about 2.96 for 8.78 lumens.
         float offset = Mathf.Sqrt(lightIntensityLumens);
         lightData.metersRange = offset;
+        lights[light.name] = lightData;
         hdLightType.range = offset;
         hdLightType.shapeRadius = 0.0f; // no shape options for now as with proprietary renderer 
 
@@ -369,6 +373,7 @@ public class LightManager {
         var lightIntensityLumens = CalculateLightMult(new PhotoLightParams(light));
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
+            lightData.cbLight = light;
             if (action == Action.Delete) {
                 UnityEngine.Object.Destroy(lightData.unityLight); 
                 lights.Remove(light.name);
@@ -402,6 +407,7 @@ public class LightManager {
         lightType.enabled = light.enabled == 1;
         // Derived from intensity, so 5000 lux gives 1. The shadow radius below reads it.
         lightData.metersRange = lightIntensityLumens / 5000f;
+        lights[light.name] = lightData;
         hdLightType.shapeRadius = 0.0f; // no shape options for now as with proprietary renderer
         if (light.castShadows == 1) {
             hdLightType.SetShadowResolution(1024);
@@ -437,6 +443,7 @@ public class LightManager {
         var lightIntensityLumens = CalculateLightMult(params2);
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
+            lightData.cbLight = light;
             if (action == Action.Delete) {
                 UnityEngine.Object.Destroy(lightData.unityLight); 
                 lights.Remove(light.name);
@@ -462,6 +469,7 @@ public class LightManager {
         // Range is √(15 × lumens), so 60 lumens gives 30.
         float offset = Mathf.Sqrt(lightIntensityLumens * 15);
         lightData.metersRange = offset;
+        lights[light.name] = lightData;
         hdLightType.range = offset;
         if (light.castShadows == 1) {
             hdLightType.SetShadowResolution(256);
@@ -498,7 +506,7 @@ public class LightManager {
                 sphere.name = light.name + "_sphere";
                 sphere.transform.parent = parentGo.transform;
                 var renderer = sphere.GetComponent<MeshRenderer>();
-                renderer.sharedMaterial = CreateLightMaterial(light.name);
+                renderer.sharedMaterial = CreateLightMaterial(sphereName);
                 renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             }
 
@@ -519,6 +527,7 @@ public class LightManager {
 
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
+            lightData.cbLight = light;
             if (action == Action.Delete) {
                 UnityEngine.Object.Destroy(lightData.unityLight); 
                 lights.Remove(light.name);
@@ -547,6 +556,7 @@ public class LightManager {
         hdLightType.intensity = lightIntensityLumens;
         float offset = Mathf.Sqrt(lightIntensityLumens / 1000f);
         lightData.metersRange = sphereRadius + offset;
+        lights[light.name] = lightData;
         // Radius 0.1 and 1000 lumens at metersScale 1 give (0.1 + 1) × 40 = 44. The range never
         // goes below 20.
         hdLightType.range = Mathf.Max(20, metersScale * lightData.metersRange * 40); // HDRP seems to fade out after half range

@@ -82,6 +82,7 @@ public class MeasurementTool : MonoBehaviour {
 		cameraController.TransformChanged -= updateCylinderAndPointsSizeDelegate;
 		destroyLineAndSpheres();
 		FindObjectOfType<BottomInfoPanel>().content.SetValue("");
+		fPSController.VSyncOn.SetValue(true);
 		fPSController.PushInteractionTimed(1.9f);
 	}
 
@@ -143,7 +144,7 @@ public class MeasurementTool : MonoBehaviour {
     }
 
 	/// <summary>
-	/// Moves the end point with the mouse as a preview and turns VSync off; createEndPoint turns it
+	/// Moves the end point with the mouse as a preview and turns VSync off; createEndPoint or leaving the tool turns it
 	/// back on. The spheres from createStartPoint must already exist.
 	/// </summary>
 	public void drawLineToMousePosition(){

@@ -486,7 +486,7 @@ class SaveImageUI : MonoBehaviour
   /// </summary>
   void ExportImage(System.Action onFinish = null)
   {
-    // An empty path captures nothing.
+    // An empty path captures nothing; the settings are restored all the same.
     string outputPath = this.OutputFile.GetValue();
 
     if (outputPath != "")
@@ -516,6 +516,8 @@ class SaveImageUI : MonoBehaviour
         StartCoroutine(ImageExporter.CaptureScreenWithTargetSize(ImageExporter.SaveTextureToFile, supersample, (int)this.outputWidth.GetValue(), (int)this.outputHeight.GetValue(), outputPath, next: onFinish));
       }
     }
+    else
+      onFinish?.Invoke();
   }
 
   /// <summary>

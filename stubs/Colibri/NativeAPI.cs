@@ -110,7 +110,8 @@ namespace selratia
                 LoadScene(lastFile);
         }
 
-        static void Queue(Func<IPluginChangeHandler, PluginChangeResult> record) => queue.Enqueue(record);
+        /// <summary>A change as a connected host sends it: handed to the handler at the next poll.</summary>
+        public static void Queue(Func<IPluginChangeHandler, PluginChangeResult> record) => queue.Enqueue(record);
 
         /// <summary>Hands the pending messages and at most max queued records to the handler; records answered Retry wait for PollRetries. Returns how many records were handed.</summary>
         public static int PollChanges(IPluginChangeHandler handler, int max)

@@ -18,7 +18,7 @@ namespace selratia
         readonly string dir;
         public readonly List<Func<IPluginChangeHandler, PluginChangeResult>> Records = new List<Func<IPluginChangeHandler, PluginChangeResult>>();
 
-        static readonly string[] MaterialTypes = { "MtlSingleBRDF", "BRDFVRayMtl", "BRDFDiffuse", "BRDFLight", "MtlMulti" };
+        static readonly string[] MaterialTypes = { "MtlSingleBRDF", "BRDFVRayMtl", "BRDFDiffuse", "BRDFLight", "MtlMulti", "MtlVRayBlend" };
         static readonly string[] MeshTypes = { "GeomStaticMesh" };
 
         public SceneReader(List<ScenePlugin> plugins, string path, List<GCHandle> pins)
@@ -41,7 +41,12 @@ namespace selratia
             {
                 case "GeomStaticMesh": var g = Mesh(p); Add(h => h.Handle(Action.Create, g)); break;
                 case "Node": var n = Node(p); Add(h => h.Handle(Action.Create, n)); break;
-                case "RenderView": var c = Camera(p); Add(h => h.Handle(Action.Create, c)); break;
+                case "RenderView":
+                    var c = Camera(p);
+                    Add(h => h.Handle(Action.Create, c));
+                    if (CameraAnimation(p) is colibri.Animation anim) Add(h => h.Handle(Action.Create, anim));
+                    break;
+                case "Instancer": var inst = Instancer(p); Add(h => h.Handle(Action.Create, inst)); break;
                 case "CustomExporterData":
                     var d = new CustomExporterData { name = Str(p, "name") ?? p.Name, data = Str(p, "data") };
                     Add(h => h.Handle(Action.Create, d));
@@ -183,7 +188,18 @@ namespace selratia
         ColibriNode Node(ScenePlugin p)
         {
             return new ColibriNode { name = p.Name, geometry = Ref(p, "geometry")?.Name ?? Str(p, "geometry"), material = Ref(p, "material")?.Name ?? Str(p, "material"),
-                worldMatrix = Transform(p), active = I(p, "visible", 1) };
+                worldMatrix = Transform(p), active = I(p, "visible", 1),
+                furData = Ref(p, "fur") is ScenePlugin fur ? new ColibriNode.Fur { mesh = Mesh(fur), assetName = Str(p, "fur_asset"), length = F(p, "fur_length", 1), worldMatrix = Transform(p) } : default };
+        }
+
+        /// <summary>instances=List(List(node, Transform(...)), ...): each node's instances take one run of the transforms.</summary>
+        unsafe Instancer Instancer(ScenePlugin p)
+        {
+            var items = (V(p, "instances")?.Args ?? new List<SceneValue>()).Where(a => a.Args.Count >= 2).GroupBy(a => a.Args[0].Atom).ToArray();
+            var transforms = items.SelectMany(g => g.Select(a => ToMat4(a.Args[1].Numbers().ToArray()))).ToArray();
+            int start = 0;
+            var nodes = items.Select(g => { var d = new InstanceData { nodeName = g.Key, start = start, numInstances = g.Count() }; start += d.numInstances; return d; }).ToArray();
+            return new Instancer { name = p.Name, visible = I(p, "visible", 1), numNodes = nodes.Length, nodes = nodes, tranforms = (Mat4*)Pin(transforms) };
         }
 
         ColibriMaterial Material(ScenePlugin p)
@@ -193,6 +209,13 @@ namespace selratia
             {
                 var names = (V(p, "mtls_list")?.Args ?? new List<SceneValue>()).Select(a => a.Atom).ToArray();
                 m.type = MaterialType.Multi;
+                m.numSubmats = names.Length;
+                m.submaterials = names.Select(n => new ColibriMaterial.Submaterial { name = n, mask = Tex(null, null, "mask", 1) }).ToArray();
+            }
+            else if (p.Type == "MtlVRayBlend")
+            {
+                var names = new[] { Ref(p, "base_material")?.Name }.Concat((V(p, "coat_materials")?.Args ?? new List<SceneValue>()).Select(a => a.Atom)).ToArray();
+                m.type = MaterialType.Layered;
                 m.numSubmats = names.Length;
                 m.submaterials = names.Select(n => new ColibriMaterial.Submaterial { name = n, mask = Tex(null, null, "mask", 1) }).ToArray();
             }
@@ -275,6 +298,21 @@ namespace selratia
             }
             catch (Exception) { }
             return result;
+        }
+
+        /// <summary>A keyframed camera transform (key times are frames) as one sample a frame from frame 0 to the last key, linear between keys.</summary>
+        static colibri.Animation? CameraAnimation(ScenePlugin view)
+        {
+            var v = Raw(view, "transform") is string t ? SceneValue.Parse(t) : null;
+            if (v?.Call != "interpolate" || v.Args.Count < 2)
+                return null;
+            var keys = v.Args.Select(k => (f: k.Args[0].Number, m: ToMat4(k.Args[1].Numbers().ToArray()))).ToArray();
+            var data = Enumerable.Range(0, (int)keys.Last().f + 1).Select(f =>
+            {
+                int i = Math.Max(0, Array.FindLastIndex(keys, k => k.f <= f));
+                return i == keys.Length - 1 ? keys[i].m : Mat4.Lerp(keys[i].m, keys[i + 1].m, (float)Math.Max(0, (f - keys[i].f) / (keys[i + 1].f - keys[i].f)));
+            }).ToArray();
+            return new colibri.Animation { name = view.Name + "::transform", propertyName = "transform", pluginType = colibri.Animation.PluginType.Camera, totalFrames = data.Length, matData = data };
         }
 
         selratia.Camera Camera(ScenePlugin view)

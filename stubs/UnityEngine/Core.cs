@@ -249,7 +249,8 @@ namespace UnityEngine
         void Changed() => hasChanged = true;
 
         public Vector3 localPosition { get => _pos; set { _pos = value; Changed(); } }
-        public Quaternion localRotation { get => _rot; set { _rot = value; Changed(); } }
+        // kept as a unit rotation, as the engine does (a zero quaternion is none)
+        public Quaternion localRotation { get => _rot; set { float m = Mathf.Sqrt(value.x * value.x + value.y * value.y + value.z * value.z + value.w * value.w); _rot = m < 1e-6f ? Quaternion.identity : new Quaternion(value.x / m, value.y / m, value.z / m, value.w / m); Changed(); } }
         public Vector3 localScale { get => _scale; set { _scale = value; Changed(); } }
         public Vector3 localEulerAngles { get => _rot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Matrix4x4 localToWorldMatrix => _parent == null ? Matrix4x4.TRS(_pos, _rot, _scale) : _parent.localToWorldMatrix * Matrix4x4.TRS(_pos, _rot, _scale);

@@ -161,6 +161,18 @@ namespace Unity.Entities
     {
         static World defaultWorld;
         public static World DefaultGameObjectInjectionWorld { get => defaultWorld ?? (defaultWorld = new World("Default World")); set => defaultWorld = value; }
+        // the rendering's bounds step of each frame: a mesh entity's world box from its local box and its LocalToWorld
+        internal static void UpdateBounds()
+        {
+            foreach (var c in defaultWorld?.EntityManager.entities.Values ?? Enumerable.Empty<Dictionary<Type, object>>())
+                if (c.ContainsKey(typeof(Unity.Rendering.WorldRenderBounds)) && c.TryGetValue(typeof(Unity.Rendering.RenderBounds), out var b) && c.TryGetValue(typeof(Unity.Transforms.LocalToWorld), out var l))
+                {
+                    var m = ((Unity.Transforms.LocalToWorld)l).Value;
+                    var box = ((Unity.Rendering.RenderBounds)b).Value;
+                    var e = math.abs(m.c0.xyz) * box.Extents.x + math.abs(m.c1.xyz) * box.Extents.y + math.abs(m.c2.xyz) * box.Extents.z;
+                    c[typeof(Unity.Rendering.WorldRenderBounds)] = new Unity.Rendering.WorldRenderBounds { Value = new AABB { Center = math.mul(m, new float4(box.Center, 1)).xyz, Extents = e } };
+                }
+        }
         public string Name { get; }
         public EntityManager EntityManager { get; } = new EntityManager();
         public World(string name) { Name = name; }

@@ -372,7 +372,7 @@ namespace UnityEngine
     {
         public static readonly List<object[]> drawn = new List<object[]>();
         static int frame = -1;
-        static void Keep(params object[] call) { if (frame != Time.frameCount) { drawn.Clear(); frame = Time.frameCount; } drawn.Add(call); }
+        internal static void Keep(params object[] call) { if (frame != Time.frameCount) { drawn.Clear(); frame = Time.frameCount; } drawn.Add(call); }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, bool castShadows) =>
             Keep(mesh, matrix, material, layer, camera, submeshIndex, properties, castShadows);
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, ShadowCastingMode castShadows) =>

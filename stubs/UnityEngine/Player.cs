@@ -36,11 +36,13 @@ namespace UnityEngine
             Time.lastFrame = now;
             Time.time += Time.deltaTime;
             List<MonoBehaviour> pending;
+            Graphics.drawn.Clear();
             while ((pending = Behaviours().Where(m => m.on && !m.started).ToList()).Count > 0)
                 foreach (var m in pending) { m.started = true; if (Call(m, "Start") is IEnumerator e) m.StartCoroutine(e); }
             foreach (var m in Behaviours()) if (m.on) Call(m, "Update");
             Resume(false);
             foreach (var m in Behaviours()) if (m.on) Call(m, "LateUpdate");
+            Unity.Entities.World.UpdateBounds();
             UnityEngine.Rendering.HighDefinition.SkyRenderer.Step();
             Resume(true);
             foreach (var d in toDestroy.Where(d => d.at <= Time.time).ToList()) { toDestroy.Remove(d); d.obj.DestroyNow(); }
@@ -57,6 +59,7 @@ namespace UnityEngine
         // back to a fresh start in this process: no scene objects, coroutines or loaded assets; frame time, input, screen and settings as at launch
         public static void Reset()
         {
+            foreach (var g in GameObject.all) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; } // references kept in statics read as destroyed
             GameObject.all.Clear(); coroutines.Clear(); toDestroy.Clear(); Resources.loaded.Clear(); Shader.globals.Clear();
             quit = false; exitCode = 0; Time.frameCount = 0; Time.time = Time.deltaTime = 0;
             Screen.SetResolution(1280, 720, false); Application.targetFrameRate = -1; QualitySettings.vSyncCount = 1; QualitySettings.SetQualityLevel(2);

@@ -102,7 +102,7 @@ namespace UnityEngine.Rendering
         public static void DrawRendererList(ScriptableRenderContext context, CommandBuffer cmd, RendererList list) { }
         public static Material CreateEngineMaterial(Shader shader) => new Material(shader) { hideFlags = HideFlags.HideAndDontSave };
         public static void Destroy(Object o) => Object.Destroy(o);
-        public static void DrawFullScreen(CommandBuffer cmd, Material material, MaterialPropertyBlock properties = null, int shaderPassId = 0) { }
+        public static void DrawFullScreen(CommandBuffer cmd, Material material, MaterialPropertyBlock properties = null, int shaderPassId = 0) => Graphics.Keep(material, properties, shaderPassId);
     }
 
     public class ProfilingSampler { public ProfilingSampler(string name) { } }

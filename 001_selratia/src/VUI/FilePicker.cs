@@ -146,11 +146,11 @@ namespace VUI
                             }
 
 
-                            // With no matching entry, the extension of the current param value is
-                            // replaced by the first entry's extension.
+                            // With no matching entry, the chosen path's extension is replaced by the
+                            // first entry's extension.
                             if (selectedExtension == -1)
                             {
-                                param.Value = System.IO.Path.ChangeExtension(param.Value, "." + Extensions[0][0]);
+                                s = System.IO.Path.ChangeExtension(s, "." + Extensions[0][0]);
                             }
 
                             // Invoking the listener does not change the field text itself. It
@@ -171,9 +171,8 @@ namespace VUI
         /// </summary>
         bool pathIsValid(string filePath)
         {
-            string fileName = System.IO.Path.GetFileName(filePath);
-            string folderPath = System.IO.Path.GetDirectoryName(filePath);
-            return !String.IsNullOrEmpty(filePath) && System.IO.Directory.Exists(folderPath) && !String.IsNullOrEmpty(fileName);
+            // An empty path is checked first: GetDirectoryName throws on it.
+            return !String.IsNullOrEmpty(filePath) && System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(filePath)) && !String.IsNullOrEmpty(System.IO.Path.GetFileName(filePath));
         }
 
         public void SetInteractable(bool interactable)

@@ -317,13 +317,10 @@ namespace selratia.dots
         /// <summary>
         /// Splits a host matrix into local position, rotation and scale. The fourth column is the
         /// position and the lengths of the first three columns are the scales. The rotation looks
-        /// along the Z column with the Y column as up. The object must carry a MeshFilter, because
-        /// its transform is reached through it.
+        /// along the Z column with the Y column as up.
         /// </summary>
         public static void UpdateGameObjectTransform(GameObject go, Matrix4x4 mat)
         {
-            var filter = go.GetComponent<MeshFilter>();
-
             Vector3 localX = mat.GetColumn(0);
             Vector3 localY = mat.GetColumn(1);
             Vector3 localZ = mat.GetColumn(2);
@@ -340,9 +337,9 @@ namespace selratia.dots
 
             float facingCamera = Vector3.Dot(cameraFace.normalized, absX);
 
-            filter.transform.localPosition = mat.GetColumn(3);
-            filter.transform.localScale = new Vector3(localX.magnitude * facingCamera, localY.magnitude, localZ.magnitude);
-            filter.transform.localRotation = Quaternion.LookRotation(absZ, absY);
+            go.transform.localPosition = mat.GetColumn(3);
+            go.transform.localScale = new Vector3(localX.magnitude * facingCamera, localY.magnitude, localZ.magnitude);
+            go.transform.localRotation = Quaternion.LookRotation(absZ, absY);
         }
 
         /// <summary>
