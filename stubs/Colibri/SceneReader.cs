@@ -29,7 +29,7 @@ namespace selratia
                 byName[p.Name] = p;
             var settings = Settings(plugins);
             Add(h => h.Handle(Action.Create, settings));
-            foreach (var p in plugins)
+            foreach (var p in plugins.OrderBy(p => MeshTypes.Contains(p.Type) ? 0 : 1)) // the library hands meshes over before the nodes that use them
                 Read(p, settings);
         }
 
