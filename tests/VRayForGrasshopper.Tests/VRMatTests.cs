@@ -5,15 +5,16 @@ using Xunit;
 
 public class VRMatTests
 {
-    // What the material's "Save as .vrmat" menu item does once its file dialog returns; the file then comes back through the VRMat parameter.
+    // The material's "Save as .vrmat" menu item, its file dialog answered as a user does; the file then comes back through the VRMat parameter.
     [Fact]
     public void SavedMaterialLoadsBack()
     {
         var d = new Definition(); var (render, _) = d.Sample();
         var material = d.Doc.Objects.OfType<VRayMaterialSimpleComponent>().Single();
         d.Set(material, 3, 2.5); d.Solve();
-        var goos = material.Params.Output[0].VolatileData.AllData(true).Cast<VRayMaterialGoo>().ToArray();
-        Assert.Equal(1, VRayGlobal.SaveAsVRMat(goos, d.PathOf("m.vrmat")));
+        P5b.Answer(d.PathOf("m.vrmat"));
+        Assert.True(P5b.Click(material, Resource.Generic_Menu_SaveVRMat));
+        Assert.True(System.IO.File.Exists(d.PathOf("m.vrmat")));
         d.Set(material, 3, 1.3);
         var param = new VRayMaterialVRMatFloatingParam(); d.Doc.AddObject(param, false);
         param.FilePath = d.PathOf("m.vrmat");
