@@ -47,7 +47,7 @@ namespace selratia
     public enum CbResult { OK, Error }
     public enum MaterialType { Single, Multi, Layered, BRDFLight }
     [Flags] public enum MaterialFlags { None = 0, CarPaint = 1, CarPaintV2 = 2, CompensateExposure = 4, SelfIlluminationCompensateExposure = 8, Fresnel = 16, MetalRough = 32 }
-    public enum SpotLightShape { SpotCircleCone, Cone, Pyramid }
+    public enum SpotLightShape { SpotCircleCone }
 
     public struct Vec3
     {
@@ -206,7 +206,7 @@ namespace selratia
         public Command command;
     }
 
-    public enum CbTexResult { Success, Failed }
+    public enum CbTexResult { Success }
     public struct CbTextureAction { public string name, matName, matSlot; public ColibriTexture tex; public CbTexResult result; public IntPtr errorString; }
     public struct PluginChangeProgress { public int current, total; public string loadingMessage; }
     public struct CbSettings { public int cosmosHighestLodLevel; }

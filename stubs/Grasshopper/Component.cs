@@ -15,7 +15,6 @@ namespace Grasshopper.Kernel
     public interface IGH_Component : IGH_ActiveObject
     {
         GH_Component.GH_ComponentParamServer Params { get; }
-        int RunCount { get; }
         string Message { get; set; }
         bool Hidden { get; set; }
     }
@@ -24,14 +23,9 @@ namespace Grasshopper.Kernel
     {
         int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
-        bool GetData<T>(string name, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
-        bool GetDataList<T>(string name, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
         bool SetData(int index, object data);
-        bool SetData(string name, object data);
-        bool SetDataList(int index, IEnumerable data);
-        bool SetDataTree(int index, IGH_Structure tree);
         void AbortComponentSolution();
     }
 
@@ -44,7 +38,6 @@ namespace Grasshopper.Kernel
         public int RunCount { get; private set; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
-        public override bool IsPreviewCapable => true;
         public virtual BoundingBox ClippingBox => BoundingBox.Empty;
 
         protected virtual void PostConstructor()
@@ -172,7 +165,6 @@ namespace Grasshopper.Kernel
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool defaultValue) => Add(new Param_Boolean(), name, nickname, description, access, new[] { defaultValue });
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<bool> defaultValue) => Add(new Param_Boolean(), name, nickname, description, access, defaultValue);
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<int> defaultValue) => Add(new Param_Integer(), name, nickname, description, access, defaultValue);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_String(), name, nickname, description, access);
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue) => Add(new Param_String(), name, nickname, description, access, new[] { defaultValue });
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, Color defaultValue) => Add(new Param_Colour(), name, nickname, description, access, new[] { defaultValue });
@@ -203,8 +195,6 @@ namespace Grasshopper.Kernel
         public GH_DataAccess(GH_Component owner, int iteration, int branch, int item, GH_Path path)
         { this.owner = owner; Iteration = iteration; this.branch = branch; this.item = item; this.path = path; }
         public int Iteration { get; }
-        int Index(string name) => owner.Params.Input.FindIndex(p => p.Name == name || p.NickName == name);
-        int OutIndex(string name) => owner.Params.Output.FindIndex(p => p.Name == name || p.NickName == name);
 
         bool Convert<T>(object goo, out T value)
         {
@@ -229,7 +219,6 @@ namespace Grasshopper.Kernel
             if (!Convert(list[Math.Min(item, list.Count - 1)], out T v)) return false;
             destination = v; return true;
         }
-        public bool GetData<T>(string name, ref T destination) => GetData(Index(name), ref destination);
         public bool GetDataList<T>(int index, List<T> list)
         {
             if (index < 0 || index >= owner.Params.Input.Count) return false;
@@ -238,7 +227,6 @@ namespace Grasshopper.Kernel
             foreach (var g in data) if (Convert(g, out T v)) list.Add(v);
             return data.Count > 0;
         }
-        public bool GetDataList<T>(string name, List<T> list) => GetDataList(Index(name), list);
         public bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo
         {
             tree = new GH_Structure<T>();
@@ -255,18 +243,6 @@ namespace Grasshopper.Kernel
         {
             if (index < 0 || index >= owner.Params.Output.Count) return false;
             owner.Params.Output[index].AddVolatileData(path, -1, data); return true;
-        }
-        public bool SetData(string name, object data) => SetData(OutIndex(name), data);
-        public bool SetDataList(int index, IEnumerable data)
-        {
-            if (index < 0 || index >= owner.Params.Output.Count) return false;
-            owner.Params.Output[index].AddVolatileDataList(path, data); return true;
-        }
-        public bool SetDataTree(int index, IGH_Structure tree)
-        {
-            if (index < 0 || index >= owner.Params.Output.Count) return false;
-            for (int b = 0; b < tree.PathCount; b++) owner.Params.Output[index].AddVolatileDataList(tree.get_Path(b), tree.get_Branch(b));
-            return true;
         }
         public void AbortComponentSolution() => Aborted = true;
     }

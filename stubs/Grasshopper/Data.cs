@@ -28,9 +28,7 @@ namespace Grasshopper.Kernel.Data
     public interface IGH_Structure
     {
         int PathCount { get; }
-        int DataCount { get; }
         bool IsEmpty { get; }
-        IList<GH_Path> Paths { get; }
         GH_Path get_Path(int index);
         IList get_Branch(int index);
         IEnumerable<IGH_Goo> AllData(bool skipNulls);

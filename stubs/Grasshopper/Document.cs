@@ -48,9 +48,6 @@ namespace Grasshopper.Kernel
     public class GH_DocumentServer : IEnumerable<GH_Document>
     {
         readonly List<GH_Document> docs = new List<GH_Document>();
-        public void AddDocument(GH_Document doc) { if (!docs.Contains(doc)) docs.Add(doc); }
-        public void RemoveDocument(GH_Document doc) => docs.Remove(doc);
-        public int DocumentCount => docs.Count;
         public IEnumerator<GH_Document> GetEnumerator() => docs.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -127,8 +124,6 @@ namespace Grasshopper.Kernel
         };
         internal static IGH_ActiveObject TopLevel(IGH_Param p) => (p as IGH_OwnerLink)?.Owner as IGH_ActiveObject ?? p;
 
-        public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly) =>
-            objects.FirstOrDefault(o => o.InstanceGuid == id) ?? (topLevelOnly ? null : objects.SelectMany(OwnParams).FirstOrDefault(p => p.InstanceGuid == id));
         public IGH_Component FindComponent(Guid id) => objects.OfType<IGH_Component>().FirstOrDefault(c => c.InstanceGuid == id);
         public List<IGH_ActiveObject> ActiveObjects() => objects.OfType<IGH_ActiveObject>().ToList();
         public List<IGH_DocumentObject> SelectedObjects() => objects.Where(o => o.Attributes.Selected).ToList();

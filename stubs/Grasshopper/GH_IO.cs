@@ -18,12 +18,10 @@ namespace GH_IO.Serialization
 {
     public interface GH_IWriter
     {
-        string Name { get; }
         GH_IWriter CreateChunk(string name);
         GH_IWriter CreateChunk(string name, int index);
         void SetBoolean(string name, bool value);
         void SetInt32(string name, int value);
-        void SetInt32(string name, int index, int value);
         void SetSingle(string name, float value);
         void SetDouble(string name, double value);
         void SetString(string name, string value);
@@ -37,14 +35,11 @@ namespace GH_IO.Serialization
 
     public interface GH_IReader
     {
-        string Name { get; }
         GH_IReader FindChunk(string name);
         GH_IReader FindChunk(string name, int index);
         bool ItemExists(string name);
-        bool ItemExists(string name, int index);
         bool GetBoolean(string name);
         int GetInt32(string name);
-        int GetInt32(string name, int index);
         float GetSingle(string name);
         double GetDouble(string name);
         string GetString(string name);
@@ -57,7 +52,6 @@ namespace GH_IO.Serialization
         bool TryGetBoolean(string name, ref bool value);
         bool TryGetInt32(string name, ref int value);
         bool TryGetSingle(string name, ref float value);
-        bool TryGetDouble(string name, ref double value);
         bool TryGetString(string name, ref string value);
         bool TryGetDrawingColor(string name, ref Color value);
     }
@@ -67,10 +61,7 @@ namespace GH_IO.Serialization
     {
         readonly Dictionary<string, object> items = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, GH_Chunk> chunks = new Dictionary<string, GH_Chunk>(StringComparer.OrdinalIgnoreCase);
-        public GH_Chunk(string name) { Name = name; }
-        public string Name { get; }
-        public int ItemCount => items.Count;
-        public int ChunkCount => chunks.Count;
+        public GH_Chunk(string name) { }
         static string Key(string name, int index) => index < 0 ? name : name + "[" + index + "]";
 
         public GH_IWriter CreateChunk(string name) => CreateChunk(name, -1);
@@ -88,7 +79,6 @@ namespace GH_IO.Serialization
 
         public void SetBoolean(string name, bool value) => Set(name, -1, value);
         public void SetInt32(string name, int value) => Set(name, -1, value);
-        public void SetInt32(string name, int index, int value) => Set(name, index, value);
         public void SetSingle(string name, float value) => Set(name, -1, value);
         public void SetDouble(string name, double value) => Set(name, -1, value);
         public void SetString(string name, string value) => Set(name, -1, value);
@@ -100,10 +90,8 @@ namespace GH_IO.Serialization
         public void SetInterval1D(string name, Types.GH_Interval1D value) => Set(name, -1, value);
 
         public bool ItemExists(string name) => items.ContainsKey(name);
-        public bool ItemExists(string name, int index) => items.ContainsKey(Key(name, index));
         public bool GetBoolean(string name) => Get<bool>(name);
         public int GetInt32(string name) => Get<int>(name);
-        public int GetInt32(string name, int index) => Get<int>(name, index);
         public float GetSingle(string name) => Get<float>(name);
         public double GetDouble(string name) => Get<double>(name);
         public string GetString(string name) => Get<string>(name);
@@ -116,7 +104,6 @@ namespace GH_IO.Serialization
         public bool TryGetBoolean(string name, ref bool value) => TryGet(name, ref value);
         public bool TryGetInt32(string name, ref int value) => TryGet(name, ref value);
         public bool TryGetSingle(string name, ref float value) => TryGet(name, ref value);
-        public bool TryGetDouble(string name, ref double value) => TryGet(name, ref value);
         public bool TryGetString(string name, ref string value) => TryGet(name, ref value);
         public bool TryGetDrawingColor(string name, ref Color value) => TryGet(name, ref value);
 

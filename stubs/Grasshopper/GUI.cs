@@ -96,7 +96,6 @@ namespace Grasshopper.Kernel.Attributes
         {
             for (int i = 0; i < ps.Count; i++) { var r = new RectangleF(x, box.Top + i * box.Height / ps.Count, w, box.Height / ps.Count); ps[i].Attributes.Bounds = r; ps[i].Attributes.Pivot = new PointF(r.X + r.Width / 2, r.Y + r.Height / 2); }
         }
-        public static void RenderComponentCapsule(GH_Canvas canvas, Graphics graphics, bool drawComponentBaseBox, bool drawComponentNameBox, bool drawJaggedEdges, bool drawParameterGrips, bool drawParameterNames, bool drawZuiElements) { }
         protected void RenderComponentCapsule(GH_Canvas canvas, Graphics graphics) { }
     }
 
@@ -104,7 +103,6 @@ namespace Grasshopper.Kernel.Attributes
     {
         protected GH_ResizableAttributes(T owner) : base(owner) { }
         protected abstract Size MinimumSize { get; }
-        protected virtual Size MaximumSize => new Size(5000, 5000);
         protected abstract Padding SizingBorders { get; }
     }
 }
@@ -143,14 +141,12 @@ namespace Grasshopper.GUI.Canvas
         public string Text { get; private set; }
         public List<float> OutputGrips { get; } = new List<float>();
         public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette, int radius, int highlight) => new GH_Capsule { Box = box, Palette = palette };
-        public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette) => CreateCapsule(box, palette, 3, 0);
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textbox, GH_Palette palette, string text, Font font, int[] radii, int highlight) =>
             new GH_Capsule { Box = box, Palette = palette, Text = text };
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textbox, GH_Palette palette, string text, Font font, GH_Orientation orientation, int[] radii, int highlight) =>
             new GH_Capsule { Box = box, Palette = palette, Text = text };
         public void AddOutputGrip(float y) => OutputGrips.Add(y);
         public void Render(Graphics graphics, bool selected, bool locked, bool hidden) { }
-        public void Render(Graphics graphics, Color colour) { }
         public void Dispose() { }
     }
 
@@ -256,7 +252,6 @@ namespace Grasshopper.GUI.Base
         protected abstract string Input_Supply();
         protected abstract bool Input_Parse(string text);
         protected abstract void Input_Assign(string text);
-        public bool Commit(string text) { if (!Input_Parse(text)) return false; Input_Assign(text); Invalidate(); return true; }
     }
 }
 
@@ -272,7 +267,6 @@ namespace Grasshopper.GUI.HTML
         public string ContactURI { get; set; }
         readonly List<(string title, string text)> remarks = new List<(string, string)>();
         public void AddRemark(string text, GH_HtmlFormatterPalette header, GH_HtmlFormatterPalette body) => remarks.Add((null, text));
-        public void AddRemark(string title, string text, GH_HtmlFormatterPalette header, GH_HtmlFormatterPalette body) => remarks.Add((title, text));
         static string E(string s) => System.Net.WebUtility.HtmlEncode(s ?? "");
         public string HtmlFormat() =>
             $"<html><body><h1>{E(Title)}</h1><p>{E(Description)}</p>" + string.Concat(remarks.Select(r => (r.title != null ? $"<h3>{E(r.title)}</h3>" : "") + $"<p>{E(r.text)}</p>")) +

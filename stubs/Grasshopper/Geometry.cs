@@ -11,7 +11,6 @@ namespace Rhino.Geometry
         public Point2d(double x, double y) { X = x; Y = y; }
         public static Point2d Unset => new Point2d(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y);
-        public double DistanceTo(Point2d o) => (this - o).Length;
         public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
         public static Point2d operator +(Point2d a, Vector2d b) => new Point2d(a.X + b.X, a.Y + b.Y);
         public static Point2d operator -(Point2d a, Vector2d b) => new Point2d(a.X - b.X, a.Y - b.Y);
@@ -21,7 +20,6 @@ namespace Rhino.Geometry
     public struct Point2f
     {
         public float X, Y;
-        public Point2f(float x, float y) { X = x; Y = y; }
         public Point2f(double x, double y) { X = (float)x; Y = (float)y; }
     }
 
@@ -32,8 +30,6 @@ namespace Rhino.Geometry
         public double Length => Math.Sqrt(X * X + Y * Y);
         public bool Unitize() { double l = Length; if (l <= 0) return false; X /= l; Y /= l; return true; }
         public static Vector2d operator *(Vector2d a, double s) => new Vector2d(a.X * s, a.Y * s);
-        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
-        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
         public static double operator *(Vector2d a, Vector2d b) => a.X * b.X + a.Y * b.Y;
         // Ordered by X, then Y.
         public static bool operator <(Vector2d a, Vector2d b) => a.X < b.X || (a.X == b.X && a.Y < b.Y);
@@ -51,30 +47,22 @@ namespace Rhino.Geometry
     {
         public float X, Y, Z;
         public Vector3f(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public static implicit operator Vector3d(Vector3f v) => new Vector3d(v.X, v.Y, v.Z);
     }
 
     public struct Point3d
     {
         public double X, Y, Z;
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Point3d(Point3d p) : this(p.X, p.Y, p.Z) { }
         public Point3d(Vector3d v) : this(v.X, v.Y, v.Z) { }
-        public Point3d(Point3f p) : this(p.X, p.Y, p.Z) { }
         public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public static Point3d Origin => new Point3d(0, 0, 0);
         public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public double DistanceTo(Point3d o) => (this - o).Length;
         public void Transform(Transform t) => this = t * this;
-        public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator -(Point3d a, Vector3d b) => new Point3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator -(Point3d a) => new Point3d(-a.X, -a.Y, -a.Z);
-        public static Point3d operator *(Point3d a, double s) => new Point3d(a.X * s, a.Y * s, a.Z * s);
-        public static Point3d operator *(double s, Point3d a) => a * s;
-        public static Point3d operator /(Point3d a, double s) => new Point3d(a.X / s, a.Y / s, a.Z / s);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
         public static explicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
@@ -88,9 +76,7 @@ namespace Rhino.Geometry
     {
         public double X, Y, Z;
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Vector3d(Vector3d v) : this(v.X, v.Y, v.Z) { }
         public Vector3d(Point3d p) : this(p.X, p.Y, p.Z) { }
-        public Vector3d(Vector3f v) : this(v.X, v.Y, v.Z) { }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
@@ -103,7 +89,6 @@ namespace Rhino.Geometry
         public bool IsTiny(double tol) => Math.Abs(X) <= tol && Math.Abs(Y) <= tol && Math.Abs(Z) <= tol;
         public bool Unitize() { double l = Length; if (l <= 0 || !IsValid) return false; X /= l; Y /= l; Z /= l; return true; }
         public bool Rotate(double angle, Vector3d axis) { this = Geometry.Transform.Rotation(angle, axis, Point3d.Origin) * this; return true; }
-        public void Transform(Transform t) => this = t * this;
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
@@ -111,7 +96,6 @@ namespace Rhino.Geometry
             return Math.Acos(Math.Max(-1.0, Math.Min(1.0, a * b)));
         }
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
         public static Vector3d operator *(Vector3d a, double s) => new Vector3d(a.X * s, a.Y * s, a.Z * s);
         public static Vector3d operator *(double s, Vector3d a) => a * s;
@@ -169,12 +153,10 @@ namespace Rhino.Geometry
             ZAxis = Vector3d.CrossProduct(xDir, yDir); ZAxis.Unitize();
             YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
         }
-        public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
         public Vector3d Normal => ZAxis;
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
         public static Plane WorldYZ => new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
         public static Plane WorldZX => new Plane(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis);
-        public bool IsValid => Origin.IsValid && ZAxis.IsValid && !ZAxis.IsZero;
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
         public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
         public bool Transform(Transform t)
@@ -284,8 +266,6 @@ namespace Rhino.Geometry
         public static BoundingBox Empty => new BoundingBox(new Point3d(1, 1, 1), new Point3d(-1, -1, -1));
         public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
-        public Point3d Center => 0.5 * (Min + Max);
-        public Vector3d Diagonal => Max - Min;
         public Point3d PointAt(double tx, double ty, double tz) => new Point3d(Min.X + tx * (Max.X - Min.X), Min.Y + ty * (Max.Y - Min.Y), Min.Z + tz * (Max.Z - Min.Z));
         public Point3d[] GetCorners()
         {

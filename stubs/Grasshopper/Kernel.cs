@@ -40,17 +40,13 @@ namespace Grasshopper.Kernel
         bool Obsolete { get; }
         Bitmap Icon_24x24 { get; }
         IGH_Attributes Attributes { get; set; }
-        void CreateAttributes();
-        GH_Document OnPingDocument();
         void ExpireSolution(bool recompute);
-        void ExpirePreview(bool refreshNow);
         void OnDisplayExpired(bool redraw);
         void AddedToDocument(GH_Document document);
         void RemovedFromDocument(GH_Document document);
         bool AppendMenuItems(ToolStripDropDown menu);
         bool Write(GH_IWriter writer);
         bool Read(GH_IReader reader);
-        event IGH_DocumentObject.ObjectChangedEventHandler ObjectChanged;
         public delegate void ObjectChangedEventHandler(IGH_DocumentObject sender, GH_ObjectChangedEventArgs e);
     }
 
@@ -60,13 +56,12 @@ namespace Grasshopper.Kernel
         GH_SolutionPhase Phase { get; set; }
         GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
         void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
-        void ClearRuntimeMessages();
         void ClearData();
         void CollectData();
         void ComputeData();
     }
 
-    public interface IGH_PreviewObject { bool Hidden { get; set; } BoundingBox ClippingBox { get; } }
+    public interface IGH_PreviewObject { bool Hidden { get; set; } }
 
     public interface IGH_PreviewData
     {
@@ -97,13 +92,11 @@ namespace Grasshopper.Kernel
     {
         public GH_PreviewMeshArgs(Rhino.Display.DisplayPipeline pipeline, Rhino.Display.DisplayMaterial material) { Pipeline = pipeline; Material = material; }
         public Rhino.Display.DisplayPipeline Pipeline { get; }
-        public Rhino.Display.RhinoViewport Viewport => Pipeline.Viewport;
         public Rhino.Display.DisplayMaterial Material { get; }
     }
 
     public abstract class GH_InstanceDescription : IGH_InstanceDescription
     {
-        protected GH_InstanceDescription() { }
         protected GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
         { Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory; }
         public virtual string Name { get; set; }
@@ -116,7 +109,6 @@ namespace Grasshopper.Kernel
 
     public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
     {
-        protected GH_DocumentObject() { }
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory) { }
         public abstract Guid ComponentGuid { get; }
@@ -128,7 +120,6 @@ namespace Grasshopper.Kernel
         protected IGH_Attributes m_attributes;
         public IGH_Attributes Attributes { get { if (m_attributes == null) CreateAttributes(); return m_attributes; } set => m_attributes = value; }
         public abstract void CreateAttributes();
-        public virtual bool IsPreviewCapable => false;
         public virtual bool IsBakeCapable => false;
         internal GH_Document document;
         public GH_Document OnPingDocument() => document;
@@ -140,7 +131,6 @@ namespace Grasshopper.Kernel
         public void OnDisplayExpired(bool redraw) { if (redraw) Instances.ActiveCanvas?.Invalidate(); }
         public event IGH_DocumentObject.ObjectChangedEventHandler ObjectChanged;
         public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(this, type));
-        public void OnObjectChanged(GH_ObjectChangedEventArgs e) => ObjectChanged?.Invoke(this, e);
         protected virtual string HtmlHelp_Source() => Description;
 
         public virtual bool AppendMenuItems(ToolStripDropDown menu)
@@ -166,7 +156,6 @@ namespace Grasshopper.Kernel
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled) => Menu_AppendItem(menu, text, click, null, enabled, false);
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled, bool @checked) => Menu_AppendItem(menu, text, click, null, enabled, @checked);
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, Image icon) => Menu_AppendItem(menu, text, click, icon, true, false);
-        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, Image icon, object tag) { var i = Menu_AppendItem(menu, text, click, icon, true, false); i.Tag = tag; return i; }
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, Image icon, bool enabled, bool @checked)
         {
             var item = new ToolStripMenuItem(text, icon) { Enabled = enabled, Checked = @checked };
@@ -208,7 +197,6 @@ namespace Grasshopper.Kernel
 
     public abstract class GH_ActiveObject : GH_DocumentObject, IGH_ActiveObject
     {
-        protected GH_ActiveObject() { }
         protected GH_ActiveObject(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory) { }
         bool locked;

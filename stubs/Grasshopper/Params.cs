@@ -13,9 +13,6 @@ namespace Grasshopper.Kernel
 {
     public interface IGH_Param : IGH_ActiveObject
     {
-        Type Type { get; }
-        string TypeName { get; }
-        GH_ParamKind Kind { get; }
         GH_ParamAccess Access { get; set; }
         GH_DataMapping DataMapping { get; set; }
         bool Optional { get; set; }
@@ -23,7 +20,6 @@ namespace Grasshopper.Kernel
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
         void AddSource(IGH_Param source);
-        void AddSource(IGH_Param source, int index);
         void RemoveSource(IGH_Param source);
         void RemoveAllSources();
         IGH_Structure VolatileData { get; }
@@ -47,14 +43,12 @@ namespace Grasshopper.Kernel
         internal GH_Component owner; GH_ParamKind kind = GH_ParamKind.floating;
         void IGH_OwnedParam.SetOwner(GH_Component o, GH_ParamKind k) { owner = o; kind = k; }
         IGH_DocumentObject IGH_OwnerLink.Owner => owner;
-        public Type Type => typeof(T);
         public virtual string TypeName => InstantiateT()?.TypeName ?? typeof(T).Name;
         public GH_ParamKind Kind => kind;
         public GH_ParamAccess Access { get; set; }
         public GH_DataMapping DataMapping { get; set; }
         public bool Optional { get; set; }
         public bool Hidden { get; set; }
-        public virtual Rhino.Geometry.BoundingBox ClippingBox => Rhino.Geometry.BoundingBox.Empty;
         public IList<IGH_Param> Sources { get; } = new List<IGH_Param>();
         public IList<IGH_Param> Recipients { get; } = new List<IGH_Param>();
         public int SourceCount => Sources.Count;

@@ -26,8 +26,6 @@ namespace Rhino
 
     public class DocumentEventArgs : EventArgs
     {
-        public DocumentEventArgs(RhinoDoc doc) { Document = doc; }
-        public RhinoDoc Document { get; }
     }
 
     public static class RhinoApp
@@ -36,7 +34,6 @@ namespace Rhino
         public static List<string> Scripts { get; } = new List<string>();
         // Scripts are recorded; there is no command line to run them.
         public static bool RunScript(string script, bool echo) { Scripts.Add(script); return false; }
-        public static void RaiseClosing() => Closing?.Invoke(null, EventArgs.Empty);
     }
 
     public class RhinoDoc
@@ -59,7 +56,6 @@ namespace Rhino
         uint undo;
         public uint BeginUndoRecord(string description) => ++undo;
         public bool EndUndoRecord(uint serial) => serial == undo;
-        public void Close() => CloseDocument?.Invoke(this, new DocumentEventArgs(this));
     }
 
     public class ObjectTable : List<RhinoObject>
@@ -275,10 +271,8 @@ namespace Rhino.Display
         public float R, G, B, A;
         public Color4f(float r, float g, float b, float a) { R = r; G = g; B = b; A = a; }
         public Color4f(Color c) : this(c.R / 255f, c.G / 255f, c.B / 255f, c.A / 255f) { }
-        public Color4f(Color4f c) : this(c.R, c.G, c.B, c.A) { }
         public static Color4f Empty => new Color4f(0, 0, 0, 0);
         public static Color4f Black => new Color4f(0, 0, 0, 1);
-        public static Color4f White => new Color4f(1, 1, 1, 1);
         public float L => 0.2126f * R + 0.7152f * G + 0.0722f * B;
         public static Color4f FromArgb(float a, float r, float g, float b) => new Color4f(r, g, b, a);
         static int B8(float v) => Math.Max(0, Math.Min(255, (int)Math.Round(v * 255)));
@@ -292,7 +286,6 @@ namespace Rhino.Display
     public class DisplayMaterial
     {
         public Color Diffuse { get; set; } = Color.White;
-        public double Transparency { get; set; }
     }
 
     public enum PointStyle { Simple, ControlPoint, RoundControlPoint }
@@ -305,7 +298,6 @@ namespace Rhino.Display
 
     public class CalculateBoundingBoxEventArgs : EventArgs
     {
-        public CalculateBoundingBoxEventArgs(RhinoViewport viewport) { Viewport = viewport; }
         public RhinoViewport Viewport { get; }
     }
 
@@ -313,7 +305,6 @@ namespace Rhino.Display
     public class DisplayPipeline
     {
         public static event EventHandler<CalculateBoundingBoxEventArgs> CalculateBoundingBox;
-        public static void RaiseCalculateBoundingBox(RhinoViewport vp) => CalculateBoundingBox?.Invoke(null, new CalculateBoundingBoxEventArgs(vp));
         readonly Stack<Transform> transforms = new Stack<Transform>();
         public DisplayPipelineAttributes DisplayPipelineAttributes { get; } = new DisplayPipelineAttributes();
         public RhinoViewport Viewport { get; set; }

@@ -49,7 +49,6 @@ namespace Rhino.Geometry
     public struct Arc
     {
         public Circle Circle; public Interval AngleDomain;
-        public Arc(Circle circle, double angle) : this(circle, new Interval(0, angle)) { }
         public Arc(Circle circle, Interval angles) { Circle = circle; AngleDomain = angles; }
         public NurbsCurve ToNurbsCurve()
         {
@@ -99,7 +98,6 @@ namespace Rhino.Geometry
         public Plane Plane; public Interval X, Y, Z;
         public Box(BoundingBox b) : this(Plane.WorldXY, new Interval(b.Min.X, b.Max.X), new Interval(b.Min.Y, b.Max.Y), new Interval(b.Min.Z, b.Max.Z)) { }
         public Box(Plane plane, Interval x, Interval y, Interval z) { Plane = plane; X = x; Y = y; Z = z; }
-        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid && Z.IsValid;
         public Point3d PointAt(double tx, double ty, double tz) => Plane.PointAt(X.ParameterAt(tx), Y.ParameterAt(ty), Z.ParameterAt(tz));
         public Point3d[] GetCorners() { var b = this; return Enumerable.Range(0, 8).Select(i => b.PointAt(i & 1, (i >> 1) & 1, (i >> 2) & 1)).ToArray(); }
         public BoundingBox BoundingBox => new BoundingBox(GetCorners());
@@ -178,7 +176,6 @@ namespace Rhino.Geometry
 
     public class MeshingParameters
     {
-        public double MaximumEdgeLength;
         public static MeshingParameters Default => new MeshingParameters();
         public static MeshingParameters QualityRenderMesh => new MeshingParameters();
         public static MeshingParameters DefaultAnalysisMesh => new MeshingParameters();
@@ -278,7 +275,6 @@ namespace Rhino.Geometry
         public Point3d[] GetCachedTextureCoordinates(Guid mappingId) => cachedCoordinates.TryGetValue(mappingId, out var c) ? c : null;
 
         public static Mesh CreateFromBox(Box box, int xCount, int yCount, int zCount) => FromQuads(Brep.CreateFromBox(box).Faces);
-        public static Mesh CreateFromBox(BoundingBox box, int xCount, int yCount, int zCount) => CreateFromBox(new Box(box), xCount, yCount, zCount);
         public static Mesh[] CreateFromBrep(Brep brep, MeshingParameters parameters) => brep == null ? null : new[] { FromQuads(brep.Faces) };
         public static Mesh CreateFromSubD(SubD subd, int displayDensity) { var m = new Mesh(); m.Append(subd.ControlNet); return m; }
         static Mesh FromQuads(IEnumerable<Point3d[]> faces)

@@ -10,11 +10,9 @@ namespace Grasshopper.Kernel.Types
     public interface IGH_Goo
     {
         bool IsValid { get; }
-        string IsValidWhyNot { get; }
         string TypeName { get; }
         string TypeDescription { get; }
         IGH_Goo Duplicate();
-        IGH_GooProxy EmitProxy();
         bool CastFrom(object source);
         bool CastTo<T>(out T target);
         object ScriptVariable();
@@ -32,40 +30,21 @@ namespace Grasshopper.Kernel.Types
 
     public interface IGH_QuickCast
     {
-        GH_QuickCastType QC_Type { get; }
-        bool QC_Bool();
         int QC_Int();
-        Color QC_Col();
     }
 
     public interface IGH_GooProxy
     {
-        bool Valid { get; }
-        string TypeName { get; }
-        string TypeDescription { get; }
-        IGH_Goo ProxyOwner { get; }
-        string UserString { get; set; }
-        bool IsParsable { get; }
-        void Construct();
         string FormatInstance();
         bool FromString(string @in);
-        string MutateString(string @in);
     }
 
     public abstract class GH_GooProxy<T> : IGH_GooProxy where T : IGH_Goo
     {
         protected GH_GooProxy(T owner) { Owner = owner; }
         public T Owner { get; }
-        public IGH_Goo ProxyOwner => Owner;
-        public virtual bool Valid => Owner != null && Owner.IsValid;
-        public string TypeName => Owner?.TypeName;
-        public string TypeDescription => Owner?.TypeDescription;
-        public string UserString { get; set; }
-        public virtual bool IsParsable => false;
-        public virtual void Construct() { }
         public virtual string FormatInstance() => Owner?.ToString();
         public virtual bool FromString(string @in) => false;
-        public virtual string MutateString(string @in) => @in.Trim();
     }
 
     public abstract class GH_Goo<T> : IGH_Goo
@@ -199,8 +178,7 @@ namespace Grasshopper.Kernel.Types
         public override bool Write(GH_IWriter writer) { writer.SetDouble("number", m_value); return true; }
         public override bool Read(GH_IReader reader) { m_value = reader.GetDouble("number"); return true; }
         public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
-        public GH_QuickCastType QC_Type => GH_QuickCastType.num;
-        public bool QC_Bool() => m_value != 0; public int QC_Int() => (int)Math.Round(m_value); public Color QC_Col() => Color.FromArgb(QC_Int());
+        public int QC_Int() => (int)Math.Round(m_value);
     }
 
     public class GH_Integer : GH_Goo<int>, IGH_QuickCast
@@ -222,8 +200,7 @@ namespace Grasshopper.Kernel.Types
         }
         public override bool Write(GH_IWriter writer) { writer.SetInt32("number", m_value); return true; }
         public override bool Read(GH_IReader reader) { m_value = reader.GetInt32("number"); return true; }
-        public GH_QuickCastType QC_Type => GH_QuickCastType.@int;
-        public bool QC_Bool() => m_value != 0; public int QC_Int() => m_value; public Color QC_Col() => Color.FromArgb(m_value);
+        public int QC_Int() => m_value;
     }
 
     public class GH_Boolean : GH_Goo<bool>, IGH_QuickCast
@@ -244,8 +221,7 @@ namespace Grasshopper.Kernel.Types
         public override bool Write(GH_IWriter writer) { writer.SetBoolean("boolean", m_value); return true; }
         public override bool Read(GH_IReader reader) { m_value = reader.GetBoolean("boolean"); return true; }
         public override string ToString() => m_value ? "True" : "False";
-        public GH_QuickCastType QC_Type => GH_QuickCastType.@bool;
-        public bool QC_Bool() => m_value; public int QC_Int() => m_value ? 1 : 0; public Color QC_Col() => m_value ? Color.White : Color.Black;
+        public bool QC_Bool() => m_value; public int QC_Int() => m_value ? 1 : 0;
     }
 
     public class GH_String : GH_Goo<string>, IGH_QuickCast
@@ -273,10 +249,7 @@ namespace Grasshopper.Kernel.Types
         public override bool Write(GH_IWriter writer) { writer.SetString("string", m_value ?? ""); return true; }
         public override bool Read(GH_IReader reader) { m_value = reader.GetString("string"); return true; }
         public override string ToString() => m_value ?? "";
-        public GH_QuickCastType QC_Type => GH_QuickCastType.text;
-        public bool QC_Bool() { GH_Convert.ToBoolean(m_value, out var b); return b; }
         public int QC_Int() { GH_Convert.ToInt32(m_value, out var i); return i; }
-        public Color QC_Col() { GH_Convert.ToColor(m_value, out var c); return c; }
     }
 
     public class GH_Colour : GH_Goo<Color>, IGH_QuickCast
@@ -296,8 +269,7 @@ namespace Grasshopper.Kernel.Types
         public override bool Write(GH_IWriter writer) { writer.SetDrawingColor("colour", m_value); return true; }
         public override bool Read(GH_IReader reader) { m_value = reader.GetDrawingColor("colour"); return true; }
         public override string ToString() => $"{m_value.R},{m_value.G},{m_value.B},{m_value.A}";
-        public GH_QuickCastType QC_Type => GH_QuickCastType.col;
-        public bool QC_Bool() => m_value.ToArgb() != Color.Black.ToArgb(); public int QC_Int() => m_value.ToArgb(); public Color QC_Col() => m_value;
+        public int QC_Int() => m_value.ToArgb(); public Color QC_Col() => m_value;
     }
 
     public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo, IGH_PreviewData

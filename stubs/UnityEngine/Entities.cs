@@ -9,21 +9,14 @@ using UnityEngine;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
-    public enum NativeArrayOptions { UninitializedMemory, ClearMemory }
+    public enum Allocator { Invalid, None, Temp }
 
     // a view on a managed array (shared by the copies of the struct)
     public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
     {
         internal T[] array;
-        public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) { array = new T[length]; }
-        public NativeArray(T[] array, Allocator allocator) { this.array = array.ToArray(); }
         internal NativeArray(T[] shared) { array = shared; }
-        public int Length => array.Length;
-        public bool IsCreated => array != null;
         public T this[int i] { get => array[i]; set => array[i] = value; }
-        public T[] ToArray() => array.ToArray();
-        public void CopyFrom(T[] src) => Array.Copy(src, array, array.Length);
         public void Dispose() { }
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)array).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => array.GetEnumerator();
@@ -39,14 +32,11 @@ namespace Unity.Collections
     }
 }
 
-namespace Unity.Collections.LowLevel.Unsafe
-{
-    public static class UnsafeUtility { public static int SizeOf<T>() where T : struct => System.Runtime.InteropServices.Marshal.SizeOf(typeof(T)); }
-}
-
-namespace Unity.Jobs { public struct JobHandle { public void Complete() { } } }
-namespace Unity.Burst { [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method)] public class BurstCompileAttribute : Attribute { } }
-namespace Unity.Profiling { public struct ProfilerMarker { public ProfilerMarker(string name) { } public void Begin() { } public void End() { } } }
+// Namespaces the files import without using a name of them; a type makes each exist in the assembly.
+namespace Unity.Collections.LowLevel.Unsafe { internal static class Namespace { } }
+namespace Unity.Jobs { internal static class Namespace { } }
+namespace Unity.Burst { internal static class Namespace { } }
+namespace Unity.Profiling { internal static class Namespace { } }
 
 namespace Unity.Entities
 {
@@ -58,7 +48,6 @@ namespace Unity.Entities
     public struct Entity : IEquatable<Entity>
     {
         public int Index, Version;
-        public static Entity Null => new Entity();
         public bool Equals(Entity o) => Index == o.Index && Version == o.Version;
         public override bool Equals(object o) => o is Entity e && Equals(e);
         public override int GetHashCode() => Index * 397 ^ Version;
@@ -71,7 +60,6 @@ namespace Unity.Entities
     {
         public Type Type;
         public static implicit operator ComponentType(Type t) => new ComponentType { Type = t };
-        public static ComponentType ReadWrite<T>() => typeof(T);
     }
 
     public struct EntityArchetype { internal ComponentType[] types; }
@@ -89,7 +77,6 @@ namespace Unity.Entities
         internal EntityQueryDesc desc;
         internal List<object> filters = new List<object>();
         public void SetSharedComponentFilter<T>(T value) where T : struct, ISharedComponentData { filters.Clear(); filters.Add(value); }
-        public void ResetFilter() => filters.Clear();
         public int CalculateEntityCount() => Matches().Count();
         public NativeArray<Entity> ToEntityArray(Allocator a) => new NativeArray<Entity>(Matches().ToArray());
         internal IEnumerable<Entity> Matches() => manager.entities.Where(p => Match(p.Value)).Select(p => p.Key).ToList();
@@ -118,14 +105,10 @@ namespace Unity.Entities
             return e;
         }
         public Entity CreateEntity(EntityArchetype archetype) => CreateEntity(archetype.types ?? new ComponentType[0]);
-        public bool Exists(Entity e) => entities.ContainsKey(e);
         public void DestroyEntity(Entity e) => entities.Remove(e);
         public void DestroyEntity(EntityQuery q) { foreach (var e in q.Matches()) entities.Remove(e); }
-        public void DestroyEntity(NativeArray<Entity> es) { foreach (var e in es) entities.Remove(e); }
 
         public bool HasComponent<T>(Entity e) => C(e).ContainsKey(typeof(T));
-        public void AddComponent<T>(Entity e) => C(e)[typeof(T)] = Activator.CreateInstance(typeof(T));
-        public void RemoveComponent<T>(Entity e) => C(e).Remove(typeof(T));
         public void AddComponentData<T>(Entity e, T data) where T : IComponentData => C(e)[typeof(T)] = data;
         public void SetComponentData<T>(Entity e, T data) where T : IComponentData
         {
@@ -139,7 +122,6 @@ namespace Unity.Entities
         public T GetSharedComponentData<T>(Entity e) where T : struct, ISharedComponentData => C(e).TryGetValue(typeof(T), out var v) ? (T)v : default;
         void SetComponentDataAny(Entity e, object data) { var c = C(e); if (!c.ContainsKey(data.GetType())) throw new ArgumentException($"{e} has no {data.GetType().Name}"); c[data.GetType()] = data; }
         public void SetEnabled(Entity e, bool enabled) { if (enabled) C(e).Remove(typeof(Disabled)); else C(e)[typeof(Disabled)] = new Disabled(); }
-        public bool GetEnabled(Entity e) => !C(e).ContainsKey(typeof(Disabled));
 
         public Entity Instantiate(Entity src)
         {
@@ -192,7 +174,6 @@ namespace Unity.Transforms
     public struct LocalToWorld : IComponentData
     {
         public float4x4 Value;
-        public float3 Position => Value.c3.xyz;
     }
     public struct LocalToParent : IComponentData { public float4x4 Value; }
     public struct Parent : IComponentData { public Entity Value; }
@@ -221,19 +202,17 @@ namespace Unity.Rendering
     public struct WorldRenderBounds : IComponentData { public AABB Value; }
     public struct MeshLODGroupComponent : IComponentData
     {
-        public Entity ParentGroup;
-        public int ParentMask;
-        public float4 LODDistances0, LODDistances1;
+        public float4 LODDistances0;
         public float3 LocalReferencePoint;
     }
-    public struct MeshLODComponent : IComponentData { public Entity Group, ParentGroup; public int LODMask; }
+    public struct MeshLODComponent : IComponentData { public Entity Group; public int LODMask; }
     public struct PerInstanceCullingTag : IComponentData { }
     public struct BlendProbeTag : IComponentData { }
-    public struct BuiltinMaterialPropertyUnity_MatrixPreviousM : IComponentData { public float4x4 Value; }
+    public struct BuiltinMaterialPropertyUnity_MatrixPreviousM : IComponentData { }
     public struct BuiltinMaterialPropertyUnity_MotionVectorsParams : IComponentData { public float4 Value; }
     public struct BuiltinMaterialPropertyUnity_RenderingLayer : IComponentData { public uint4 Value; }
     public struct BuiltinMaterialPropertyUnity_WorldTransformParams : IComponentData { public float4 Value; }
 }
 
-namespace UnityEngine.SceneManagement { public struct Scene { public string name; } }
-namespace UnityEngine.Assertions { public static class Assert { public static void IsTrue(bool condition, string message = null) { if (!condition) throw new Exception(message ?? "Assertion failed"); } } }
+namespace UnityEngine.SceneManagement { internal static class Namespace { } }
+namespace UnityEngine.Assertions { internal static class Namespace { } }

@@ -13,9 +13,9 @@ namespace UnityEngine
     public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum LODFadeMode { None, CrossFade, SpeedTree }
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3 }
-    public enum ComputeBufferType { Default = 0, Raw = 1, Append = 2, Counter = 4, Constant = 8, Structured = 16, IndirectArguments = 256 }
+    public enum LODFadeMode { None }
+    public enum MeshTopology { Triangles = 0 }
+    public enum ComputeBufferType { Default = 0, Append = 2, IndirectArguments = 256 }
 
     public class Shader : Object
     {
@@ -26,11 +26,8 @@ namespace UnityEngine
         public static int PropertyToID(string name) { lock (ids) return ids.TryGetValue(name, out var i) ? i : ids[name] = ids.Count + 1; }
         internal static string IdName(int id) { lock (ids) return ids.First(p => p.Value == id).Key; }
         public static void SetGlobalFloat(string n, float v) => globals[n] = v;
-        public static void SetGlobalFloat(int id, float v) => globals[IdName(id)] = v;
         public static void SetGlobalInt(string n, int v) => globals[n] = v;
-        public static void SetGlobalInt(int id, int v) => globals[IdName(id)] = v;
         public static void SetGlobalVectorArray(string n, Vector4[] v) => globals[n] = v.ToArray();
-        public static void SetGlobalVectorArray(int id, Vector4[] v) => globals[IdName(id)] = v.ToArray();
     }
 
     // properties held by name (shared by Material and MaterialPropertyBlock)
@@ -41,9 +38,7 @@ namespace UnityEngine
         public void SetFloat(string n, float v) => props[n] = v;
         public void SetFloat(int id, float v) => props[Shader.IdName(id)] = v;
         public void SetInt(string n, int v) => props[n] = v;
-        public void SetInt(int id, int v) => props[Shader.IdName(id)] = v;
         public void SetColor(string n, Color v) => props[n] = v;
-        public void SetColor(int id, Color v) => props[Shader.IdName(id)] = v;
         public void SetVector(string n, Vector4 v) => props[n] = v;
         public void SetVector(int id, Vector4 v) => props[Shader.IdName(id)] = v;
         public void SetMatrix(string n, Matrix4x4 v) => props[n] = v;
@@ -51,12 +46,10 @@ namespace UnityEngine
         public void SetTexture(string n, Texture v) => props[n] = v;
         public void SetTexture(int id, Texture v) => props[Shader.IdName(id)] = v;
         public void SetBuffer(string n, ComputeBuffer v) => props[n] = v;
-        public void SetBuffer(int id, ComputeBuffer v) => props[Shader.IdName(id)] = v;
         public void SetBuffer(string n, GraphicsBuffer v) => props[n] = v;
         public float GetFloat(string n) => props.TryGetValue(n, out var v) ? System.Convert.ToSingle(v is bool b ? (b ? 1 : 0) : v is float || v is int ? v : 0) : 0;
         public int GetInt(string n) => (int)GetFloat(n);
         public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Vector4 w ? (Color)w : Get<Color>(n);
-        public Vector4 GetVector(string n) => props.TryGetValue(n, out var v) && v is Color c ? (Vector4)c : Get<Vector4>(n);
         public Matrix4x4 GetMatrix(string n) => Get<Matrix4x4>(n);
         public Texture GetTexture(string n) => Get<Texture>(n);
         public bool HasProperty(string n) => props.ContainsKey(n);
@@ -82,24 +75,16 @@ namespace UnityEngine
         }
         internal override Object CloneObject() => new Material(this);
         public void SetFloat(string n, float v) => set.SetFloat(n, v);
-        public void SetFloat(int id, float v) => set.SetFloat(id, v);
         public void SetInt(string n, int v) => set.SetInt(n, v);
-        public void SetInt(int id, int v) => set.SetInt(id, v);
         public void SetColor(string n, Color v) => set.SetColor(n, v);
-        public void SetColor(int id, Color v) => set.SetColor(id, v);
         public void SetVector(string n, Vector4 v) => set.SetVector(n, v);
-        public void SetVector(int id, Vector4 v) => set.SetVector(id, v);
         public void SetMatrix(string n, Matrix4x4 v) => set.SetMatrix(n, v);
-        public void SetMatrix(int id, Matrix4x4 v) => set.SetMatrix(id, v);
         public void SetTexture(string n, Texture v) => set.SetTexture(n, v);
-        public void SetTexture(int id, Texture v) => set.SetTexture(id, v);
         public void SetBuffer(string n, ComputeBuffer v) => set.SetBuffer(n, v);
-        public void SetBuffer(int id, ComputeBuffer v) => set.SetBuffer(id, v);
         public void SetBuffer(string n, GraphicsBuffer v) => set.SetBuffer(n, v);
         public float GetFloat(string n) => set.GetFloat(n);
         public int GetInt(string n) => set.GetInt(n);
         public Color GetColor(string n) => set.GetColor(n);
-        public Vector4 GetVector(string n) => set.GetVector(n);
         public Matrix4x4 GetMatrix(string n) => set.GetMatrix(n);
         public Texture GetTexture(string n) => set.GetTexture(n);
         public bool HasProperty(string n) => set.HasProperty(n);
@@ -144,9 +129,7 @@ namespace UnityEngine
         public bool Reinitialize(int w, int h, TextureFormat f, bool hasMipMap) { Allocate(w, h); format = f; return true; }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         public Color GetPixel(int x, int y) => pixels[Math.Min(Math.Max(y, 0), height - 1) * width + Math.Min(Math.Max(x, 0), width - 1)];
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
         public Color[] GetPixels() => pixels.ToArray();
-        public void SetPixels(Color[] c) => Array.Copy(c, pixels, pixels.Length);
         public void SetPixels(int x, int y, int w, int h, Color[] c) => CopyRect(c, w, h, new RectInt(0, 0, w, h), x, y);
         public NativeArray<T> GetPixelData<T>(int mipLevel) where T : struct => new NativeArray<T>((T[])(object)pixels);
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -215,10 +198,7 @@ namespace UnityEngine
         internal void Fill(Color c) { for (int i = 0; i < pixels.Length; i++) pixels[i] = c; }
     }
 
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-    }
+    public class Sprite : Object { }
 
     public class Font : Object { }
 
@@ -240,7 +220,6 @@ namespace UnityEngine
             set { while (submeshes.Count < value) submeshes.Add(new int[0]); if (value < submeshes.Count) submeshes.RemoveRange(value, submeshes.Count - value); }
         }
         public int[] triangles { get => submeshes.SelectMany(s => s).ToArray(); set { subMeshCount = 1; submeshes[0] = value.ToArray(); } }
-        public int[] GetTriangles(int submesh) => submeshes[submesh].ToArray();
         public void SetTriangles(int[] t, int submesh) { if (submesh >= subMeshCount) subMeshCount = submesh + 1; submeshes[submesh] = t.ToArray(); }
         public void RecalculateBounds()
         {
@@ -309,7 +288,7 @@ namespace UnityEngine
 
     public class GraphicsBuffer : IDisposable
     {
-        public enum Target { Vertex = 1, Index = 2, Raw = 32, Structured = 16 }
+        public enum Target { Raw = 32 }
         internal Array data;
         public int count { get; }
         public int stride { get; }
@@ -329,11 +308,9 @@ namespace UnityEngine
         public ComputeBuffer(int count, int stride, ComputeBufferType type = ComputeBufferType.Default) { this.count = count; this.stride = stride; this.type = type; }
         public void SetData(Array d) => data = (Array)d.Clone();
         public void SetData<T>(List<T> d) where T : struct => data = d.ToArray();
-        public void GetData(Array d) { if (data != null) Array.Copy(data, d, Math.Min(d.Length, data.Length)); }
         public void SetCounterValue(uint v) => counter = v;
         public void Release() => data = null;
         public void Dispose() => Release();
-        public bool IsValid() => true;
     }
 
     public class ComputeShader : Object
@@ -343,16 +320,9 @@ namespace UnityEngine
         internal override Object CloneObject() { var c = new ComputeShader { name = name }; foreach (var p in values) c.values[p.Key] = p.Value; return c; }
         public int FindKernel(string name) => 0;
         public void SetBuffer(int kernel, string n, ComputeBuffer b) => values[n] = b;
-        public void SetBuffer(int kernel, int id, ComputeBuffer b) => values[Shader.IdName(id)] = b;
-        public void SetBuffer(int kernel, string n, GraphicsBuffer b) => values[n] = b;
-        public void SetBuffer(int kernel, int id, GraphicsBuffer b) => values[Shader.IdName(id)] = b;
         public void SetInt(string n, int v) => values[n] = v;
-        public void SetInt(int id, int v) => values[Shader.IdName(id)] = v;
         public void SetFloat(string n, float v) => values[n] = v;
-        public void SetFloat(int id, float v) => values[Shader.IdName(id)] = v;
         public void SetVector(string n, Vector4 v) => values[n] = v;
-        public void SetVector(int id, Vector4 v) => values[Shader.IdName(id)] = v;
-        public void SetMatrix(string n, Matrix4x4 v) => values[n] = v;
         public void Dispatch(int kernel, int x, int y, int z) { }
     }
 
@@ -362,8 +332,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode;
         public bool receiveShadows;
         public MaterialPropertyBlock matProps;
-        public Bounds worldBounds;
-        public int layer;
         public RenderParams(Material mat) : this() { material = mat; shadowCastingMode = ShadowCastingMode.On; receiveShadows = true; }
     }
 
@@ -375,11 +343,7 @@ namespace UnityEngine
         internal static void Keep(params object[] call) { if (frame != Time.frameCount) { drawn.Clear(); frame = Time.frameCount; } drawn.Add(call); }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, bool castShadows) =>
             Keep(mesh, matrix, material, layer, camera, submeshIndex, properties, castShadows);
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, ShadowCastingMode castShadows) =>
-            Keep(mesh, matrix, material, layer, camera, submeshIndex, properties, castShadows);
         public static void RenderMeshInstanced<T>(in RenderParams rparams, Mesh mesh, int submeshIndex, T[] instanceData) where T : struct =>
-            Keep(rparams, mesh, submeshIndex, instanceData.ToArray());
-        public static void RenderMeshInstanced<T>(in RenderParams rparams, Mesh mesh, int submeshIndex, List<T> instanceData) where T : struct =>
             Keep(rparams, mesh, submeshIndex, instanceData.ToArray());
         public static void DrawProceduralIndirect(Material material, Bounds bounds, MeshTopology topology, ComputeBuffer bufferWithArgs) => Keep(material, bounds, topology, bufferWithArgs);
         public static void CopyTexture(Texture src, Texture dst)
@@ -395,7 +359,6 @@ namespace UnityEngine
         internal MaterialPropertyBlock block;
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public Material sharedMaterial { get => _shared.FirstOrDefault(); set => _shared = new[] { value }; }
         public Material[] sharedMaterials { get => _shared.ToArray(); set => _shared = value.ToArray(); }
         public Material material
@@ -424,7 +387,6 @@ namespace UnityEngine
         // .material/.materials give this renderer its own copies, as the engine does
         Material Own(Material m) => new Material(m) { name = m.name + " (Instance)", owner = this };
         public void SetPropertyBlock(MaterialPropertyBlock p) => block = p;
-        public void GetPropertyBlock(MaterialPropertyBlock p) { p.props = new Dictionary<string, object>(block?.props ?? new Dictionary<string, object>()); }
     }
     public class MeshRenderer : Renderer { }
 
@@ -446,9 +408,7 @@ namespace UnityEngine
         public LODFadeMode fadeMode { get; set; }
         public Vector3 localReferencePoint { get; set; }
         public float size { get; set; }
-        public int lodCount => lods.Length;
         public void SetLODs(LOD[] l) => lods = l.ToArray();
-        public LOD[] GetLODs() => lods.ToArray();
         public void RecalculateBounds()
         {
             var rs = lods.SelectMany(l => l.renderers ?? new Renderer[0]).Where(r => r != null).ToList();
@@ -458,7 +418,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ReflectionProbeClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum ReflectionProbeClearFlags { Skybox = 1 }
     public class ReflectionProbe : Behaviour
     {
         int renders;
@@ -482,22 +442,16 @@ namespace UnityEngine
     }
     public static class DynamicGI { public static void UpdateEnvironment() { } }
 
-    public enum LightType { Spot, Directional, Point, Rectangle, Disc }
+    public enum LightType { Spot, Directional, Point }
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1;
-        public float range { get; set; } = 10;
-        public float spotAngle { get; set; } = 30;
         public int renderingLayerMask { get; set; } = 1;
-        public LightShadows shadows { get; set; }
     }
-    public enum LightShadows { None, Hard, Soft }
 
     public class Camera : Behaviour
     {
-        public enum GateFitMode { Vertical = 1, Horizontal, Fill, Overscan, None = 0 }
         Rect _rect = new Rect(0, 0, 1, 1);
         float? _aspect;
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera");
@@ -509,8 +463,6 @@ namespace UnityEngine
         public Vector2 lensShift { get; set; }
         public Vector2 sensorSize { get; set; } = new Vector2(36, 24);
         public bool usePhysicalProperties { get; set; }
-        public GateFitMode gateFit { get; set; } = GateFitMode.Horizontal;
-        public float focalLength { get; set; } = 50;
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
         public RenderTexture targetTexture { get; set; }
@@ -546,8 +498,6 @@ namespace UnityEngine
         }
         public static float HorizontalToVerticalFieldOfView(float hFov, float aspect) =>
             2 * (float)Math.Atan(Math.Tan(hFov * Mathf.Deg2Rad / 2) / aspect) * Mathf.Rad2Deg;
-        public static float VerticalToHorizontalFieldOfView(float vFov, float aspect) =>
-            2 * (float)Math.Atan(Math.Tan(vFov * Mathf.Deg2Rad / 2) * aspect) * Mathf.Rad2Deg;
         public bool TryGetCullingParameters(out ScriptableCullingParameters p) { p = new ScriptableCullingParameters(); return true; }
         public void Render()
         {

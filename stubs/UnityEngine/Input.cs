@@ -67,7 +67,6 @@ namespace UnityEngine.InputSystem.Controls
         bool WasBefore => parts.Length == 0 ? before : Array.Exists(parts, p => p.before);
         public bool wasPressedThisFrame => isPressed && !WasBefore;
         public bool wasReleasedThisFrame => !isPressed && WasBefore;
-        public float ReadValue() => isPressed ? 1 : 0;
         internal override void EndFrame() => before = pressed;
     }
     public class KeyControl : ButtonControl { public KeyControl(string name) : base(name) { } }
@@ -89,15 +88,9 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition => Mouse.current.position.ReadValue();
         public static bool GetMouseButtonDown(int button) => Button(button).wasPressedThisFrame;
-        public static bool GetMouseButton(int button) => Button(button).isPressed;
         static ButtonControl Button(int b) => b == 0 ? Mouse.current.leftButton : b == 1 ? Mouse.current.rightButton : Mouse.current.middleButton;
     }
 
-    public static class Random
-    {
-        static readonly System.Random rng = new System.Random();
-        public static float value => (float)rng.NextDouble();
-        public static float Range(float min, float max) => min + (max - min) * value;
-        public static int Range(int min, int max) => rng.Next(min, max);
-    }
+    // Kept only as the target of an unused alias (TextureLoader.cs).
+    public static class Random { }
 }

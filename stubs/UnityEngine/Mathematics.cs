@@ -4,28 +4,18 @@ using UnityEngine;
 
 namespace Unity.Mathematics
 {
-    public struct float2
-    {
-        public float x, y;
-        public float2(float x, float y) { this.x = x; this.y = y; }
-    }
-
     public struct float3
     {
         public float x, y, z;
         public float3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public float3(float v) : this(v, v, v) { }
-        public float this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
         public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
         public static float3 operator *(float b, float3 a) => a * b;
         public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
         public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
-        public static implicit operator float3(float v) => new float3(v);
         public override string ToString() => $"float3({x}f, {y}f, {z}f)";
     }
 
@@ -43,8 +33,6 @@ namespace Unity.Mathematics
         public static float4 operator +(float4 a, float4 b) => new float4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static float4 operator -(float4 a, float4 b) => new float4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
         public static float4 operator *(float4 a, float b) => new float4(a.x * b, a.y * b, a.z * b, a.w * b);
-        public static float4 operator *(float4 a, float4 b) => new float4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-        public static float4 operator /(float4 a, float b) => new float4(a.x / b, a.y / b, a.z / b, a.w / b);
         public static implicit operator float4(uint4 v) => new float4(v.x, v.y, v.z, v.w);
         public static implicit operator float4(Vector4 v) => new float4(v.x, v.y, v.z, v.w);
         public static implicit operator Vector4(float4 v) => new Vector4(v.x, v.y, v.z, v.w);
@@ -54,8 +42,6 @@ namespace Unity.Mathematics
     public struct int3
     {
         public int x, y, z;
-        public int3(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
-        public int this[int i] => i == 0 ? x : i == 1 ? y : z;
     }
 
     public struct uint4
@@ -69,16 +55,10 @@ namespace Unity.Mathematics
     {
         public float4 c0, c1, c2, c3;
         public float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
-        public float4 this[int i]
-        {
-            get => i == 0 ? c0 : i == 1 ? c1 : i == 2 ? c2 : c3;
-            set { if (i == 0) c0 = value; else if (i == 1) c1 = value; else if (i == 2) c2 = value; else c3 = value; }
-        }
         public static float4x4 identity => new float4x4(new float4(1, 0, 0, 0), new float4(0, 1, 0, 0), new float4(0, 0, 1, 0), new float4(0, 0, 0, 1));
         public static float4x4 Translate(float3 t) { var m = identity; m.c3 = new float4(t, 1); return m; }
         public static implicit operator float4x4(Matrix4x4 m) => new float4x4(m.GetColumn(0), m.GetColumn(1), m.GetColumn(2), m.GetColumn(3));
         public static implicit operator Matrix4x4(float4x4 m) => new Matrix4x4(m.c0, m.c1, m.c2, m.c3);
-        public static float4x4 operator *(float4x4 a, float4x4 b) => new float4x4(a.c0 * b.c0, a.c1 * b.c1, a.c2 * b.c2, a.c3 * b.c3);
         public override string ToString() => ((Matrix4x4)this).ToString();
     }
 
@@ -89,27 +69,17 @@ namespace Unity.Mathematics
         public static float4x4 mul(float4x4 a, float4x4 b) => new float4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3));
         public static float4x4 inverse(float4x4 m) => ((Matrix4x4)m).inverse;
         public static float3 transform(float4x4 m, float3 p) { var r = mul(m, new float4(p, 1)); return r.xyz / r.w; }
-        public static float3 rotate(float4x4 m, float3 d) => mul(m, new float4(d, 0)).xyz;
         public static float dot(float3 a, float3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float dot(float4 a, float4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float lengthsq(float3 v) => dot(v, v);
         public static float length(float3 v) => (float)Math.Sqrt(dot(v, v));
         public static float length(float4 v) => (float)Math.Sqrt(dot(v, v));
-        public static float3 normalize(float3 v) => v / length(v);
         public static float tan(float x) => (float)Math.Tan(x);
         public static float cos(float x) => (float)Math.Cos(x);
-        public static float sin(float x) => (float)Math.Sin(x);
-        public static float sqrt(float x) => (float)Math.Sqrt(x);
         public static float radians(float x) => x * PI / 180f;
-        public static float degrees(float x) => x * 180f / PI;
         public static float max(float a, float b) => Math.Max(a, b);
-        public static float min(float a, float b) => Math.Min(a, b);
-        public static int max(int a, int b) => Math.Max(a, b);
         public static int min(int a, int b) => Math.Min(a, b);
-        public static float3 max(float3 a, float3 b) => new float3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-        public static float3 min(float3 a, float3 b) => new float3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        public static float abs(float x) => Math.Abs(x);
         public static float3 abs(float3 v) => new float3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z));
     }
 
@@ -117,8 +87,6 @@ namespace Unity.Mathematics
     {
         public float3 Center, Extents;
         public float3 Size => Extents * 2;
-        public float3 Min => Center - Extents;
-        public float3 Max => Center + Extents;
     }
 
     public static class AABBExtensions

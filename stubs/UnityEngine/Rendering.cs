@@ -5,17 +5,17 @@ using System.Linq;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On, TwoSided }
     public enum IndexFormat { UInt16, UInt32 }
     public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0 }
-    public enum TextureDimension { Unknown = -1, None = 0, Tex2D = 2, Tex3D = 3, Cube = 4 }
+    public enum TextureDimension { None = 0, Tex2D = 2, Cube = 4 }
     public enum DefaultReflectionMode { Skybox, Custom }
-    public enum ReflectionProbeMode { Baked, Realtime, Custom }
+    public enum ReflectionProbeMode { Baked, Realtime }
     public enum ReflectionProbeRefreshMode { OnAwake, EveryFrame, ViaScripting }
     public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce, IndividualFaces, NoTimeSlicing }
-    [Flags] public enum ClearFlag { None = 0, Color = 1, Depth = 2, Stencil = 4, All = 7 }
+    [Flags] public enum ClearFlag { None = 0 }
     public enum PerObjectData { None = 0 }
-    [Flags] public enum SortingCriteria { None = 0, CommonOpaque = 59 }
+    [Flags] public enum SortingCriteria { None = 0 }
 
     public class VolumeParameter { public bool overrideState { get; set; } }
     public class VolumeParameter<T> : VolumeParameter
@@ -24,9 +24,7 @@ namespace UnityEngine.Rendering
         public virtual T value { get => _value; set => _value = value; }
         public VolumeParameter() { }
         public VolumeParameter(T value, bool overrideState = false) { _value = value; this.overrideState = overrideState; }
-        public void Override(T x) { overrideState = true; value = x; }
         public override int GetHashCode() => _value?.GetHashCode() ?? 0;
-        public static implicit operator T(VolumeParameter<T> p) => p.value;
     }
     // a value kept within [min, max], both settable
     public class ClampedParameter<T> : VolumeParameter<T> where T : IComparable<T>
@@ -44,7 +42,6 @@ namespace UnityEngine.Rendering
     public class ColorParameter : VolumeParameter<Color> { public ColorParameter(Color v, bool o = false) : base(v, o) { } }
     public class Vector4Parameter : VolumeParameter<Vector4> { public Vector4Parameter(Vector4 v, bool o = false) : base(v, o) { } }
     public class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture v, bool o = false) : base(v, o) { } }
-    public class CubemapParameter : VolumeParameter<Texture> { public CubemapParameter(Texture v, bool o = false) : base(v, o) { } }
 
     public class VolumeComponent : ScriptableObject
     {
@@ -55,14 +52,10 @@ namespace UnityEngine.Rendering
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
         public bool TryGet<T>(out T component) where T : VolumeComponent { component = components.OfType<T>().FirstOrDefault(); return component != null; }
-        public T Add<T>(bool overrides = false) where T : VolumeComponent, new() { var c = new T(); components.Add(c); return c; }
-        public bool Has<T>() where T : VolumeComponent => components.OfType<T>().Any();
     }
 
     public class Volume : MonoBehaviour
     {
-        public bool isGlobal = true;
-        public float priority, weight = 1;
         public VolumeProfile sharedProfile = new VolumeProfile();
         public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
     }
@@ -72,7 +65,7 @@ namespace UnityEngine.Rendering
     public struct ScriptableCullingParameters { }
     public struct CullingResults { }
     public struct ShaderTagId { public string name; public ShaderTagId(string name) { this.name = name; } }
-    public struct RenderQueueRange { public int lowerBound, upperBound; public static RenderQueueRange all => new RenderQueueRange { upperBound = 5000 }; }
+    public struct RenderQueueRange { public int upperBound; public static RenderQueueRange all => new RenderQueueRange { upperBound = 5000 }; }
     public struct RendererList { }
 
     // records nothing: the stand-in draws nothing
@@ -132,15 +125,15 @@ namespace UnityEngine.Rendering.RendererUtils
 namespace UnityEngine.Rendering.HighDefinition
 {
     public enum HDLightType { Spot, Directional, Point, Area }
-    public enum LightUnit { Lumen, Candela, Lux, Nits, Ev100 }
+    public enum LightUnit { Lumen, Candela, Lux }
     public enum ShadowUpdateMode { EveryFrame, OnEnable, OnDemand }
-    public enum SpotLightShape { Cone, Pyramid, Box }
-    [Flags] public enum LightLayerEnum { Nothing = 0, LightLayerDefault = 1, LightLayer1 = 2, LightLayer2 = 4, LightLayer3 = 8, LightLayer4 = 16, LightLayer5 = 32, LightLayer6 = 64, LightLayer7 = 128, Everything = 255 }
-    public enum ExposureMode { Fixed = 0, Automatic = 1, UsePhysicalCamera = 3, AutomaticHistogram = 4 }
+    public enum SpotLightShape { Cone, Pyramid }
+    [Flags] public enum LightLayerEnum { Nothing = 0, LightLayerDefault = 1, LightLayer2 = 4 }
+    public enum ExposureMode { Fixed = 0, UsePhysicalCamera = 3, AutomaticHistogram = 4 }
     public enum AdaptationMode { Fixed, Progressive }
-    public enum TonemappingMode { None, Neutral, ACES, Custom, External }
+    public enum TonemappingMode { None, Neutral, ACES, Custom }
     public enum FogColorMode { ConstantColor, SkyColor }
-    public enum EnvironmentUpdateMode { OnChanged, OnDemand, Realtime }
+    public enum EnvironmentUpdateMode { OnChanged }
     public enum FrameSettingsField { DeferredTile = 4 }
 
     [RequireComponent(typeof(Light))]
@@ -186,20 +179,18 @@ namespace UnityEngine.Rendering.HighDefinition
     {
         readonly HashSet<FrameSettingsField> on = new HashSet<FrameSettingsField>();
         public void SetEnabled(FrameSettingsField f, bool value) { if (value) on.Add(f); else on.Remove(f); }
-        public bool IsEnabled(FrameSettingsField f) => on.Contains(f);
     }
 
     public class HDCamera { public Camera camera; }
 
     public class HDAdditionalCameraData : MonoBehaviour
     {
-        public enum AntialiasingMode { None, FastApproximateAntialiasing, TemporalAntialiasing, SubpixelMorphologicalAntiAliasing }
+        public enum AntialiasingMode { None, FastApproximateAntialiasing, TemporalAntialiasing }
         public enum TAAQualityLevel { Low, Medium, High }
         public AntialiasingMode antialiasing;
         public TAAQualityLevel TAAQuality = TAAQualityLevel.Medium;
         public float taaSharpenStrength = 0.5f, taaHistorySharpening = 0.35f, taaAntiFlicker = 0.5f, taaMotionVectorRejection;
         public bool taaAntiHistoryRinging;
-        public bool customRenderingSettings;
         public FrameSettings renderingPathCustomFrameSettings = new FrameSettings();
         public HDPhysicalCamera physicalParameters = new HDPhysicalCamera();
         public event Action<ScriptableRenderContext, HDCamera> customRender;
@@ -211,13 +202,12 @@ namespace UnityEngine.Rendering.HighDefinition
         public Material material { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public Vector3 pivot { get; set; }
-        public float fadeFactor { get; set; } = 1;
     }
 
     // sky framework: the frame step renders the sky whose unique id the active volumes' VisualEnvironment names
     [AttributeUsage(AttributeTargets.Class)]
     public class SkyUniqueID : Attribute { public readonly int uniqueID; public SkyUniqueID(int uniqueID) { this.uniqueID = uniqueID; } }
-    public enum SkyType { HDRI = 1, Procedural = 2, Gradient = 3, PhysicallyBased = 4 }
+    public enum SkyType { Gradient = 3, PhysicallyBased = 4 }
 
     public abstract class SkySettings : VolumeComponent
     {
@@ -298,9 +288,9 @@ namespace UnityEngine.Rendering.HighDefinition
         public ClampedFloatParameter mipFogMaxMip = new ClampedFloatParameter(0.5f, 0, 1), anisotropy = new ClampedFloatParameter(0, -1, 1);
         public FloatParameter baseHeight = new FloatParameter(0);
     }
-    public class Bloom : VolumeComponent { public ClampedFloatParameter intensity = new ClampedFloatParameter(0, 0, 1); }
+    public class Bloom : VolumeComponent { }
     public class Vignette : VolumeComponent { public ClampedFloatParameter intensity = new ClampedFloatParameter(0, 0, 1); }
-    public class LiftGammaGain : VolumeComponent { public Vector4Parameter lift = new Vector4Parameter(new Vector4(1, 1, 1, 0)), gamma = new Vector4Parameter(new Vector4(1, 1, 1, 0)), gain = new Vector4Parameter(new Vector4(1, 1, 1, 0)); }
+    public class LiftGammaGain : VolumeComponent { public Vector4Parameter gain = new Vector4Parameter(new Vector4(1, 1, 1, 0)); }
     public class Tonemapping : VolumeComponent { public VolumeParameter<TonemappingMode> mode = new VolumeParameter<TonemappingMode>(TonemappingMode.None); }
     public class ColorAdjustments : VolumeComponent
     {
@@ -309,7 +299,7 @@ namespace UnityEngine.Rendering.HighDefinition
     }
     public class WhiteBalance : VolumeComponent { public ClampedFloatParameter temperature = new ClampedFloatParameter(0, -100, 100), tint = new ClampedFloatParameter(0, -100, 100); }
     public class DepthOfField : VolumeComponent { public MinFloatParameter focusDistance = new MinFloatParameter(10, 0.1f); }
-    public class ChromaticAberration : VolumeComponent { public ClampedFloatParameter intensity = new ClampedFloatParameter(0, 0, 1); }
+    public class ChromaticAberration : VolumeComponent { }
     public class ScreenSpaceReflection : VolumeComponent
     {
         public BoolParameter enabled = new BoolParameter(false);
@@ -319,7 +309,7 @@ namespace UnityEngine.Rendering.HighDefinition
     {
         public MinFloatParameter maxShadowDistance = new MinFloatParameter(500, 0);
         public ClampedIntParameter cascadeShadowSplitCount = new ClampedIntParameter(4, 1, 4);
-        public ClampedFloatParameter cascadeShadowSplit0 = new ClampedFloatParameter(0.05f, 0, 1), cascadeShadowSplit1 = new ClampedFloatParameter(0.15f, 0, 1), cascadeShadowSplit2 = new ClampedFloatParameter(0.3f, 0, 1);
-        public ClampedFloatParameter cascadeShadowBorder0 = new ClampedFloatParameter(0, 0, 1), cascadeShadowBorder1 = new ClampedFloatParameter(0, 0, 1), cascadeShadowBorder2 = new ClampedFloatParameter(0, 0, 1), cascadeShadowBorder3 = new ClampedFloatParameter(0, 0, 1);
+        public ClampedFloatParameter cascadeShadowSplit0 = new ClampedFloatParameter(0.05f, 0, 1);
+        public ClampedFloatParameter cascadeShadowBorder0 = new ClampedFloatParameter(0, 0, 1);
     }
 }

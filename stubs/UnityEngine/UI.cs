@@ -7,17 +7,15 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public class RectOffset
     {
         public int left, right, top, bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal => left + right;
         public int vertical => top + bottom;
     }
 
@@ -56,14 +54,6 @@ namespace UnityEngine
                 return new Rect(mn.x, mn.y, mx.x - mn.x, mx.y - mn.y);
             }
         }
-        public Rect rect { get { var r = ScreenRect; return new Rect(-pivot.x * r.width, -pivot.y * r.height, r.width, r.height); } }
-        public enum Axis { Horizontal, Vertical }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var s = sizeDelta; var pr = ParentRect;
-            if (axis == Axis.Horizontal) s.x = size - pr.width * (anchorMax.x - anchorMin.x); else s.y = size - pr.height * (anchorMax.y - anchorMin.y);
-            sizeDelta = s;
-        }
     }
 
 }
@@ -72,22 +62,17 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public class UnityEvent
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction a) => calls.Add(a);
-        public void RemoveListener(UnityAction a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (var c in calls.ToList()) c(); }
     }
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 v) { foreach (var c in calls.ToList()) c(v); }
     }
 }
@@ -105,15 +90,12 @@ namespace UnityEngine.EventSystems
     public class BaseEventData { public BaseEventData(EventSystem eventSystem) { } }
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
         public Vector2 position { get; set; }
-        public InputButton button { get; set; }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public Vector2 screenPosition;
     }
 
@@ -141,30 +123,25 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public Material material { get; set; }
-        public RectTransform rectTransform => transform as RectTransform;
     }
     public class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1;
-        public bool preserveAspect { get; set; }
     }
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     }
     public class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public bool supportRichText { get; set; } = true;
         public HorizontalWrapMode horizontalOverflow { get; set; }
@@ -191,14 +168,14 @@ namespace UnityEngine.UI
     }
     public struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0, Automatic = 3 }
         public Mode mode { get; set; }
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
@@ -218,7 +195,6 @@ namespace UnityEngine.UI
     {
         public class ToggleEvent : UnityEvent<bool> { }
         bool state;
-        public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public bool isOn { get => state; set { if (state == value) return; state = value; onValueChanged.Invoke(value); } }
         public void SetIsOnWithoutNotify(bool value) => state = value;
@@ -227,19 +203,16 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public class SliderEvent : UnityEvent<float> { }
         float v;
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1;
         public bool wholeNumbers { get; set; }
-        public Direction direction { get; set; }
         public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         float Clamp(float x) { x = Mathf.Clamp(x, minValue, maxValue); return wholeNumbers ? Mathf.Round(x) : x; }
         public float value { get => Clamp(v); set { var n = Clamp(value); if (n == v) return; v = n; onValueChanged.Invoke(n); } }
-        public float normalizedValue { get => maxValue == minValue ? 0 : (value - minValue) / (maxValue - minValue); set => this.value = minValue + value * (maxValue - minValue); }
         public void SetValueWithoutNotify(float x) => v = Clamp(x);
     }
 
@@ -248,20 +221,15 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public Direction direction { get; set; }
         public RectTransform handleRect { get; set; }
-        public float value { get; set; }
-        public float size { get; set; } = 0.2f;
     }
 
     public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        public enum ScrollbarVisibility { Permanent, AutoHide }
         public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1;
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
         public Scrollbar verticalScrollbar { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
     }
@@ -271,10 +239,7 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text { get; set; }
-            public Sprite image { get; set; }
             public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
         public class DropdownEvent : UnityEvent<int> { }
         int v;
@@ -290,21 +255,17 @@ namespace UnityEngine.UI
         }
         public void SetValueWithoutNotify(int x) { v = options.Count == 0 ? 0 : Mathf.Clamp(x, 0, options.Count - 1); RefreshShownValue(); }
         public void RefreshShownValue() { if (captionText != null) captionText.text = v < options.Count ? options[v].text : ""; }
-        public void AddOptions(List<string> o) { options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> o) { options.AddRange(o); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); v = 0; RefreshShownValue(); }
         public void OnPointerClick(PointerEventData eventData) { }
     }
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber }
         public class SubmitEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
         string t = "";
         public ContentType contentType { get; set; }
         public Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
         public bool readOnly { get; set; }
         public bool isFocused { get; set; }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
@@ -333,7 +294,6 @@ namespace UnityEngine.UI
         // preferred sizes: along the axis the children's layout elements add up (no placement is done)
         float Size(Func<LayoutElement, float> f, bool along) =>
             along ? Elements.Sum(e => Math.Max(0, f(e))) + spacing * Math.Max(0, Elements.Count() - 1) : Elements.Select(e => Math.Max(0, f(e))).DefaultIfEmpty(0).Max();
-        public float preferredWidth => padding.horizontal + Size(e => e.preferredWidth, !Vertical);
         public float preferredHeight => padding.vertical + Size(e => e.preferredHeight, Vertical);
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -346,7 +306,6 @@ namespace UnityEngine.UI
         public float preferredWidth { get; set; } = -1;
         public float preferredHeight { get; set; } = -1;
         public float flexibleWidth { get; set; } = -1;
-        public float flexibleHeight { get; set; } = -1;
         public bool ignoreLayout { get; set; }
     }
 
@@ -357,7 +316,7 @@ namespace UnityEngine.UI
         public FitMode verticalFit { get; set; }
     }
 
-    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
+    public class Mask : UIBehaviour { }
     public class Shadow : UIBehaviour
     {
         public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
@@ -367,25 +326,12 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public ScaleMode uiScaleMode { get; set; }
         public float scaleFactor { get; set; } = 1;
     }
-    public class GraphicRaycaster : UIBehaviour { }
 }
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public class Canvas : Behaviour, UI.IRectComponent
-    {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public float scaleFactor => GetComponent<UI.CanvasScaler>()?.scaleFactor ?? 1;
-    }
-    public struct RaycastHit
-    {
-        public Vector3 point, normal;
-        public float distance;
-    }
+    public class Canvas : Behaviour, UI.IRectComponent { }
+    public struct RaycastHit { }
 }

@@ -12,7 +12,6 @@ namespace VRay
         public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(1, 1, 1);
         public float GetIntensity() => (R + G + B) / 3;
-        public static Color operator *(Color c, float f) => new Color(c.R * f, c.G * f, c.B * f);
         public static Color operator *(Color a, Color b) => new Color(a.R * b.R, a.G * b.G, a.B * b.B);
         public override string ToString() => $"Color({F(R)}, {F(G)}, {F(B)})";
         internal static string F(float f) => f.ToString("R", CultureInfo.InvariantCulture);
@@ -43,11 +42,8 @@ namespace VRay
         public float GetLength() => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
         public Vector Normalize() { var l = GetLength(); return l == 0 ? this : this * (1 / l); }
         public static Vector operator +(Vector a, Vector b) => new Vector(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector operator -(Vector a, Vector b) => new Vector(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector operator -(Vector a) => new Vector(-a.X, -a.Y, -a.Z);
         public static Vector operator *(Vector a, float f) => new Vector(a.X * f, a.Y * f, a.Z * f);
-        public static Vector operator *(float f, Vector a) => a * f;
-        public static float operator *(Vector a, Vector b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static Vector operator ^(Vector a, Vector b) => new Vector(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public static bool operator ==(Vector a, Vector b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector a, Vector b) => !(a == b);
@@ -77,7 +73,6 @@ namespace VRay
         public static Matrix MakeRotationMatrixZ(float a) => new Matrix(new Vector(Math.Cos(a), Math.Sin(a), 0), new Vector(-Math.Sin(a), Math.Cos(a), 0), new Vector(0, 0, 1));
         public static Vector operator *(Matrix m, Vector v) => m.Column0 * v.X + m.Column1 * v.Y + m.Column2 * v.Z;
         public static Matrix operator *(Matrix a, Matrix b) => new Matrix(a * b.Column0, a * b.Column1, a * b.Column2);
-        public static Matrix operator *(Matrix a, float f) => new Matrix(a.Column0 * f, a.Column1 * f, a.Column2 * f);
         public override string ToString() => $"Matrix({Column0}, {Column1}, {Column2})";
     }
 

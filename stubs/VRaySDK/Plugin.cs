@@ -210,16 +210,14 @@ namespace VRay
 {
     using VRay.Plugins;
 
-    /// <summary>Parameter types; the three naming sets the callers use name the same codes (outputs 1000-1005, unspecified 10000).</summary>
+    /// <summary>Parameter types; the other names the callers use name the same codes (outputs 1000-1005, unspecified 10000).</summary>
     public enum VRayParameterType
     {
         TypeBool = 1, TypeInt, TypeFloat, TypeDouble, TypeString, TypeColor, TypeAColor, TypeVector, TypeMatrix, TypeTransform, TypePlugin, TypeTexture, TypeTextureFloat, TypeTextureVector,
         TypeList = 100, TypeBoolList, TypeIntList, TypeFloatList, TypeDoubleList, TypeStringList, TypeColorList, TypeAColorList, TypeVectorList, TypeMatrixList, TypeTransformList, TypePluginList, TypeTextureList,
         TypeOutputPlugin = 1000, TypeOutputTexture, TypeOutputTextureFloat, TypeOutputTextureInt, TypeOutputTextureVector, TypeOutputTextureMatrix,
         TypeUnspecified = 10000,
-        AColor = TypeAColor, Color = TypeColor, Vector = TypeVector, Texture = TypeTexture, TextureVector = TypeTextureVector,
-        ColorList = TypeColorList, ListColor = TypeColorList, ListFloat = TypeFloatList, ListInt = TypeIntList, ListMatrix = TypeMatrixList, ListTransform = TypeTransformList,
-        ListVector = TypeVectorList, VectorList = TypeVectorList, ParamList = TypeList, StringList = TypeStringList, TextureList = TypeTextureList,
+        TextureList = TypeTextureList,
     }
 
     public static class Util

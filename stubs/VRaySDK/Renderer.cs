@@ -12,15 +12,8 @@ namespace VRay
 {
     public enum RenderMode
     {
-        PRODUCTION = 0, PROD_CPU = PRODUCTION, PROD_GPU_CUDA = 1, RENDER_MODE_PRODUCTION_CUDA = PROD_GPU_CUDA, PROD_GPU_OPTIX = 2, RENDER_MODE_PRODUCTION_OPTIX = PROD_GPU_OPTIX,
-        RT_CPU = 10, RTProgressive = RT_CPU, Interactive = RT_CPU, RT_GPU_CUDA = 11, RTGPUCUDA = RT_GPU_CUDA, RT_GPU_OPTIX = 12, RT_GPU_RTX = RT_GPU_OPTIX, RTGPURTXCUDA = RT_GPU_OPTIX,
-    }
-
-    /// <summary>The older naming of the renderer states (live link): the same states under other names.</summary>
-    public static class RendererState
-    {
-        public const VRayRenderer.RendererState Ready = VRayRenderer.RendererState.AwaitingChanges, Error = VRayRenderer.RendererState.Error,
-            Aborted = VRayRenderer.RendererState.Stopped, Done = VRayRenderer.RendererState.RTFinished, RenderingPaused = VRayRenderer.RendererState.Paused;
+        PRODUCTION = 0, PROD_CPU = PRODUCTION, PROD_GPU_CUDA = 1, PROD_GPU_OPTIX = 2,
+        RT_CPU = 10, RT_GPU_CUDA = 11, RT_GPU_OPTIX = 12,
     }
 
     public class RendererOptions
@@ -59,7 +52,7 @@ namespace VRay
     public class RenderInteractiveEventArgs : EventArgs { }
     public class HostConnectedEventArgs : EventArgs { public string Hostname { get; internal set; } }
     public class HostDisconnectedEventArgs : EventArgs { public string Hostname { get; internal set; } }
-    public class VRayException : Exception { public VRayException(string message) : base(message) { } }
+    public class VRayException : Exception { }
 
     /// <summary>The frame-buffer window's state (no window is drawn).</summary>
     public class FrameBuffer
@@ -115,7 +108,6 @@ namespace VRay
         bool drEnabled, drClient;
         int[] optixDevices;
 
-        public VRayRenderer() : this(new RendererOptions()) { }
         public VRayRenderer(RendererOptions options) { Options = options; Vfb.Shown = options.IsFrameBufferShown; }
 
         public RendererOptions Options { get; }
@@ -176,7 +168,6 @@ namespace VRay
         }
 
         public bool DeletePlugins(IEnumerable<string> names) { var set = new HashSet<string>(names); return plugins.RemoveAll(p => set.Contains(p.name)) > 0; }
-        public bool DeletePlugins(IEnumerable<Plugin> list) => DeletePlugins(list.Select(p => p.name));
         public void ClearScene() => plugins.Clear();
 
         // ---- export ----
