@@ -39,6 +39,7 @@ public static class Program
 
         // created in this order because Awake runs as a component is added: the camera's scripts look up the others
         var root = new GameObject("RootNode", typeof(SceneLoader), typeof(AnimationController));
+        root.transform.localScale = new Vector3(-1, 1, 1); // what SceneLoader.UpdateMetersScale gives at meters_scale 1
         root.AddComponent<selratia.dots.SceneManager>().DecalPrefab = decal;
         var sun = new GameObject("Sun", typeof(Light), typeof(HDAdditionalLightData));
         sun.GetComponent<Light>().type = LightType.Directional;

@@ -145,9 +145,9 @@ public class AppArgs
 			if (argument == "-recursiverenderdir")
 			{
 				var dir = System.IO.Path.GetFullPath(arguments[i + 1]);
-				// The render directory's sibling out (created on the first capture) becomes the output directory until a later
-				// -recursiverenderoutputdir replaces it; every .vrscene file in all subfolders is
-				// listed now, at parse time.
+				// The render directory's sibling out (created on the first capture) becomes the
+				// output directory until a later -recursiverenderoutputdir replaces it; every
+				// .vrscene file in all subfolders is listed now, at parse time.
 				useSceneResolution = true;
 				recursiveRenderOutputDir = System.IO.Path.GetFullPath(dir + "/../out");
 				if (!System.IO.Directory.Exists(dir))

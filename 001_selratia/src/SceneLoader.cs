@@ -388,7 +388,6 @@ public class SceneLoader : MonoBehaviour, IPluginChangeHandler
 		}
 	}
 
-
 	public AppArgs appArgs = new AppArgs();
 
 	public void OnApplicationQuit()

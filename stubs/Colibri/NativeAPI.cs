@@ -35,15 +35,14 @@ namespace selratia
             messages.Enqueue(new KeyValuePair<string, LogLevel>(message, level));
         }
 
-        static bool refused;
+        static bool initPassed;
 
-        /// <summary>Whether scenes can be read: not once Init has refused, as without a licence the renderer that reads them is not loaded.</summary>
-        public static bool vrayIsLoaded() => !refused;
+        /// <summary>Whether scenes can be read: only once Init has passed, as the renderer that reads them loads there; without a licence, never.</summary>
+        public static bool vrayIsLoaded() => initPassed;
 
         /// <summary>The real library checks the licence here; this stand-in has none, so it always answers 1 (no licence).</summary>
         public static int Init()
         {
-            refused = true;
             Log("No licence: the scene library does not start", LogLevel.Error);
             return 1;
         }
@@ -64,7 +63,7 @@ namespace selratia
             messages.Clear();
             scene = new List<ScenePlugin>();
             lastFile = null;
-            refused = ServerStarted = WindowOnTop = false;
+            initPassed = ServerStarted = WindowOnTop = false;
         }
 
         public static void UpdateSettings(CbSettings settings) => Settings = settings;

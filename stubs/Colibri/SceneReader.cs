@@ -47,6 +47,15 @@ namespace selratia
                     if (CameraAnimation(p) is colibri.Animation anim) Add(h => h.Handle(Action.Create, anim));
                     break;
                 case "Instancer": var inst = Instancer(p); Add(h => h.Handle(Action.Create, inst)); break;
+                case "VRayClipper": // a clipping plane: the plugin's transform
+                    var clip = new ColibriNode { name = p.Name, clipper = 1, worldMatrix = Transform(p), active = I(p, "enabled", 1) };
+                    Add(h => h.Handle(Action.Create, clip));
+                    break;
+                case "Decal":
+                    var decal = new ColibriDecal { name = p.Name, baseMaterial = Ref(p, "base_material")?.Name ?? Str(p, "base_material"), decalMaterialName = Ref(p, "decal_material")?.Name ?? Str(p, "decal_material"),
+                        mask = Tex(p, "mask", "mask", 1), width = F(p, "width", 1), height = F(p, "height", 1), length = F(p, "length", 1), worldMatrix = Transform(p), isEnabled = I(p, "enabled", 1) };
+                    Add(h => h.Handle(Action.Create, decal));
+                    break;
                 case "CustomExporterData":
                     var d = new CustomExporterData { name = Str(p, "name") ?? p.Name, data = Str(p, "data") };
                     Add(h => h.Handle(Action.Create, d));
@@ -127,11 +136,11 @@ namespace selratia
 
         static Mat4 Transform(ScenePlugin p) => ToMat4(Nums(p, "transform"));
 
-        /// <summary>The plugin a parameter names (without an ::output suffix), null for numbers, strings and calls.</summary>
+        /// <summary>The plugin a parameter names (without an ::output suffix; quoted where the name holds a space), null for numbers and calls.</summary>
         ScenePlugin Ref(ScenePlugin p, string key)
         {
             var v = V(p, key);
-            if (v == null || v.IsCall || v.IsString)
+            if (v == null || v.IsCall)
                 return null;
             byName.TryGetValue(v.Atom.Split(new[] { "::" }, StringSplitOptions.None)[0], out var target);
             return target;
@@ -185,10 +194,18 @@ namespace selratia
                 uvs = uv != null ? Pin(uv) : IntPtr.Zero, numSubmeshes = submeshes.Length, submeshes = submeshes };
         }
 
+        /// <summary>A Node; on a GeomPlane an infinite plane, on a GeomDisplacedMesh its mesh with the displacement. No material gives an empty name.</summary>
         ColibriNode Node(ScenePlugin p)
         {
-            return new ColibriNode { name = p.Name, geometry = Ref(p, "geometry")?.Name ?? Str(p, "geometry"), material = Ref(p, "material")?.Name ?? Str(p, "material"),
-                worldMatrix = Transform(p), active = I(p, "visible", 1),
+            var geometry = Ref(p, "geometry");
+            var disp = geometry?.Type == "GeomDisplacedMesh" ? geometry : null;
+            var uvScale = Nums(p, "uv_scale");
+            return new ColibriNode { name = p.Name, geometry = disp != null ? Ref(disp, "mesh")?.Name : geometry?.Name ?? Str(p, "geometry"), material = Ref(p, "material")?.Name ?? Str(p, "material") ?? "",
+                worldMatrix = Transform(p), active = I(p, "visible", 1), isInfinitePlane = geometry?.Type == "GeomPlane" ? 1 : 0, parent = Ref(p, "parent")?.Name ?? Str(p, "parent"),
+                lodName = Str(p, "lod_name"), lodLevel = I(p, "lod_level", 0), lodType = (ColibriNode.LodType)I(p, "lod_type", 0),
+                uvScale = uvScale.Length >= 4 ? new Vec4((float)uvScale[0], (float)uvScale[1], (float)uvScale[2], (float)uvScale[3]) : default,
+                displacement = disp == null ? default : new ColibriNode.Displacement { name = disp.Name, map = Tex(disp, "displacement_tex_color", "displacement", 0),
+                    amount = F(disp, "displacement_amount", 1), maxSubdivisions = I(disp, "max_subdivs", 256) },
                 furData = Ref(p, "fur") is ScenePlugin fur ? new ColibriNode.Fur { mesh = Mesh(fur), assetName = Str(p, "fur_asset"), length = F(p, "fur_length", 1), worldMatrix = Transform(p) } : default };
         }
 

@@ -12,14 +12,12 @@ namespace Unity.Collections
     public enum Allocator { Invalid, None, Temp }
 
     // a view on a managed array (shared by the copies of the struct)
-    public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
+    public struct NativeArray<T> : IDisposable where T : struct
     {
         internal T[] array;
         internal NativeArray(T[] shared) { array = shared; }
         public T this[int i] { get => array[i]; set => array[i] = value; }
         public void Dispose() { }
-        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)array).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => array.GetEnumerator();
     }
 
     public struct NativeSlice<T> where T : struct
@@ -78,7 +76,6 @@ namespace Unity.Entities
         internal List<object> filters = new List<object>();
         public void SetSharedComponentFilter<T>(T value) where T : struct, ISharedComponentData { filters.Clear(); filters.Add(value); }
         public int CalculateEntityCount() => Matches().Count();
-        public NativeArray<Entity> ToEntityArray(Allocator a) => new NativeArray<Entity>(Matches().ToArray());
         internal IEnumerable<Entity> Matches() => manager.entities.Where(p => Match(p.Value)).Select(p => p.Key).ToList();
         bool Match(Dictionary<Type, object> c)
         {

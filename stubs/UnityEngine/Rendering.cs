@@ -68,22 +68,24 @@ namespace UnityEngine.Rendering
     public struct RenderQueueRange { public int upperBound; public static RenderQueueRange all => new RenderQueueRange { upperBound = 5000 }; }
     public struct RendererList { }
 
-    // records nothing: the stand-in draws nothing
+    // records only the colour clear: the stand-in draws nothing
     public class CommandBuffer : IDisposable
     {
+        internal Color? clear;
         public string name { get; set; }
-        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1) { }
+        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1) { if (clearColor) clear = backgroundColor; }
         public void BeginSample(string n) { }
         public void EndSample(string n) { }
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) { }
-        public void Clear() { }
+        public void Clear() => clear = null;
         public void Dispose() { }
     }
 
     public struct ScriptableRenderContext
     {
-        public void SetupCameraProperties(Camera camera) { }
-        public void ExecuteCommandBuffer(CommandBuffer cb) { }
+        RenderTexture target;
+        public void SetupCameraProperties(Camera camera) => target = camera.targetTexture ?? RenderTexture.Screen;
+        public void ExecuteCommandBuffer(CommandBuffer cb) { if (cb.clear is Color c) target?.Fill(c); }
         public CullingResults Cull(ref ScriptableCullingParameters p) => new CullingResults();
         public RendererList CreateRendererList(RendererUtils.RendererListDesc desc) => new RendererList();
         public void Submit() { }

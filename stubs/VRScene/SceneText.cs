@@ -3,7 +3,8 @@
 //   Type name {
 //     param=value;
 //   }
-// A value is a number, a "string", a plugin name (optionally name::output) or a call such as
+// A value is a number, a "string", a plugin name (optionally name::output; quoted where it holds a
+// space, as in the block's head) or a call such as
 // Color(1, 0, 0), Vector(0, 0, 1), Transform(Matrix(Vector(..), Vector(..), Vector(..)), Vector(..))
 // or List(...), ListInt(...), ListVector(...).
 using System;
@@ -145,7 +146,7 @@ namespace VRScene
             var sb = new StringBuilder();
             foreach (var plugin in plugins)
             {
-                sb.Append(plugin.Type).Append(' ').Append(plugin.Name).Append(" {\n");
+                sb.Append(plugin.Type).Append(' ').Append(Name(plugin.Name)).Append(" {\n");
                 foreach (var p in plugin.Params)
                     sb.Append("  ").Append(p.Key).Append('=').Append(p.Value).Append(";\n");
                 sb.Append("}\n\n");
@@ -168,6 +169,9 @@ namespace VRScene
                 default: return value.ToString();
             }
         }
+
+        /// <summary>A plugin name as written: quoted where it holds a space or a character of the syntax, so that it reads back whole.</summary>
+        public static string Name(string name) => name.Any(c => char.IsWhiteSpace(c) || "{};,()=\"".IndexOf(c) >= 0) ? Quote(name) : name;
 
         public static string Quote(string s) => "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 
@@ -203,6 +207,8 @@ namespace VRScene
         static string NextWord(string s, ref int pos)
         {
             SkipSpaceAndComments(s, ref pos);
+            if (pos < s.Length && s[pos] == '"')
+                return ReadString(s, ref pos);
             int start = pos;
             while (pos < s.Length && !char.IsWhiteSpace(s[pos]) && s[pos] != '{')
                 pos++;

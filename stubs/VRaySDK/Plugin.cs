@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using VRScene;
 
 namespace VRay.Plugins
 {
@@ -16,7 +17,7 @@ namespace VRay.Plugins
         public Plugin Plugin { get; }
         public string Output;
         public PluginOutput(Plugin p, string output) { Plugin = p; Output = output; }
-        public override string ToString() => string.IsNullOrEmpty(Output) ? Plugin.GetName() : Plugin.GetName() + "::" + Output;
+        public override string ToString() => SceneText.Name(string.IsNullOrEmpty(Output) ? Plugin.GetName() : Plugin.GetName() + "::" + Output);
     }
 
     public class Plugin : IPluginRef
@@ -34,7 +35,7 @@ namespace VRay.Plugins
         public bool IsValid() => renderer != null && renderer.GetPlugin(name) == this;
         public PluginMeta GetMeta() => renderer?.GetPluginMeta(type) ?? new PluginMeta(type, new[] { this });
         public PropertyRuntimeMeta GetPropertyRuntimeMeta(string param) => GetMeta().GetPropertyMeta(param) is PropertyMeta m ? new PropertyRuntimeMeta(m.Type) : null;
-        public override string ToString() => name;
+        public override string ToString() => SceneText.Name(name);
 
         /// <summary>The value at the renderer's current frame when the parameter has keyframes, else the value set.</summary>
         public object GetValue(string param)

@@ -143,7 +143,7 @@ namespace VRay
             var blocks = SceneText.Read(file);
             var byName = blocks.GroupBy(b => b.Name).ToDictionary(g => g.Key, g => g.Last());
             foreach (var node in blocks.Where(b => b.Type == "Node"))
-                if (node["geometry"] is string g && byName.TryGetValue(g.Split(':')[0], out var mesh) && mesh.Type == "GeomStaticMesh")
+                if (node.Value("geometry")?.Atom is string g && byName.TryGetValue(g.Split(':')[0], out var mesh) && mesh.Type == "GeomStaticMesh")
                 {
                     var faces = SceneValues.Ints(mesh, "faces") ?? new int[0];
                     if (settings != null && settings.usePreview)

@@ -114,11 +114,17 @@ public class NavigationTests
         var tool = Object.FindObjectOfType<MeasurementTool>();
         Hold(1, Vector2.zero, Keys.zKey);
         Assert.True(tool.isActive.Value);
+        // no mesh is drawn under the mouse, so each click takes the point at the orbit centre's depth
+        var camera = GameObject.Find("Camera").GetComponent<UnityEngine.Camera>();
+        Vector3 Picked() => camera.ScreenToWorldPoint(new Vector3(Mouse.position.value.x, Mouse.position.value.y, (camera.transform.position - Controller.center).magnitude));
+        var start = Picked();
         Hold(1, Vector2.zero, Mouse.leftButton);
         Mouse.position.value += new Vector2(100, 0);
+        var distance = (Vector3.Distance(start, Picked()) * 100).ToString("0.0");
         Hold(1, Vector2.zero, Mouse.leftButton);
         Assert.Equal(2, tool.PointsCount);
-        Assert.Matches(@"Distance: [0-9.]+cm \| Verical: [0-9.]+cm \| Horizontal: [0-9.]+cm", Object.FindObjectOfType<BottomInfoPanel>().content.Value);
+        Assert.NotEqual("0.0", distance);
+        Assert.Contains($"Distance: {distance}cm | Verical: ", Object.FindObjectOfType<BottomInfoPanel>().content.Value);
         Hold(1, Vector2.zero, Keys.zKey);
         Hold(1, Vector2.zero, Mouse.leftButton);
         Hold(1, Vector2.zero, Keys.escapeKey);
@@ -127,35 +133,41 @@ public class NavigationTests
     }
 
     [Fact]
-    public void CtrlOOpensTheSceneDialogOncePerPress()
+    public void CtrlOOpensTheSceneDialogOncePerPressOnlyPastTheLicenceCheck()
     {
         var loader = Load();
         // the user cancels each dialog that opens
         var app = System.Type.GetType("System.Windows.Forms.Application, System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
-        int opened = 0;
-        bool done = false;
-        var user = new System.Threading.Thread(() =>
+        int Press()
         {
-            while (!done)
+            int opened = 0;
+            bool done = false;
+            var user = new System.Threading.Thread(() =>
             {
-                try
+                while (!done)
                 {
-                    foreach (var form in ((System.Collections.IEnumerable)app.GetProperty("OpenForms").GetValue(null)).Cast<object>().ToList())
-                        if ((bool)form.GetType().GetProperty("Visible").GetValue(form))
-                        {
-                            opened++;
-                            form.GetType().GetMethod("Invoke", new[] { typeof(System.Delegate) }).Invoke(form, new object[] { (System.Action)(() => form.GetType().GetMethod("Close").Invoke(form, null)) });
-                        }
+                    try
+                    {
+                        foreach (var form in ((System.Collections.IEnumerable)app.GetProperty("OpenForms").GetValue(null)).Cast<object>().ToList())
+                            if ((bool)form.GetType().GetProperty("Visible").GetValue(form))
+                            {
+                                opened++;
+                                form.GetType().GetMethod("Invoke", new[] { typeof(System.Delegate) }).Invoke(form, new object[] { (System.Action)(() => form.GetType().GetMethod("Close").Invoke(form, null)) });
+                            }
+                    }
+                    catch (System.Exception) { }
+                    System.Threading.Thread.Sleep(50);
                 }
-                catch (System.Exception) { }
-                System.Threading.Thread.Sleep(50);
-            }
-        });
-        user.Start();
-        Hold(3, Vector2.zero, Keys.leftCtrlKey, Keys.oKey);
-        done = true;
-        user.Join();
-        Assert.Equal(1, opened);
+            });
+            user.Start();
+            Hold(3, Vector2.zero, Keys.leftCtrlKey, Keys.oKey);
+            done = true;
+            user.Join();
+            return opened;
+        }
+        Assert.Equal(0, Press()); // the binary-scene start never passed Init
+        Viewer.InitPassed();
+        Assert.Equal(1, Press());
         Assert.False(loader.GetComponent<SceneManager>().SceneEmpty());
     }
 }

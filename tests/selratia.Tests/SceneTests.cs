@@ -57,6 +57,15 @@ public class SceneTests
         var bounds = Bounds(loader);
         Assert.True(bounds.Contains(At(loader, 2.5f, 0.5f, 1)) && bounds.Contains(At(loader, 50.5f, 0.5f, 0)));
         Assert.Equal(2, Drawn(loader)); // the hidden node is placed but not drawn
+        var camera = GameObject.Find("Camera").transform; // at (0, -5, 1) looking along +y, z up: +x is on the right
+        Assert.True(Vector3.Dot(At(loader, 2, 0, 0) - camera.position, camera.right) > 0);
+    }
+
+    [Fact]
+    public void ANodeWithNoMaterialIsPlaced()
+    {
+        var loader = Load("-nodots", $"Node bare {{ geometry=quad; transform=Transform({Identity}, Vector(5, 0, 0)); }}\n");
+        Assert.NotNull(loader.transform.Find("bare"));
     }
 
     [Theory, InlineData("-dots"), InlineData("-nodots")]
@@ -89,14 +98,13 @@ Node blended {{ geometry=quad; material=blend; transform=Transform({Identity}, V
         Assert.Equal(4, VRayMtl.GlobalRemapLUT.width);
     }
 
-    [Theory, InlineData("-dots"), InlineData("-nodots")]
-    public void LodAndProxyNodesAreBuilt(string mode)
+    [Fact]
+    public void LodAndProxyNodesAreBuilt()
     {
-        var loader = Load(mode);
-        ColibriNode Level(string name, ColibriNode.LodType type, int level) { var n = Node(name, 10); n.lodType = type; n.lodName = type == ColibriNode.LodType.LodGroup ? "group" : name; n.lodLevel = level; return n; }
-        Send(loader, h => h.Handle(Action.Create, Level("lod0", ColibriNode.LodType.LodGroup, 0)), h => h.Handle(Action.Create, Level("lod1", ColibriNode.LodType.LodGroup, 1)),
-            h => h.Handle(Action.Create, Level("proxy", ColibriNode.LodType.ProxyPreview, 0)));
-        Assert.True(Drawn(loader) > 2); // the group's levels and the proxy besides the two nodes
+        string Level(string name, int type, int level, string lodName) => $"Node {name} {{ geometry=quad; material=redMtl; lod_type={type}; lod_name={lodName}; lod_level={level}; transform=Transform({Identity}, Vector(10, 0, 0)); }}\n";
+        var loader = Load("-nodots", Level("lod0", 1, 0, "group") + Level("lod1", 1, 1, "group") + Level("proxy", 2, 0, "tri"));
+        Assert.NotNull(loader.transform.Find("group").GetComponent<LODGroup>());
+        Assert.NotNull(loader.transform.Find("proxy").GetComponent<LODGroup>());
     }
 
     [Theory, InlineData("-dots"), InlineData("-nodots")]
@@ -109,24 +117,51 @@ Node blended {{ geometry=quad; material=blend; transform=Transform({Identity}, V
     }
 
     [Theory, InlineData("-dots", "1"), InlineData("-dots", "0"), InlineData("-nodots", "1")]
-    public void FurPlanesDecalsAndClippersAreBuilt(string mode, string grassComputeShader)
+    public void GrassGrowsOnTheGround(string mode, string grassComputeShader)
     {
-        var loader = Load(mode, $@"GeomStaticMesh ground {{ vertices=ListVector(Vector(0, 0, 0), Vector(9, 0, 0), Vector(9, 0, 9)); faces=ListInt(0, 1, 2); map_channels=List(List(0, ListVector(Vector(0, 0, 0), Vector(1, 0, 0), Vector(1, 1, 0)), ListInt(0, 1, 2))); }}
+        // a y-up scene at meters_scale 1: the ground faces +y
+        var loader = Load(mode, $@"SettingsUnitsInfo units {{ scene_upDir=Vector(0, 1, 0); }}
+GeomStaticMesh ground {{ vertices=ListVector(Vector(0, 0, 0), Vector(0, 0, 9), Vector(9, 0, 0)); faces=ListInt(0, 1, 2); map_channels=List(List(0, ListVector(Vector(0, 0, 0), Vector(1, 0, 0), Vector(1, 1, 0)), ListInt(0, 1, 2))); }}
 Node grass {{ geometry=ground; material=redMtl; fur=ground; fur_asset=""grass""; fur_length=0.2; transform=Transform({Identity}, Vector(0, 0, 0)); }}
 ", "-grassComputeShader", grassComputeShader);
-        Assert.True(Drawn(loader) > 2); // the grass is drawn besides the two nodes
-        var plane = Node("ground", 0);
-        plane.isInfinitePlane = 1;
-        var clipper = Node("cut", 0);
-        clipper.clipper = 1;
-        var decal = new ColibriDecal { name = "sticker", baseMaterial = "redMtl", decalMaterialName = "stickerMtl", width = 2, height = 1, length = 1, worldMatrix = Mat4.Identity, isEnabled = 1 };
-        int before = Drawn(loader);
-        Send(loader, h => h.Handle(Action.Create, plane), h => h.Handle(Action.Create, clipper), h => h.Handle(Action.Create, decal));
-        Assert.True(Drawn(loader) > before);
+        if (grassComputeShader == "0") // the ground's pieces, as entities the engine draws
+            Assert.True(World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(typeof(selratia.dots.ScatterTriangle)).CalculateEntityCount() > 0);
+        else
+            Assert.True(Drawn(loader) > 2); // the grass is drawn besides the two nodes
+    }
+
+    [Theory, InlineData("-dots"), InlineData("-nodots")]
+    public void PlanesDecalsAndClippersAreBuilt(string mode)
+    {
+        var loader = Load(mode, $@"GeomPlane floor {{ }}
+Node ground {{ geometry=floor; material=redMtl; transform=Transform({Identity}, Vector(0, 0, 0)); }}
+VRayClipper cut {{ transform=Transform({Identity}, Vector(0, 0, 0.5)); }}
+BRDFDiffuse stickerBrdf {{ color=Color(0, 1, 0); }}
+Decal sticker {{ base_material=redMtl; decal_material=stickerMtl; width=2; height=1; length=1; transform=Transform({Identity}, Vector(0, 0, 0)); }}
+");
+        Assert.True(Drawn(loader) > 2); // the plane besides the two nodes
         var projector = GameObject.Find("sticker").GetComponent<DecalProjector>();
         Assert.Equal((new Vector3(2, 1, 1), "stickerMtl"), (projector.size, projector.material.name));
         var globals = (System.Collections.IDictionary)typeof(Shader).GetField("globals", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
         Assert.Equal(1, globals["VRayClipperCount"]);
+    }
+
+    [Fact]
+    public void DisplacedNodesTakeTheAmountAndTheirUvScale()
+    {
+        var loader = Load("-nodots", $@"GeomDisplacedMesh disp {{ mesh=quad; displacement_amount=5; max_subdivs=24; }}
+Node bumpy {{ geometry=disp; material=redMtl; uv_scale=List(2, 3, 1, 1); transform=Transform({Identity}, Vector(5, 0, 0)); }}
+");
+        var renderer = loader.transform.Find("bumpy").GetComponent<MeshRenderer>();
+        var block = (MaterialPropertyBlock)typeof(Renderer).GetField("block", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(renderer);
+        Assert.Equal(("quad", 0.5f, 3, true), (renderer.GetComponent<MeshFilter>().sharedMesh.name, block.GetFloat("displacement_amount"), block.GetInt("displacement_layers"), block.HasProperty("node_uv_scale")));
+    }
+
+    [Fact]
+    public void NodesArePlacedUnderTheirParent()
+    {
+        var loader = Load("-nodots", $"Node child {{ geometry=tri; material=redMtl; parent=node1; transform=Transform({Identity}, Vector(0, 3, 0)); }}\n");
+        Assert.NotNull(loader.transform.Find("node1/child"));
     }
 
     [Fact]

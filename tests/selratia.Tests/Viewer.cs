@@ -39,11 +39,15 @@ static class Viewer
         return GameObject.Find("RootNode").GetComponent<SceneLoader>();
     }
 
-    /// <summary>Tests of the jobs behind the licence check begin there: Init refused, so the library is as before Init and the start's code past the check runs.</summary>
+    /// <summary>Puts the scene library in the state Init leaves when it passes; only tests do this, as Init never passes here.</summary>
+    public static void InitPassed() => typeof(NativeAPI).GetField("initPassed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+
+    /// <summary>Tests of the jobs behind the licence check begin there: Init refused; the library is put as after a passed Init and the start's code past the check runs.</summary>
     public static void BehindLicenceCheck(SceneLoader loader)
     {
         Assert.Equal(SceneLoader.State.FatalError_NoLicense, loader.CurrentState.Value);
         NativeAPI.Destroy();
+        InitPassed();
         loader.StartBehindLicenceCheck();
     }
 

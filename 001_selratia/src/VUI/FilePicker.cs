@@ -171,8 +171,11 @@ namespace VUI
         /// </summary>
         bool pathIsValid(string filePath)
         {
-            // An empty path is checked first: GetDirectoryName throws on it.
-            return !String.IsNullOrEmpty(filePath) && System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(filePath)) && !String.IsNullOrEmpty(System.IO.Path.GetFileName(filePath));
+            if (String.IsNullOrEmpty(filePath))
+                return false; // GetDirectoryName throws on an empty path
+            string fileName = System.IO.Path.GetFileName(filePath);
+            string folderPath = System.IO.Path.GetDirectoryName(filePath);
+            return !String.IsNullOrEmpty(filePath) && System.IO.Directory.Exists(folderPath) && !String.IsNullOrEmpty(fileName);
         }
 
         public void SetInteractable(bool interactable)

@@ -4,7 +4,7 @@
  * components describe grass: a ScatterConfig per grass node (blade mesh and material held by a
  * prefab base entity, blades per unit area, height and its variation), a ScatterTriangle per
  * ground piece, and the shared ScatterConfigChild linking pieces and the base entity to their
- * config. ScatterRenderSystem (namespace selratia.dots.components) draws the blades.
+ * config. The engine draws the entities itself.
  */
 using Unity.Entities;
 using Unity.Mathematics;
@@ -80,50 +80,4 @@ namespace selratia.dots
 
 namespace selratia.dots.components
 {
-    /// <summary>
-    /// Draws the grass of every ScatterTriangle each frame, one instanced draw per piece. A piece
-    /// gets strandsPerArea × area blades at fixed random points (seeded by its index), halved for
-    /// each LOD distance the camera is beyond and none past the last. Blades turn randomly about
-    /// the up axis and are scaled to the config height ± its variation (the blade asset is 0.15
-    /// high).
-    /// </summary>
-    public static class ScatterRenderSystem
-    {
-        const float assetHeight = 0.15f;
-
-        public static void Update(EntityManager entityManager)
-        {
-            var cameraPosition = (float3)GameObject.Find("Camera").transform.position;
-            var query = entityManager.CreateEntityQuery(typeof(ScatterTriangle));
-            foreach (var entity in query.ToEntityArray(Unity.Collections.Allocator.Temp))
-            {
-                var piece = entityManager.GetComponentData<ScatterTriangle>(entity);
-                var config = entityManager.GetComponentData<ScatterConfig>(piece.configEntity);
-                var lodDistances = entityManager.GetComponentData<MeshLODGroupComponent>(entity).LODDistances0;
-                float distance = math.length(piece.center - cameraPosition);
-                int count = (int)(config.strandsPerArea * piece.area);
-                for (int i = 0; i < 4 && count > 0; i++)
-                    if (distance > lodDistances[i])
-                        count = i == 3 ? 0 : count / 2;
-                if (count == 0)
-                    continue;
-
-                var random = new System.Random(piece.index * 7919 + piece.configEntity.Index);
-                var matrices = new Matrix4x4[count];
-                for (int i = 0; i < count; i++)
-                {
-                    float a = (float)random.NextDouble(), b = (float)random.NextDouble();
-                    if (a + b > 1) { a = 1 - a; b = 1 - b; }
-                    var position = piece.v0 + a * (piece.v1 - piece.v0) + b * (piece.v2 - piece.v0);
-                    float height = (config.height + config.heightVariation * (2 * (float)random.NextDouble() - 1)) / assetHeight;
-                    var rotation = Quaternion.Euler(0, 360 * (float)random.NextDouble(), 0);
-                    matrices[i] = Matrix4x4.TRS(position, rotation, new Vector3(1, height, 1));
-                }
-                var renderMesh = entityManager.GetSharedComponentData<RenderMesh>(config.baseEntity);
-                var renderParams = new RenderParams(renderMesh.material) { shadowCastingMode = renderMesh.castShadows, receiveShadows = true };
-                Graphics.RenderMeshInstanced(in renderParams, renderMesh.mesh, 0, matrices);
-            }
-            query.Dispose();
-        }
-    }
 }

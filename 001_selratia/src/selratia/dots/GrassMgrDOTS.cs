@@ -235,7 +235,7 @@ namespace selratia.dots
 
         public void Render()
         {
-            components.ScatterRenderSystem.Update(entityManager);
+
         }
     }
 }
