@@ -240,7 +240,14 @@ namespace VRayForGrasshopper
         }
 
         // One file through the same dialog as Prompt_Plural.
-        protected override GH_GetterResult Prompt_Singular(ref T value) { List<T> values = null; var r = Prompt_Plural(ref values); if (values?.Count > 0) value = values[0]; return r; }
+        protected override GH_GetterResult Prompt_Singular(ref T value)
+        {
+            List<T> values = null;
+            var result = Prompt_Plural(ref values);
+            if (values?.Count > 0)
+                value = values[0];
+            return result;
+        }
 
         /// <summary>
         /// Serves the extra-values menu entry: it opens a dialog in the folder of the current first

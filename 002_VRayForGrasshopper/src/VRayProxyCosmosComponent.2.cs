@@ -343,7 +343,9 @@ namespace VRayForGrasshopper
 
 		private async Task DownloadPackages(IEnumerable<CosmosInterface.ID> ids)
 		{
-			ids=ids.ToList(); // read once: a done event re-solves this component and clears the data the lazy list reads
+			// Read once: a done event re-solves this component and clears the data the lazy list
+			// reads.
+			ids=ids.ToList();
 			if(!ids.Any())
 				return;
 

@@ -540,7 +540,9 @@ namespace VRayForGrasshopper
             args.Pipeline.PushModelTransform(args.Pipeline.ModelTransform * Transform);
             switch (data.previewType)
             {
-                case VRayProxyCosmosComponent.PreviewTypes.High: case VRayProxyCosmosComponent.PreviewTypes.Medium: case VRayProxyCosmosComponent.PreviewTypes.Low:
+                case VRayProxyCosmosComponent.PreviewTypes.High:
+                case VRayProxyCosmosComponent.PreviewTypes.Medium:
+                case VRayProxyCosmosComponent.PreviewTypes.Low:
                 case VRayProxyCosmosComponent.PreviewTypes.BoundingBox: 
                 case VRayProxyCosmosComponent.PreviewTypes.Point:
                     // All three preview modes shade the mesh; the modes differ only in the wire

@@ -116,7 +116,7 @@ namespace VRayForGrasshopper
             EndUpdateRenderer(renderer, register);
         }
 
-        public string TexPluginName
+        public override string TexPluginName
         {
             get 
             {

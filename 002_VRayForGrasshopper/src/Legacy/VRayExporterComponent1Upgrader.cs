@@ -26,7 +26,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var old = target as VRayExporterComponent1;
-            var upgraded = new VRayForGrasshopper.VRayExporterComponent();
+            var upgraded = new VRayExporterComponent();
 
             RewireIncomming(old, upgraded, new[,]
             {

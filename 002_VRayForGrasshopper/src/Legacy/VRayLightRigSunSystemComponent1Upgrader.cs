@@ -1,5 +1,5 @@
 /*
- * Replaces a first sun system rig with a VRayLightRigSunSystemComponent2. Wires on old input 6,
+ * Replaces a first sun system rig with a VRayLightRigSunSystemComponent. Wires on old input 6,
  * which is not among the inputs carried to the new component, first go to input 8 of each
  * downstream component with the matching ComponentGuid. Inputs 0 to 5 and output 0 then move
  * across unchanged, and Replace swaps the objects.
@@ -22,7 +22,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var old = target as VRayLightRigSunSystemComponent1;
-            var upgraded = new VRayForGrasshopper.VRayLightRigSunSystemComponent();
+            var upgraded = new VRayLightRigSunSystemComponent();
 
             foreach (var att in old.Params.Output[0].Recipients.Select(rcp => rcp.Attributes.Parent))
             {

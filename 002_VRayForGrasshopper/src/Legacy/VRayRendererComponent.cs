@@ -25,7 +25,19 @@ namespace VRayForGrasshopper.Legacy
             var newComponent = new VRayForGrasshopper.VRayRendererComponent();
 
             // The current renderer has one option picker fewer: old 4..8 move down one, 9 and 10 stay.
-            RewireIncomming(component, newComponent, new int[,] { { 0, 0 }, { 1, 1 }, { 2, 2 }, { 4, 3 }, { 5, 4 }, { 6, 5 }, { 7, 6 }, { 8, 7 }, { 9, 9 }, { 10, 10 } });
+            RewireIncomming(component, newComponent, new int[,]
+            {
+                { 0, 0 },
+                { 1, 1 },
+                { 2, 2 },
+                { 4, 3 },
+                { 5, 4 },
+                { 6, 5 },
+                { 7, 6 },
+                { 8, 7 },
+                { 9, 9 },
+                { 10, 10 },
+            });
 
             // new int[1, 2] is a single row of zeros, so this carries output 0 to output 0.
             RewireOutgoing(component, newComponent, new int[1, 2]);
