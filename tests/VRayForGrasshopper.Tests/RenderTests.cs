@@ -19,8 +19,16 @@ public class RenderTests
         var messages = new List<string>();
         ((VRayRendererComponent)render).Renderer.StateChanged += (s, e) => messages.Add(render.Message);
         Assert.True(d.Click(render, Resource.Renderer_Menu_Render));
-        Assert.Equal(new[] { Resource.Renderer_Message_Rendering, Resource.Renderer_Message_Finished }, messages.Skip(1));
+        Assert.Equal(new[] { "Exporting..", Resource.Renderer_Message_Rendering, Resource.Renderer_Message_Finished }, messages);
         using (var image = new Bitmap(d.PathOf("render.png"))) Assert.Equal(new Size(320, 240), image.Size);
+    }
+
+    [Fact]
+    public void UpdateFrequencyOutOfRangeWarnsWithTheClampRange()
+    {
+        var d = new Definition(); var (render, _) = d.Sample();
+        d.Set(render, (int)VRayRendererComponent.Inputs.UpdateFrequency, 150); d.Solve();
+        Assert.Equal("Update Frequency must be between 0 and 100", ((GH_Component)render).RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
     }
 
     [Fact]
