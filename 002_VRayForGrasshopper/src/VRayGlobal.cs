@@ -460,6 +460,7 @@ namespace VRayForGrasshopper
             var xVector = Vector3d.CrossProduct(Vector3d.ZAxis, zVector);
             if (xVector.IsTiny() || !xVector.IsValid)
                 xVector = Vector3d.XAxis;
+            xVector.Unitize();
             var yVector = Vector3d.CrossProduct(zVector, xVector);
 
             return new Transform

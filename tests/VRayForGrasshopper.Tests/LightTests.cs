@@ -54,6 +54,21 @@ public class LightTests
     }
 
     [Fact]
+    public void AimedLightsHaveUnitOrthogonalAxes()
+    {
+        foreach (var (id, type) in new[] { (new VRayLightDirectComponent().ComponentGuid, "MayaLightDirect"), (new VRayLightSpotComponent().ComponentGuid, "LightSpot") })
+        {
+            var (d, render) = P5.Start(); var c = (IGH_Component)d.Add(id);
+            d.Set(c, 1, new Point3d(1, 2, 9)); d.Set(c, 2, Point3d.Origin);
+            var light = d.Into(render, c, 6).One(type);
+            var m = light.Value("transform").Numbers().ToArray();
+            var axes = new[] { 0, 3, 6 }.Select(i => new Vector3d(m[i], m[i + 1], m[i + 2])).ToArray();
+            Assert.All(axes, a => Assert.Equal(1, a.Length, 5));
+            Assert.Equal(new[] { 0.0, 0.0, 0.0 }, new[] { axes[0] * axes[1], axes[1] * axes[2], axes[2] * axes[0] }.Select(p => System.Math.Round(p, 5)));
+        }
+    }
+
+    [Fact]
     public void OmniUnitsPicker()
     {
         var (d, render) = P5.Start(); var c = d.Add<VRayLightOmniComponent>();
