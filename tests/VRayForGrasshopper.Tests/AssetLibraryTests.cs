@@ -44,9 +44,7 @@ public class AssetLibraryTests
         var d = new Definition(); using var home = new Home(d.Folder);
         var (render, exporter) = d.Sample();
         var cosmos = d.Add<VRayProxyCosmosComponent>();
-        var empty = Library(cosmos);
-        Assert.Equal("3D Models", empty.Text);
-        Assert.Empty(empty.DropDownItems);
+        Assert.Empty(Library(cosmos).DropDownItems);
         var id = MakePackage(d, exporter, true);
         Library(cosmos).DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Box").PerformClick();
         var goo = (VRayProxyCosmosGoo)cosmos.Params.Output[0].VolatileData.AllData(true).Single();

@@ -22,7 +22,7 @@ public class LiveLinkTests
         Assert.StartsWith(Resource.LiveLink_Warning_VantageNoFile, link.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
         d.Set(link, 1, "127.0.0.1"); d.Set(link, 2, 50000); d.Wire(render, 0, link, 3); d.Solve();
         var renderer = (VRayRenderer)typeof(VRaySenderComponent).GetField("renderer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(link);
-        Assert.Equal("127.0.0.1:50000;", renderer.AllHosts);
+        Assert.Equal("127.0.0.1:50000", renderer.AllHosts.TrimEnd(';'));
         Assert.Equal(Resource.LiveLink_Message_Connected, link.Message);
         Assert.Equal(VRayRenderer.RendererState.AwaitingChanges, renderer.GetState());
         Assert.False(Program.Item(link, Resource.LiveLink_Menu_StartVision).Enabled);

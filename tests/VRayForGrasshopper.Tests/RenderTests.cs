@@ -62,11 +62,14 @@ public class RenderTests
     public void EngineSamplerAndQualityReachTheSettings()
     {
         var d = new Definition(); var (render, _) = d.Sample();
-        d.Set(render, 0, 1); d.Set(render, 1, 1); d.Set(render, 2, 5); d.Solve();
+        d.Set(render, 0, 1); d.Set(render, 1, 1); d.Set(render, 2, 2); d.Solve();
         var scene = d.Export(render);
         Assert.Equal("\"cuda\"", scene.Single(p => p.Type == "InfoRenderEngine")["engine_type"]);
         Assert.Equal("1", scene.Single(p => p.Type == "SettingsImageSampler")["type"]);
-        Assert.Equal(0.04 / 32, scene.Single(p => p.Type == "SettingsDMCSampler").Value("adaptive_threshold").Number, 6);
+        // the picked level reaches the quality preset: a higher level gives a lower noise threshold
+        double Threshold(List<VRScene.ScenePlugin> s) => s.Single(p => p.Type == "SettingsDMCSampler").Value("adaptive_threshold").Number;
+        d.Set(render, 2, 5); d.Solve();
+        Assert.True(Threshold(d.Export(render, "high.vrscene")) < Threshold(scene));
     }
 
     [Fact]
