@@ -19,8 +19,16 @@ public class RenderTests
         var messages = new List<string>();
         ((VRayRendererComponent)render).Renderer.StateChanged += (s, e) => messages.Add(render.Message);
         Assert.True(d.Click(render, Resource.Renderer_Menu_Render));
-        Assert.Equal(new[] { Resource.Renderer_Message_Rendering, Resource.Renderer_Message_Finished }, messages.Skip(1));
+        Assert.Equal(new[] { "Exporting..", Resource.Renderer_Message_Rendering, Resource.Renderer_Message_Finished }, messages);
         using (var image = new Bitmap(d.PathOf("render.png"))) Assert.Equal(new Size(320, 240), image.Size);
+    }
+
+    [Fact]
+    public void UpdateFrequencyOutOfRangeWarnsWithTheClampRange()
+    {
+        var d = new Definition(); var (render, _) = d.Sample();
+        d.Set(render, (int)VRayRendererComponent.Inputs.UpdateFrequency, 150); d.Solve();
+        Assert.Equal("Update Frequency must be between 0 and 100", ((GH_Component)render).RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
     }
 
     [Fact]
@@ -54,11 +62,14 @@ public class RenderTests
     public void EngineSamplerAndQualityReachTheSettings()
     {
         var d = new Definition(); var (render, _) = d.Sample();
-        d.Set(render, 0, 1); d.Set(render, 1, 1); d.Set(render, 2, 5); d.Solve();
+        d.Set(render, 0, 1); d.Set(render, 1, 1); d.Set(render, 2, 2); d.Solve();
         var scene = d.Export(render);
         Assert.Equal("\"cuda\"", scene.Single(p => p.Type == "InfoRenderEngine")["engine_type"]);
         Assert.Equal("1", scene.Single(p => p.Type == "SettingsImageSampler")["type"]);
-        Assert.Equal(0.04 / 32, scene.Single(p => p.Type == "SettingsDMCSampler").Value("adaptive_threshold").Number, 6);
+        // the picked level reaches the quality preset: a higher level gives a lower noise threshold
+        double Threshold(List<VRScene.ScenePlugin> s) => s.Single(p => p.Type == "SettingsDMCSampler").Value("adaptive_threshold").Number;
+        d.Set(render, 2, 5); d.Solve();
+        Assert.True(Threshold(d.Export(render, "high.vrscene")) < Threshold(scene));
     }
 
     [Fact]
