@@ -11,11 +11,11 @@ using Xunit;
 // The asset library component on the library client's stand-in: a local folder, "cosmos" under the home folder.
 public class AssetLibraryTests
 {
-    // A package of the Example's box mesh and material, exported by the plug-in, at the medium level of detail.
+    // A package of the Example's box mesh and material, exported by the plug-in, at the medium level of detail; its name holds a space.
     static string MakePackage(Definition d, IGH_Component exporter, bool inPlace)
     {
         string id = Guid.NewGuid().ToString(), dir = Directory.CreateDirectory(Path.Combine(d.PathOf("cosmos"), id)).FullName;
-        File.WriteAllText(Path.Combine(dir, "package.txt"), "Box\n10 box.vrmesh\n18 box.vrmat\n"); // Geometry|Med, Material|Med
+        File.WriteAllText(Path.Combine(dir, "package.txt"), "Garden Bench\n10 box.vrmesh\n18 box.vrmat\n"); // Geometry|Med, Material|Med
         if (inPlace) PutFiles(d, exporter, dir);
         return id;
     }
@@ -46,7 +46,7 @@ public class AssetLibraryTests
         var cosmos = d.Add<VRayProxyCosmosComponent>();
         Assert.Empty(Library(cosmos).DropDownItems);
         var id = MakePackage(d, exporter, true);
-        Library(cosmos).DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Box").PerformClick();
+        Library(cosmos).DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Garden Bench").PerformClick();
         var goo = (VRayProxyCosmosGoo)cosmos.Params.Output[0].VolatileData.AllData(true).Single();
         Assert.Equal(Guid.Parse(id), goo.packId.Id);
         Assert.Equal(24, ((VRayProxyCosmosComponent)cosmos).GetAsset(goo.packId).PreviewMesh.Vertices.Count);
@@ -54,8 +54,9 @@ public class AssetLibraryTests
         var scene = d.Export(render);
         var mesh = scene.Single(p => p.Type == "GeomMeshFile");
         Assert.Contains("box.vrmesh", mesh["file"]);
-        var node = scene.Single(p => p.Type == "Node" && p["geometry"] == mesh.Name);
-        Assert.Contains(scene, p => p.Name == node["material"] && p.Type == "MtlSingleBRDF");
+        Assert.StartsWith("Garden Bench_", mesh.Name); // the plugins are named after the package, space and all
+        var node = scene.Single(p => p.Type == "Node" && p.Value("geometry").Atom == mesh.Name);
+        Assert.Contains(scene, p => p.Name == node.Value("material").Atom && p.Type == "MtlSingleBRDF");
     }
 
     [Fact]
@@ -66,7 +67,7 @@ public class AssetLibraryTests
         var cosmos = d.Add<VRayProxyCosmosComponent>();
         var id = MakePackage(d, exporter, false);
         d.Set(cosmos, 0, new CosmosIDGoo(id)); d.Solve();
-        Assert.Equal(string.Format(Resource.ProxyCosmos_Warning_DownloadAvailable, "Box"), cosmos.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
+        Assert.Equal(string.Format(Resource.ProxyCosmos_Warning_DownloadAvailable, "Garden Bench"), cosmos.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
         PutFiles(d, exporter, Path.Combine(d.PathOf("cosmos"), id));
         Assert.True(d.Click(cosmos, Resource.ProxyCosmos_Menu_Download));
         Until(() => Instances.ActiveCanvas.Enabled);

@@ -62,10 +62,12 @@ public class SceneTests
     }
 
     [Fact]
-    public void ANodeWithNoMaterialIsPlaced()
+    public void ANodeNamedWithSpacesAndNoMaterialIsPlacedWithItsMesh() // as the plug-in's asset-library proxy writes it
     {
-        var loader = Load("-nodots", $"Node bare {{ geometry=quad; transform=Transform({Identity}, Vector(5, 0, 0)); }}\n");
-        Assert.NotNull(loader.transform.Find("bare"));
+        var loader = Load("-nodots", $@"GeomStaticMesh ""Garden Bench_geom"" {{ vertices=ListVector(Vector(0, 0, 0), Vector(1, 0, 0), Vector(1, 1, 0)); faces=ListInt(0, 1, 2); }}
+Node ""Garden Bench_node"" {{ geometry=""Garden Bench_geom""; transform=Transform({Identity}, Vector(5, 0, 0)); }}
+");
+        Assert.Equal("Garden Bench_geom", loader.transform.Find("Garden Bench_node").GetComponent<MeshFilter>().sharedMesh.name);
     }
 
     [Theory, InlineData("-dots"), InlineData("-nodots")]
