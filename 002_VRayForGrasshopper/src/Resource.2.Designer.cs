@@ -57,7 +57,7 @@ namespace VRayForGrasshopper {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Update Frequency must be between {0} and {1}.
+        ///   Looks up a localized string similar to Update Frequency must be between 0 and 100.
         /// </summary>
         public static string Renderer_Warning_UpdateFrequencyRange {
             get {

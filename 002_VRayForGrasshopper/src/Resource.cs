@@ -606,7 +606,7 @@ namespace VRayForGrasshopper {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Exporting {0}%...
+        ///   Looks up a localized string similar to Exporting...
         /// </summary>
         public static string Generic_Message_Exporting {
             // The text takes one argument in "{0}" followed by a literal percent sign.
