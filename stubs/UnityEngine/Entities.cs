@@ -1,6 +1,5 @@
 // Stand-in for the game engine's entity packages (Unity.Entities/Transforms/Rendering/Collections/Jobs/Burst/Profiling): an in-memory EntityManager.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Unity.Collections;

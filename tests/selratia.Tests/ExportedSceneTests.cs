@@ -54,8 +54,7 @@ public class ExportedSceneTests
 
         Viewer.Start("-visionSceneFile", file, "-nodots");
         Assert.True(Viewer.RunUntil(() => Viewer.Status == "Done"));
-        var globals = (System.Collections.IDictionary)typeof(Shader).GetField("globals", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.Equal(1, globals["VRayClipperCount"]);
+        Assert.Equal(1, Viewer.ShaderGlobal("VRayClipperCount"));
         Assert.Contains(Graphics.drawn, d => d.Length == 8); // the infinite plane's draw (Graphics.DrawMesh)
     }
 }

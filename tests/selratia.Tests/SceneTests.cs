@@ -144,8 +144,7 @@ Decal sticker {{ base_material=redMtl; decal_material=stickerMtl; width=2; heigh
         Assert.True(Drawn(loader) > 2); // the plane besides the two nodes
         var projector = GameObject.Find("sticker").GetComponent<DecalProjector>();
         Assert.Equal((new Vector3(2, 1, 1), "stickerMtl"), (projector.size, projector.material.name));
-        var globals = (System.Collections.IDictionary)typeof(Shader).GetField("globals", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.Equal(1, globals["VRayClipperCount"]);
+        Assert.Equal(1, Viewer.ShaderGlobal("VRayClipperCount"));
     }
 
     [Fact]

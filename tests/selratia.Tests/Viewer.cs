@@ -57,6 +57,9 @@ static class Viewer
         return done();
     }
 
+    /// <summary>A value the scripts set with Shader.SetGlobal*, as the engine stand-in keeps it.</summary>
+    public static object ShaderGlobal(string name) => ((System.Collections.IDictionary)typeof(Shader).GetField("globals", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))[name];
+
     public static string Status => GameObject.Find("info_status").GetComponent<UnityEngine.UI.Text>().text;
 
     public static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "viewer-" + Guid.NewGuid().ToString("N"))).FullName;
