@@ -96,7 +96,8 @@ namespace selratia
             foreach (var r in records)
                 Queue(r);
             Queue(h => h.Handle(colibri.Action.Create, new CbCommand { command = CbCommand.Command.CmdReadFileEnd }));
-            var progress = new PluginChangeProgress { current = records.Count, total = records.Count, loadingMessage = "Loaded " + Path.GetFileName(path) };
+            int count = records.Count(r => r != null);
+            var progress = new PluginChangeProgress { current = count, total = count, loadingMessage = "Loaded " + Path.GetFileName(path) };
             Queue(h => h.Handle(colibri.Action.Create, progress));
             Log("Read " + plugins.Count + " plugins from " + path);
         }
@@ -112,7 +113,7 @@ namespace selratia
         /// <summary>A change as a connected host sends it: handed to the handler at the next poll.</summary>
         public static void Queue(Func<IPluginChangeHandler, PluginChangeResult> record) => queue.Enqueue(record);
 
-        /// <summary>Hands the pending messages and at most max queued records to the handler; records answered Retry wait for PollRetries. Returns how many records were handed.</summary>
+        /// <summary>Hands the pending messages and at most max queued records, up to a null that ends a poll, to the handler; records answered Retry wait for PollRetries. Returns how many records were handed.</summary>
         public static int PollChanges(IPluginChangeHandler handler, int max)
         {
             while (messages.Count > 0)
@@ -121,9 +122,16 @@ namespace selratia
                 handler.LogMessage(m.Key, m.Value);
             }
             int count = 0;
-            for (; count < max && queue.Count > 0; count++)
+            while (count < max && queue.Count > 0)
             {
                 var record = queue.Dequeue();
+                if (record == null)
+                {
+                    if (count > 0)
+                        break;
+                    continue;
+                }
+                count++;
                 if (record(handler) == PluginChangeResult.Retry)
                     retries.Add(record);
             }

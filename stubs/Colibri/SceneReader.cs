@@ -16,9 +16,10 @@ namespace selratia
         readonly Dictionary<string, ScenePlugin> byName = new Dictionary<string, ScenePlugin>();
         readonly List<GCHandle> pins;
         readonly string dir;
+        /// <summary>The records in the order they are handed over; a null ends a poll.</summary>
         public readonly List<Func<IPluginChangeHandler, PluginChangeResult>> Records = new List<Func<IPluginChangeHandler, PluginChangeResult>>();
 
-        static readonly string[] MaterialTypes = { "MtlSingleBRDF", "BRDFVRayMtl", "BRDFDiffuse", "BRDFLight", "MtlMulti", "MtlVRayBlend" };
+        static readonly string[] MaterialTypes = { "MtlSingleBRDF", "BRDFVRayMtl", "BRDFDiffuse", "BRDFLight", "MtlMulti", "MtlVRayBlend", "MtlWrapper" };
         static readonly string[] MeshTypes = { "GeomStaticMesh" };
 
         public SceneReader(List<ScenePlugin> plugins, string path, List<GCHandle> pins)
@@ -29,7 +30,10 @@ namespace selratia
                 byName[p.Name] = p;
             var settings = Settings(plugins);
             Add(h => h.Handle(Action.Create, settings));
-            foreach (var p in plugins.OrderBy(p => MeshTypes.Contains(p.Type) ? 0 : 1)) // the library hands meshes over before the nodes that use them
+            foreach (var p in plugins.Where(p => p.Type == "RenderView"))
+                Read(p, settings);
+            Add(null); // the settings and cameras come in a poll of their own: they place and scale all that follows
+            foreach (var p in plugins.Where(p => p.Type != "RenderView").OrderBy(p => MeshTypes.Contains(p.Type) ? 0 : 1)) // the library hands meshes over before the nodes that use them
                 Read(p, settings);
         }
 
@@ -221,6 +225,12 @@ namespace selratia
 
         ColibriMaterial Material(ScenePlugin p)
         {
+            if (p.Type == "MtlWrapper" && Ref(p, "base_material") is ScenePlugin wrapped) // the material it wraps, under the wrapper's name
+            {
+                var w = Material(wrapped);
+                w.name = p.Name;
+                return w;
+            }
             var m = new ColibriMaterial { name = p.Name };
             if (p.Type == "MtlMulti")
             {

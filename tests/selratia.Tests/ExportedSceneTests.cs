@@ -9,7 +9,7 @@ using VRScene;
 using Xunit;
 
 // The plug-in's start exports its definition to scene.vrscene; the viewer's start opens it and shows its node, light and camera.
-// The plug-in's definition with a clipper and an infinite plane, placed with the start's steps in this process, is shown too.
+// The plug-in's definition with a clipper and a matte infinite plane, placed with the start's steps in this process, is shown too.
 [Collection("Viewer")]
 public class ExportedSceneTests
 {
@@ -47,6 +47,7 @@ public class ExportedSceneTests
         var clipper = example::Program.Place(doc, new Guid("0992854D-09AC-453C-AE97-D94EFA08A20F"));
         example::Program.Set(clipper.Params.Input[1], new Rhino.Geometry.Plane(new Rhino.Geometry.Point3d(0, 0, 1), Rhino.Geometry.Vector3d.ZAxis));
         var plane = example::Program.Place(doc, new Guid("54FA8C67-BD39-4A5D-8C46-0B391756C842"));
+        example::Program.Set(plane.Params.Input[2], true); // Matte: the plane's material is wrapped
         example::Program.Wire(clipper, 0, render, 7);
         example::Program.Wire(plane, 0, render, 7);
         example::Program.Solve(doc);

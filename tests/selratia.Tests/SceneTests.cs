@@ -132,6 +132,24 @@ Node grass {{ geometry=ground; material=redMtl; fur=ground; fur_asset=""grass"";
             Assert.True(Drawn(loader) > 2); // the grass is drawn besides the two nodes
     }
 
+    [Theory, InlineData("1"), InlineData("0")]
+    public void GrassGrowsOnAZUpGroundWhoseCameraIsWrittenLast(string grassComputeShader)
+    {
+        // the camera's record turns RootNode z-up: the grass must be grown with that root
+        var file = Path.Combine(Viewer.TempDir(), "zup.vrscene");
+        File.WriteAllText(file, $@"GeomStaticMesh ground {{ vertices=ListVector(Vector(0, 0, 0), Vector(9, 0, 0), Vector(0, 9, 0)); faces=ListInt(0, 1, 2); map_channels=List(List(0, ListVector(Vector(0, 0, 0), Vector(1, 0, 0), Vector(1, 1, 0)), ListInt(0, 1, 2))); }}
+Node grass {{ geometry=ground; fur=ground; fur_asset=""grass""; fur_length=0.2; transform=Transform({Identity}, Vector(0, 0, 0)); }}
+RenderView view {{ transform=Transform(Matrix(Vector(1, 0, 0), Vector(0, 0, 1), Vector(0, -1, 0)), Vector(0, -5, 1)); }}
+");
+        var loader = Viewer.Start("-visionSceneFile", file, "-dots", "-grassComputeShader", grassComputeShader);
+        Assert.True(Viewer.RunUntil(() => Viewer.Status == "Done"), Viewer.Status);
+        UnityEngine.Player.Frame();
+        if (grassComputeShader == "0")
+            Assert.True(World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(typeof(selratia.dots.ScatterTriangle)).CalculateEntityCount() > 0);
+        else
+            Assert.NotEmpty(Graphics.drawn); // the grass's draw; the ground has no material, so no entity
+    }
+
     [Theory, InlineData("-dots"), InlineData("-nodots")]
     public void PlanesDecalsAndClippersAreBuilt(string mode)
     {
