@@ -1023,6 +1023,7 @@ public class CameraController : MonoBehaviour
                 || offscreenRenderTarget.format != format)
             {
                 offscreenRenderTarget.Release();
+                Destroy(offscreenRenderTarget);
                 offscreenRenderTarget = null;
             }
         }
@@ -1047,6 +1048,7 @@ public class CameraController : MonoBehaviour
                 || cubemapRT.format != format)
             {
                 cubemapRT.Release();
+                Destroy(cubemapRT);
                 cubemapRT = null;
             }
         }
@@ -1200,10 +1202,11 @@ public class CameraController : MonoBehaviour
         int underMapLayerInt = LayerMask.NameToLayer("Custom UI"); // same and barier overlay
         int cullingLayer = 1 << underMapLayerInt;
         //https://docs.unity3d.com/ScriptReference/LayerMask.NameToLayer.html
-        int cullingLayerNeg = cullingLayer ^ int.MaxValue;
+        int cullingLayerNeg = ~cullingLayer;
+        int oldCullingMask = cam.cullingMask;
         cam.cullingMask = cam.cullingMask & cullingLayerNeg;
         cam.Render();
-        cam.cullingMask = cam.cullingMask | cullingLayer;
+        cam.cullingMask = oldCullingMask;
         cam.targetTexture = null;
         hdCam.customRender -= customRender;
 
@@ -1328,6 +1331,8 @@ public class CameraController : MonoBehaviour
         cmd.Clear();
 
         context.Submit();
+
+        Destroy(myMesh);
     }
 
     public void enableTargetSphere(bool enable)
