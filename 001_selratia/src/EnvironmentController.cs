@@ -537,15 +537,15 @@ public class EnvironmentController : MonoBehaviour
     private Color mapVRayAPFogFilterColorToSkyColorTint(Color filterColor, float lightMultiplier)
     {
         float[] greenPolinomFunctionCoefs = { 0.05577339f, 5.3400683f, 9.299977f, -107.706985f, 269.9912f, -189.97597f, -213.04541f, 465.14255f, -329.06052f, 106.598206f, -13.338904f };
-        // Red uses the first array and green the second; the blue curve is chosen by the red
-        // channel times the multiplier (at most 1.9), not by blue.
+        // Red uses the first array and green the second; the blue curve is chosen by the blue
+        // channel times the multiplier (at most 1.9).
         float r = calculatePolinom(greenPolinomFunctionCoefs, filterColor.r * lightMultiplier);
 
         float[] redPolinomFunctionCoefs = { 0.103774734f, -0.45011583f, 115.77284f, -861.463f, 2949.7185f, -5598.747f, 6355.772f, -4418.5522f, 1844.2122f, -424.53018f, 41.463123f };
         float g = calculatePolinom(redPolinomFunctionCoefs, filterColor.g * lightMultiplier);
 
         float b;
-        if (filterColor.r * lightMultiplier <= 1.9f)
+        if (filterColor.b * lightMultiplier <= 1.9f)
         {
             float[] bluePolinomFunctionCoefs = { 0.033354994f, 8.024857f, -37.980427f, 200.49332f, -689.3232f, 1391.735f, -1614.6056f, 1058.3314f, -363.72443f, 50.91577f };
             b = calculatePolinom(bluePolinomFunctionCoefs, filterColor.b * lightMultiplier);
@@ -1081,12 +1081,19 @@ public class EnvironmentController : MonoBehaviour
         }
     }
 
+    private int temporalResetRuns;
+    private HDAdditionalCameraData.TAAQualityLevel prevTaaQuality;
+    private float prevSsrPbrAccum;
+
     public IEnumerator ScheduleResetTemporalEffects(Action cb)
     {
-        // Captures the TAA quality and SSR accumulation current when this run begins, and restores
-        // exactly those values after the callback plus six frames.
-        var prevTaaQuality = hdCamData.TAAQuality;
-        var prevSsrPbrAccum = ssrSettings.accumulationFactor.value;
+        // Captures the TAA quality and SSR accumulation current when the first of overlapping runs
+        // begins, and restores those values after the last run's callback plus six frames.
+        if (temporalResetRuns++ == 0)
+        {
+            prevTaaQuality = hdCamData.TAAQuality;
+            prevSsrPbrAccum = ssrSettings.accumulationFactor.value;
+        }
         // Lower TAA and wait so nothing will be ghosted.
         hdCamData.TAAQuality = HDAdditionalCameraData.TAAQualityLevel.Low;
         ssrSettings.accumulationFactor.value = 0.0f;
@@ -1098,8 +1105,11 @@ public class EnvironmentController : MonoBehaviour
         // Wait until AE and ghosting calculations are stabilized.
         yield return FPSController.WaitForNumFrames(6);
         
-        hdCamData.TAAQuality = prevTaaQuality;
-        ssrSettings.accumulationFactor.value = prevSsrPbrAccum;
+        if (--temporalResetRuns == 0)
+        {
+            hdCamData.TAAQuality = prevTaaQuality;
+            ssrSettings.accumulationFactor.value = prevSsrPbrAccum;
+        }
     }
 
     public void ResetTemporalEffects(Action cb = null)
