@@ -400,7 +400,7 @@ public class ImageExporter : MonoBehaviour
         }
 
         // The extension keeps its leading dot and is appended after each face suffix.
-        export.pathWithoutExtension = Path.GetDirectoryName(outputPath) + "/" + Path.GetFileNameWithoutExtension(outputPath);
+        export.pathWithoutExtension = Path.Combine(Path.GetDirectoryName(outputPath) ?? "", Path.GetFileNameWithoutExtension(outputPath));
         export.pathExtension = Path.GetExtension(outputPath);
         try
         {
