@@ -229,6 +229,7 @@ internal class InputManager : MonoBehaviour
 					else if (inPanAtStartOfFrame)
 					{
 						camControler.onEndPan();
+						inPanAtStartOfFrame = false;
 					}
 				}
 
@@ -253,6 +254,21 @@ internal class InputManager : MonoBehaviour
 		{
 			camControler.onEndPan();
 			inPanAtStartOfFrame = false;
+		}
+		if (inZoomAtStartOfFrame && instancer.SceneEmpty())
+		{
+			camControler.onEndZoom();
+			inZoomAtStartOfFrame = false;
+		}
+		if (inFlyAtStartOfFrame && instancer.SceneEmpty())
+		{
+			camControler.onEndFlying();
+			inFlyAtStartOfFrame = false;
+		}
+		if (inLookAroundProcess && instancer.SceneEmpty())
+		{
+			camControler.onEndLookAround();
+			inLookAroundProcess = false;
 		}
 
 		checkUIChanges();
