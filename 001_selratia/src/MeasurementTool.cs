@@ -57,7 +57,7 @@ public class MeasurementTool : MonoBehaviour {
 		// Starting an initial scene load clears the measurement.
 		deactivateToolDelegate = newState => { 
 			if(newState == SceneLoader.State.LoadingInitial){
-				deactivateTool();
+				isActive.SetValue(false);
 			}
 		};
 
