@@ -439,7 +439,7 @@ class SaveImageUI : MonoBehaviour
     System.Action onFinish = () =>
     {
       envController.AutoExposureON.Value = oldAutoEV;
-      if (panoramaExport)
+      if (oldAutoEV && panoramaExport)
       {
         envController.AutoExposureCompensation.Value = oldAutoExposureCompensationValue;
       }
@@ -782,9 +782,9 @@ class SaveImageUI : MonoBehaviour
       this.exportModeDropDown.EnableAllOptions(true);
     }
     bool isVideo = newMode == ExportMediaType.Video;
-    // Ordinals above 1 are the two cubemap types. In video mode they reset to Standart, whose
-    // change handler then updates the rows.
-    if(isVideo && (int)exportCaptureType.Value > 1)
+    // Ordinals above 1 are the two cubemap types. In sequence or video mode they reset to Standart,
+    // whose change handler then updates the rows.
+    if((isVideo || newMode == ExportMediaType.ImageSequence) && (int)exportCaptureType.Value > 1)
     {
       this.exportCaptureType.Value = ExportCaptureType.Standart;
     }
