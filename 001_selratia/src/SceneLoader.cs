@@ -609,7 +609,7 @@ public class SceneLoader : MonoBehaviour, IPluginChangeHandler
 				settingsPersister.LoadString(data.data);
 				break;
 			default:
-				Debug.LogWarning("Unknown custom export data " + data.data);
+				Debug.LogWarning("Unknown custom export data " + data.name);
 				break;
 		}
 		return PluginChangeResult.Success;
