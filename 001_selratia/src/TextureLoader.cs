@@ -130,8 +130,8 @@ class TextureLoader
         {
             result = recreatedTexture;
             // Reinitialize takes only a mipmap flag, so a reused texture gets Unity's full mip
-            // chain for its size rather than mipMapCount + 1 levels.
-            result.Reinitialize((int)bitmap.width, (int)bitmap.height, textureFormat, true);
+            // chain for its size when mip levels exist, and a single level otherwise.
+            result.Reinitialize((int)bitmap.width, (int)bitmap.height, textureFormat, mipMapCount > 0);
         }
         else
         {
