@@ -35,7 +35,7 @@ class VRayBlendMtl : IVRayMaterial {
     public Material[] GetMultiMaterial(int numSubmeshes) {
         var single = new Material[numSubmeshes];
         if (layers.Count > 0) {
-            Material singleMaterial = layers[0].Material.GetSingleMaterial();
+            Material singleMaterial = layers[0].Material?.GetSingleMaterial();
             for (int i = 0; i < numSubmeshes; ++i) {
                 single[i] = singleMaterial;
             }
@@ -71,13 +71,13 @@ class VRayBlendMtl : IVRayMaterial {
 
     public void DestroyUnityResources() {
         foreach (Layer l in layers) {
-            l.Material.DestroyUnityResources();
+            l.Material?.DestroyUnityResources();
         }
     }
 
     public void BindAdditionalTexture(string name, ColibriTexture texture, bool destroyOld = true) {
         if (layers.Count > 0) {
-            layers[0].Material.BindAdditionalTexture(name, texture, destroyOld);
+            layers[0].Material?.BindAdditionalTexture(name, texture, destroyOld);
         }
     }
 }
