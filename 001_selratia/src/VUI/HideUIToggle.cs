@@ -100,7 +100,7 @@ namespace VUI
             }
             // The band is twice the toggle height and is scaled to pixels, since the mouse
             // position is in pixels. A 20-unit toggle at scale factor 1.5 gives 60 px; with the UI
-            // visible and a 40-unit toolbar, it becomes 100.
+            // visible and a 40-unit toolbar, it becomes 120.
             float enableTopBarWidth = rectTransform.sizeDelta.y * 2;
 
             uiController = GameObject.Find("UI").GetComponent<UIController>();
@@ -108,7 +108,7 @@ namespace VUI
             if (this.isVisibleUI.Value)
             {
                 float toolbarHeight = uiController.toolbar.GetComponent<RectTransform>().sizeDelta.y;
-                enableTopBarWidth += toolbarHeight;
+                enableTopBarWidth += toolbarHeight * uiController.canvasScaler.scaleFactor;
             }
 
             // Screen y grows upward, so Screen.height minus the mouse y is the distance from the
