@@ -44,7 +44,7 @@ namespace VUI
 
             string name1 = state ? name : str;
 
-            base.Init(name1, tooltipText, size);
+            base.Init(name1, state && tooltipTextOn != null ? tooltipTextOn : tooltipText, size);
 
             // Adding the toggle component
           this.toggle = MainGO.AddComponent<Toggle>();
@@ -84,8 +84,14 @@ namespace VUI
 
             if (param != null)
             {
-                param.OnChange += (System.Action<bool>)(value =>
+                System.Action<bool> onChange = null;
+                onChange = (System.Action<bool>)(value =>
                 {
+                    if ((UnityEngine.Object) this.toggle == (UnityEngine.Object) null)
+                    {
+                        param.OnChange -= onChange;
+                        return;
+                    }
                     // SetIsOnWithoutNotify keeps the listener above from firing, so the value is
                     // not written back into the param. cb is still called here, so it also sees
                     // changes made from outside.
@@ -94,8 +100,11 @@ namespace VUI
                         this.SwitchIcon(value);
                     if(switchColor)
                         this.SwitchColor(value);
+                    if ((UnityEngine.Object) this.tooltip != (UnityEngine.Object) null && tooltipTextOn != null)
+                        this.tooltip.tolltipText = value ? tooltipTextOn : tooltipText;
                     cb?.Invoke(value);
                 });
+                param.OnChange += onChange;
             }
 
             return this;
