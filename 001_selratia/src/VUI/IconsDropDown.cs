@@ -228,14 +228,14 @@ namespace VUI
 
                 var results = new List<RaycastResult>();
                 // Collects every UI element under the cursor. The click counts as inside when any
-                // hit is the options container or one of its descendants; IsChildOf also matches
-                // the transform itself.
+                // hit is the main button (which also holds the options container) or one of its
+                // descendants; IsChildOf also matches the transform itself.
                 EventSystem.current.RaycastAll(eventData, results);
 
                 bool hasHit = false;
                 foreach(RaycastResult result in results)
                 {
-                    if (result.gameObject.transform.IsChildOf(optionsGo.transform))
+                    if (result.gameObject.transform.IsChildOf(mainIcon.transform))
                     {
                         hasHit = true;
                         break;
