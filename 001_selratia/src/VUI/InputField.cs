@@ -23,7 +23,7 @@ namespace VUI
           Action<string> cb = null,
           int fontSize = 14,
           int padding = 0,
-          TextAnchor alignment = TextAnchor.UpperLeft)
+          TextAnchor alignment = TextAnchor.MiddleLeft)
         {
             MainGO = this.gameObject;
 
@@ -51,7 +51,7 @@ namespace VUI
 
             // The label's Text becomes the input's textComponent, so the field draws its text
             // through it. Rich text is off, so markup that the user types is shown literally.
-            Text = ComponentFactory.Create<Label>(go, "Text").Init(content, supportRichText: false, fontSize: fontSize, alignment: TextAnchor.MiddleLeft);
+            Text = ComponentFactory.Create<Label>(go, "Text").Init(content, supportRichText: false, fontSize: fontSize, alignment: alignment);
 
             TextInput.textComponent = Text.LabelText;
 
