@@ -4,6 +4,7 @@
  * Text that does not parse reverts to the last accepted value.
  */
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,17 +25,18 @@ namespace VUI
           int padding = 0,
           float minValue = float.MinValue,
           float maxValue = float.MaxValue,
-          TextAnchor alignment = TextAnchor.UpperLeft)
+          TextAnchor alignment = TextAnchor.MiddleLeft)
         {
             valueAsString = defaultValue.ToString();
 
             // The base gets no param or callback, so its own end-edit listener does nothing and
             // all publishing happens in the listener below.
-            base.Init(valueAsString, UnityEngine.UI.InputField.ContentType.DecimalNumber, fontSize: fontSize, alignment: TextAnchor.UpperLeft);
+            base.Init(valueAsString, UnityEngine.UI.InputField.ContentType.DecimalNumber, fontSize: fontSize, alignment: alignment);
 
             TextInput.onEndEdit.AddListener((onEndEdit =>
             {
-                if(float.TryParse(onEndEdit, out float val))
+                if(float.TryParse(onEndEdit, NumberStyles.Float, CultureInfo.CurrentCulture, out float val)
+                   || float.TryParse(onEndEdit, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 {
                     // For example, with maxValue 10, typing 25 publishes 10 and the field then
                     // shows 10.
