@@ -54,6 +54,11 @@ namespace VUI
         /// Requested panel width from Init; UpdateSize uses it unless the screen is narrower.
         /// </summary>
         private float layoutWidth = 0;
+
+        /// <summary>
+        /// Controller whose resolution event this panel listens to; the handler is removed on destroy.
+        /// </summary>
+        private CameraController cameraController;
         // add child
         // set visible/interactable
 
@@ -125,10 +130,8 @@ namespace VUI
             var cc = FindObjectOfType<CameraController>();
             // Expects a CameraController in the scene. The handler keeps the panel sized to each
             // new resolution.
-            cc.OnResolutionChange += (Vector2 res) =>
-           {
-               UpdateSize();
-           };
+            cameraController = cc;
+            cc.OnResolutionChange += OnResolutionChanged;
 
             UpdateSize();
 
@@ -402,6 +405,19 @@ namespace VUI
         void OnEnable()
         {
             UpdateSize();
+        }
+
+        private void OnResolutionChanged(Vector2 res)
+        {
+            UpdateSize();
+        }
+
+        void OnDestroy()
+        {
+            if (cameraController != null)
+            {
+                cameraController.OnResolutionChange -= OnResolutionChanged;
+            }
         }
 
         /// <summary>
