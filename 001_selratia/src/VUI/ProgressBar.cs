@@ -35,6 +35,7 @@ namespace VUI
         /// True only while the slider's own change handler is running.
         /// </summary>
         private bool isSelfChange;
+        private UIParam<float> boundParam;
 
         /// <summary>
         /// A bound param overrides defaultValue with the param's current value.
@@ -138,10 +139,16 @@ namespace VUI
 
             if (param != null)
             {
-                param.OnChange += (float newVal) =>
-                {
-                    updateSliderValue(newVal);
-                };
+                boundParam = param;
+                param.OnChange += updateSliderValue;
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (boundParam != null)
+            {
+                boundParam.OnChange -= updateSliderValue;
             }
         }
 
