@@ -161,5 +161,13 @@ namespace VUI
             }
         }
 
+        void OnDestroy()
+        {
+            if (camControler != null)
+            {
+                camControler.ViewportFit.OnChange -= onChangeViewportFitType;
+            }
+        }
+
     }
 }
