@@ -69,6 +69,7 @@ namespace selratia
 					Arguments = string.Format("{0} {1} \"{2}\"", drPort, internalPort, appsdkDir),
 					UseShellExecute = false,
 					RedirectStandardOutput = true,
+					RedirectStandardError = true,
 					CreateNoWindow = true
 				},
 				EnableRaisingEvents = true
@@ -94,8 +95,11 @@ namespace selratia
 			process.Exited += new EventHandler((sender, e) =>
 			{
 				Log?.Invoke("SERVER: Stopped");
-				process = null;
-				State = ServerState.Stopped;
+				if (ReferenceEquals(sender, process))
+				{
+					process = null;
+					State = ServerState.Stopped;
+				}
 			});
 
 			// Reset before Start so the wait below blocks until an output line or an exit changes
@@ -103,6 +107,7 @@ namespace selratia
 			State = ServerState.NotStarted;
 			process.Start();
 			process.BeginOutputReadLine();
+			process.BeginErrorReadLine();
 
 			// Polls in 10 ms sleeps for at most 3000 ms in total.
 			for(var t = 3000; State == ServerState.NotStarted && t > 0; t -= InternalPortRange)
@@ -110,16 +115,34 @@ namespace selratia
 				Thread.Sleep(InternalPortRange);
 			}
 
-			return State == ServerState.Started;
+			var started = State == ServerState.Started;
+			if (!started)
+			{
+				Stop();
+			}
+			return started;
 		}
 
 		public void Stop()
 		{
-			if (process != null)
+			var p = process;
+			if (p != null)
 			{
 				Log?.Invoke("SERVER: Shutting down");
-				process.CloseMainWindow();
 				process = null;
+				State = ServerState.Stopped;
+				try
+				{
+					p.CloseMainWindow();
+					if (!p.HasExited)
+					{
+						p.Kill();
+					}
+				}
+				catch (InvalidOperationException)
+				{
+				}
+				p.Dispose();
 			}
 		}
 
