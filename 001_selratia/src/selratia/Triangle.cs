@@ -56,10 +56,10 @@ namespace selratia
             }
 
             // For example, v0=(0,0,0), v1=(3,0,0), v2=(0,1,0) with maxSizeSqr 4 give 9, 1 and 10,
-            // so the v1–v2 edge is split at (1.5,0.5,0). The comparisons are strict, so when the
-            // longest length is shared the else branch splits the v1–v2 edge.
+            // so the v1–v2 edge is split at (1.5,0.5,0). When the longest length is shared, one of
+            // the longest edges is split, preferring v0–v1.
             Triangle t;
-            if (v01lensq > v02lensq && v01lensq > v21lensq)
+            if (v01lensq >= v02lensq && v01lensq >= v21lensq)
             {
                 var m = v0 + v01 / 2.0f;
                 var cm = (uv0 + uv1) / 2.0f;
