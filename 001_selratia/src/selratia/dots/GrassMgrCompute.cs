@@ -262,7 +262,7 @@ namespace selratia.dots
             // Scales the fur length by the root's y scale; for example, length 0.3 at scale 1
             // against the asset's 0.15 gives AssetHeightActualToDesired = 2.
             float desiredHeight = node.furData.length * this.rootTransform.Scale.y;
-            config.totalBounds.size += new Vector3(0, desiredHeight, 0);
+            config.totalBounds.Encapsulate(config.totalBounds.max + new Vector3(0, desiredHeight, 0));
 
             config.instancerComputeShader.SetBuffer(config.instancerKernelID, "GroundTriangles", config.groundTriangles);
             config.instancerComputeShader.SetBuffer(config.instancerKernelID, "ResultInstances", config.outInstanceArray);
