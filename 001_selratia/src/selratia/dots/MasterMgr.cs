@@ -432,6 +432,9 @@ namespace selratia.dots {
                 TextureLoader.SetMaterialTexture(mat, colibriMaterial.ior.slotName, colibriMaterial.ior, false, false);
                 TextureLoader.SetMaterialTexture(mat, colibriMaterial.refract.slotName, colibriMaterial.refract, false, false);
                 TextureLoader.SetMaterialTexture(mat, colibriMaterial.coat.slotName, colibriMaterial.coat, false, false);
+                if (loadedMaterials.TryGetValue(colibriMaterial.name, out var oldMat) && oldMat is VRayMtl oldVRayMtl) {
+                    UnityEngine.Object.Destroy(oldVRayMtl, 2.0f);
+                }
                 loadedMaterials[colibriMaterial.name] = mat;
                 return;
             }
@@ -661,6 +664,7 @@ namespace selratia.dots {
             if (action == Action.Delete) {
                 if (loadedMeshes.ContainsKey(geometry.name)) {
                     UnityEngine.Object.Destroy(loadedMeshes[geometry.name], 2.0f);
+                    loadedMeshes.Remove(geometry.name);
                 }
                 return;
             }
@@ -670,9 +674,11 @@ namespace selratia.dots {
             var vertices = new Vector3[geometry.numVertices];
             // Vector3 is three contiguous floats, so the array is filled by copying numVertices *
             // 3 floats from the native buffer through a pinned pointer to its first component.
-            fixed (float* ptr = &vertices[0].x) {
-                NativeAPI.CbCopyArrayFloat(ptr, geometry.vertices, (geometry.numVertices * 3));
-                mesh.vertices = vertices;
+            if (geometry.numVertices > 0) {
+                fixed (float* ptr = &vertices[0].x) {
+                    NativeAPI.CbCopyArrayFloat(ptr, geometry.vertices, (geometry.numVertices * 3));
+                    mesh.vertices = vertices;
+                }
             }
 
             // A 16-bit index buffer addresses at most 65536 vertices; above 65535 vertices the
@@ -683,7 +689,7 @@ namespace selratia.dots {
             }
                     
             // Normals and UVs are optional and copied only when the native pointer is set.
-            if (geometry.normals != IntPtr.Zero) {
+            if (geometry.normals != IntPtr.Zero && geometry.numVertices > 0) {
                 var normals = new Vector3[geometry.numVertices];
                 fixed (float* ptr = &normals[0].x) {
                     NativeAPI.CbCopyArrayFloat(ptr, geometry.normals, (geometry.numVertices * 3));
@@ -691,7 +697,7 @@ namespace selratia.dots {
                 mesh.normals = normals;
             }
             
-            if (geometry.uvs != IntPtr.Zero) {
+            if (geometry.uvs != IntPtr.Zero && geometry.numVertices > 0) {
                 var uvs = new Vector2[geometry.numVertices];
                 fixed (float* ptr = &uvs[0].x) {
                     // The native UVs are stored as three floats per vertex; the copy keeps two per
