@@ -1017,13 +1017,15 @@ namespace selratia.dots
 
                                     var lodGroupComponent = entityManager.GetComponentData<MeshLODGroupComponent>(sourcePrefab);
 
+                                    var groupModelMatrix = entityManager.GetComponentData<NodeComponentData>(sourcePrefab).ModelMatrix;
+
                                     var instancedGroups = entityManager.Instantiate(sourcePrefab, instanceData.numInstances, Allocator.Temp);
 
                                     for (var j = 0; j < instanceData.numInstances; j++)
                                     {
                                         // Each source entry owns a run of transforms: start 10
                                         // with 3 instances reads transforms 10, 11 and 12.
-                                        var instanceMatrix = (float4x4)Convert.Matrix(instancer.tranforms[instanceData.start + j]);
+                                        var instanceMatrix = math.mul((float4x4)Convert.Matrix(instancer.tranforms[instanceData.start + j]), groupModelMatrix);
 
                                         entityManager.SetComponentData(instancedGroups[j], new NodeComponentData()
                                         {
@@ -1103,8 +1105,13 @@ namespace selratia.dots
                                         var fullInstanceMat = math.mul(root.CurrentTransform, instanceMatrix);
 
                                         // World matrix is root, then instance, then the source
-                                        // entity's own matrix; only LocalToWorld is written here,
-                                        // so each copy keeps the NodeComponentData of its source.
+                                        // entity's own matrix; NodeComponentData holds instance
+                                        // times source matrix, matching UpdateRootTransform.
+                                        entityManager.SetComponentData(instances[j], new NodeComponentData()
+                                        {
+                                            ModelMatrix = math.mul(instanceMatrix, prefabModelMatrix)
+                                        });
+
                                         entityManager.SetComponentData(instances[j], new LocalToWorld
                                         {
                                             Value = math.mul(fullInstanceMat, prefabModelMatrix)
