@@ -42,6 +42,15 @@ namespace UnityEngine
             if (original is GameObject g) return (T)(Object)GameObject.Clone(g, parent);
             var o = original.CloneObject(); o.name = original.name + "(Clone)"; return (T)o;
         }
+        // instantiateInWorldSpace keeps the original's world placement under the new parent
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            if (!instantiateInWorldSpace || !(original is GameObject g)) return Instantiate(original, parent);
+            var copy = GameObject.Clone(g, null);
+            copy.transform.position = g.transform.position; copy.transform.rotation = g.transform.rotation; copy.transform.localScale = g.transform.lossyScale;
+            copy.transform.SetParent(parent, true);
+            return (T)(Object)copy;
+        }
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().Concat(GameObject.all.Where(g => g.activeInHierarchy).OfType<T>()).ToArray();

@@ -374,7 +374,7 @@ namespace selratia.dots
 
             if (isPomActive)
             {
-                material.BindAdditionalTexture("displacement", node.displacement.map);
+                material?.BindAdditionalTexture("displacement", node.displacement.map);
                 block.SetFloat("displacement_amount", node.displacement.amount * 0.1f);
                 block.SetFloat("displacement_layers", node.displacement.maxSubdivisions / 8);
             }
@@ -410,7 +410,7 @@ namespace selratia.dots
                             // parented under it. SetParent keeps its world placement, so the clone
                             // overlays the node exactly. Because the clone is made before the
                             // block is set on the original, it gets the block separately below.
-                            var layersGo = GameObject.Instantiate(go, rootGo.transform);
+                            var layersGo = GameObject.Instantiate(go, rootGo.transform, true);
                             layersGo.name = go.name + "@LAYERS";
                             layersGo.transform.SetParent(go.transform);
 
@@ -720,6 +720,8 @@ namespace selratia.dots
                 else
                 {
                     var mtl = plane.material.GetSingleMaterial();
+                    if (mtl == null)
+                        mtl = fallbackMtl;
                     var castShadows = mtl.GetTag("no_shadow_cast", false) != "true";
                     UnityEngine.Graphics.DrawMesh(planeMesh, plane.objectToWorld, mtl, 0, null, 0, perInstanceProps, castShadows);
                 }
@@ -753,15 +755,24 @@ namespace selratia.dots
         }
 
         /// <summary>
-        /// Maps only the two corner points of the plane mesh's local box into world space and spans
-        /// a box between them. For example, local corners (-10,0,-10) and (10,0,10) moved up by 5
+        /// Maps all eight corner points of the plane mesh's local box into world space and spans
+        /// a box around them. For example, local corners (-10,0,-10) and (10,0,10) moved up by 5
         /// give (-10,5,-10) to (10,5,10).
         /// </summary>
         private Bounds calculatePlaneMeshWorldBounds(Matrix4x4 objectToWorld)
         {
             var localBounds = planeMesh.bounds;
             Vector3 min = objectToWorld.MultiplyPoint(localBounds.min);
-            Vector3 max = objectToWorld.MultiplyPoint(localBounds.max);
+            Vector3 max = min;
+            for (int i = 1; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) != 0 ? localBounds.max.x : localBounds.min.x,
+                                             (i & 2) != 0 ? localBounds.max.y : localBounds.min.y,
+                                             (i & 4) != 0 ? localBounds.max.z : localBounds.min.z);
+                Vector3 p = objectToWorld.MultiplyPoint(corner);
+                min = Vector3.Min(min, p);
+                max = Vector3.Max(max, p);
+            }
 
             var res = new Bounds();
             res.SetMinMax(min, max);
