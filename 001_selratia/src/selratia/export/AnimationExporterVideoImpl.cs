@@ -13,6 +13,7 @@ namespace selratia.export
 		CbVideoConfig cfg;
 		byte[] rgbData;
 		public string Error;
+		bool ended;
 
 		public AnimationExporterVideoImpl(CbVideoConfig videoConfig)
 		{
@@ -29,6 +30,9 @@ namespace selratia.export
 
 		public void Finish()
 		{
+			if (ended)
+				return;
+			ended = true;
 			NativeAPI.VideoEnd(videoHandle);
 		}
 
