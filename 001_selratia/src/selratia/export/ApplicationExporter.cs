@@ -30,8 +30,10 @@ namespace selratia.export
 				onProgress("Exporting objects", 1f);
 				yield return FPSController.WaitForNumFrames(5);
 
+#if UNITY_EDITOR_WIN || UNITY_STANDALONE_WIN
 				// ensure .exe extension
 				if (Path.GetExtension(outputFile) != ".exe") outputFile += ".exe";
+#endif
 				var tempDir = Path.GetTempPath();
 				Directory.CreateDirectory(tempDir + "/VRayVision");
 				var sceneFile = Path.GetFullPath(tempDir + "/VRayVision/scene.bin");
@@ -113,6 +115,7 @@ namespace selratia.export
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();
 			process.WaitForExit();
+			process.Dispose();
 		}
 
 		void DoExportOSX(OnProgress onProgress, string outputAppPath, string sceneFile)
