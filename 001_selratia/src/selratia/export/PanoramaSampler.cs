@@ -101,10 +101,10 @@ namespace selratia.export
 
             // Face 5 is taken after a further 180-degree turn from face 4, so the two look in
             // opposite directions.
-            cam.transform.Rotate(new Vector3(90, 0, 0), Space.World);
+            cam.transform.Rotate(new Vector3(90, 0, 0), Space.Self);
             faces[4] = doCapture(subrect, accumulate);
 
-            cam.transform.Rotate(new Vector3(180, 0, 0), Space.World);
+            cam.transform.Rotate(new Vector3(180, 0, 0), Space.Self);
             faces[5] = doCapture(subrect, accumulate);
 
             cam.fieldOfView = savedFOV;
