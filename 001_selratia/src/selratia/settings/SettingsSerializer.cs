@@ -53,8 +53,14 @@ namespace selratia.settings
                 UnityEngine.Debug.LogError("Could not open settings file '" + file + "' for writing with error '" + e.Message + "'");
                 return;
             }
-            Save(settingsStream, persistedParams);
-            settingsStream.Close();
+            try
+            {
+                Save(settingsStream, persistedParams);
+            }
+            finally
+            {
+                settingsStream.Close();
+            }
         }
         public void Save(Stream stream, Dictionary<string, ISetting> persistedParams)
         {
@@ -81,8 +87,14 @@ namespace selratia.settings
             }
 
             FileStream settingsStream = File.Open(file, FileMode.Open);
-            Load(settingsStream, persistedParams);
-            settingsStream.Close();
+            try
+            {
+                Load(settingsStream, persistedParams);
+            }
+            finally
+            {
+                settingsStream.Close();
+            }
         }
 
         public void Load(Stream stream, Dictionary<string, ISetting> persistedParams)
