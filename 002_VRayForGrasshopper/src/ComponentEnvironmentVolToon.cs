@@ -325,7 +325,7 @@ namespace VRayForGrasshopper
 			pManager.AddGenericParameter(
 				Resource.EnvVolToon_ExcludeList_Name,
 				Resource.EnvVolToon_ExcludeList_Nickname,
-				Resource.EnvVolToon_ExcludeType_Description,
+				Resource.EnvVolToon_ExcludeList_Description,
 				GH_ParamAccess.list
 			);
 

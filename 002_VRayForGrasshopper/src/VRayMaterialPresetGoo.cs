@@ -197,7 +197,7 @@ namespace VRayForGrasshopper {
       pManager.AddParameter(typePicker, Resource.MtlPreset_Type_Name,
       Resource.MtlPreset_Type_Nickname, Resource.MtlPreset_Type_Description, GH_ParamAccess.item);
       AddAColorTexParameter(pManager, Resource.MtlPreset_Color_Name, Resource.MtlPreset_Color_Nickname,
-        Resource.MtlPreset_Description, GH_ParamAccess.item, defaults.color);
+        Resource.MtlPreset_Color_Description, GH_ParamAccess.item, defaults.color);
       base.RegisterInputParams(pManager);
     }
 

@@ -284,7 +284,7 @@ namespace VRayForGrasshopper
             pManager.AddBooleanParameter(
                 Resource.InfPlane_Matte_Name,
                 Resource.InfPlane_Matte_Nickname,
-                Resource.InfPlane_MtlIn_Description,
+                Resource.InfPlane_Matte_Description,
                 GH_ParamAccess.item,
                 defaultParameter.shadowCatcher);
             pManager.AddNumberParameter(
