@@ -261,7 +261,7 @@ namespace VRayForGrasshopper
                                     // VRay.Transform.
                                     lightlayer.Add(new PackageLight(file, meta.pluginName,
                                         (bool)sv.GetValue(sv.GetParamId(pluginId, "enabled")),
-                                        (float)sv.GetValue(sv.GetParamId(pluginId, pstrings[0])),
+                                        (float)(pstrings[0] != null ? sv.GetValue(sv.GetParamId(pluginId, pstrings[0])) : 1f),
                                         (VRay.Transform)sv.GetValue(sv.GetParamId(pluginId, "transform")),
                                         color,
                                         pstrings[0], // intensity param
@@ -662,7 +662,7 @@ namespace VRayForGrasshopper
                         // GetAvailablePackages, and revision 0 makes GetPackage return the newest
                         // cached or queried revision.
                         var package = CosmosInterface.GetPackage(new CosmosInterface.ID(CosmosInterface.GetId(pl)), true);
-                        if (package.ResFiles.Contains(fileName))
+                        if (package != null && package.ResFiles.Contains(fileName))
                             return package;
                     }
 

@@ -370,7 +370,8 @@ namespace VRayForGrasshopper
                                         vrmat.SetValue(vrmat.GetParamId(pluginId, "enabled"), visible && lights && light.Enabled);
                                         // Scales the authored intensity; for example, input 2 on a
                                         // light authored at 1.5 gives 3.
-                                        vrmat.SetValue(vrmat.GetParamId(pluginId, light.IntensityParam), intensity * light.Intensity);
+                                        if (light.IntensityParam != null)
+                                            vrmat.SetValue(vrmat.GetParamId(pluginId, light.IntensityParam), intensity * light.Intensity);
                                         vrmat.SetValue(colorParam, (VRay.Color)(nonLightColor * light.Color));
                                         vrmat.SetMeta(colorParam, new VRay.VRMat.Meta { mask = MetaMaskParamType, paramType = "color" });
                                         // Lights are numbered _0, _1 and so on in visit order,
@@ -467,7 +468,7 @@ namespace VRayForGrasshopper
                                     light.SetValue("transform", transform * packageLight.Transform);
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Visible, VRayProxyCosmosComponent.Inputs.Lights))
                                     light.SetValue("enabled", visible && lights && packageLight.Enabled);
-                                if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Intensity))
+                                if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Intensity) && packageLight.IntensityParam != null)
                                     light.SetValue(packageLight.IntensityParam, intensity * packageLight.Intensity);
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Color))
                                     light.SetValue(packageLight.ColorParam, (VRay.Color)(nonLightColor * packageLight.Color));
