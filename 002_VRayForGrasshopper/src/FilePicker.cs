@@ -103,6 +103,7 @@ namespace VRayForGrasshopper
             // Only an OK result replaces the data; cancelling keeps the existing paths.
             if (dlg.ShowDialog() == DialogResult.OK)
                 FilePaths = dlg.FileNames;
+            dlg.Dispose();
             
             return true;
         }
@@ -202,7 +203,7 @@ namespace VRayForGrasshopper
                 // Returns the first path made absolute with Path.GetFullPath, which resolves a
                 // relative path against the current directory, or an empty string when there are
                 // no paths.
-                return files.Length > 0 ? Path.GetFullPath(files[0]) : "";
+                return files.Length > 0 && !String.IsNullOrEmpty(files[0]) ? Path.GetFullPath(files[0]) : "";
                 
             }
             set
@@ -265,6 +266,7 @@ namespace VRayForGrasshopper
 
             if (dlg.ShowDialog() != DialogResult.OK)
             {
+                dlg.Dispose();
                 return GH_GetterResult.accept;
             }
 
@@ -277,6 +279,7 @@ namespace VRayForGrasshopper
                 if (path.CastFrom(fileName))
                     values.Add(path);
             }
+            dlg.Dispose();
 
             return GH_GetterResult.success;
         }
