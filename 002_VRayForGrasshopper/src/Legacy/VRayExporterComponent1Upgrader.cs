@@ -26,6 +26,8 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var old = target as VRayExporterComponent1;
+            if (old == null)
+                return null;
             var upgraded = new VRayExporterComponent();
 
             RewireIncomming(old, upgraded, new[,]
