@@ -22,7 +22,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var oldComponent = target as VRayInstancerComponent1;
-            var newComponent = new VRayInstancerComponent();
+            var newComponent = new global::VRayForGrasshopper.VRayInstancerComponent();
             RewireIncomming(oldComponent, newComponent, new int[,] { { 0, 0 }, { 1, 1 }, { 2, 2 }, { 3, 3 } });
             // new int[1, 2] is a single row of zeros, so it maps old output 0 to new output 0.
             RewireOutgoing(oldComponent, newComponent, new int[1, 2]);
