@@ -20,7 +20,7 @@ namespace VRayForGrasshopper.Legacy
             // owns it.
             foreach (IGH_Param recipient in source.Params.Output[0].Recipients)
             {
-                if (recipient.Attributes.Parent.DocObject.ComponentGuid == new Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
+                if (recipient.Attributes.Parent != null && recipient.Attributes.Parent.DocObject.ComponentGuid == new Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
                 {
                     // Wires whatever fed legacy input 6 (the additional list) straight into input
                     // 8 of each such downstream component, found by its instance id.
