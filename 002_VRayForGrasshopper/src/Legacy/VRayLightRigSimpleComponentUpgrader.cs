@@ -20,7 +20,7 @@ namespace VRayForGrasshopper.Legacy
             // component has the fixed type id.
             foreach (IGH_Param recipient in source.Params.Output[0].Recipients)
             {
-                if (recipient.Attributes.Parent.DocObject.ComponentGuid == new Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
+                if (recipient.Attributes.Parent != null && recipient.Attributes.Parent.DocObject.ComponentGuid == new Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
                 {
                     // Sources of legacy input 8 are wired to input 8 of that downstream component.
                     RewireIncomming(source, document.FindComponent(recipient.Attributes.Parent.InstanceGuid) as VRayForGrasshopper.VRayComponent, new int[,] { { 8, 8 } });
