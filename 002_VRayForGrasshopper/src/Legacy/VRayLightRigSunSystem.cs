@@ -32,7 +32,7 @@ namespace VRayForGrasshopper.Legacy
                 // The GUID is the one the renderer upgrader names as its second argument. For each
                 // recipient whose parent has that GUID, old input 6, the list input, is wired
                 // directly into that component's input 8.
-                if (item.Attributes.Parent.DocObject.ComponentGuid == new System.Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
+                if (item.Attributes.Parent != null && item.Attributes.Parent.DocObject.ComponentGuid == new System.Guid("D55BD53D-A509-4379-A684-B322E601DFE3"))
                 {
                     RewireIncomming(component,
                         document.FindComponent(item.Attributes.Parent.InstanceGuid) as VRayComponent,
