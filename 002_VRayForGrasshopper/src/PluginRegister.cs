@@ -464,13 +464,13 @@ namespace VRayForGrasshopper
         public int GetRegisterHashCode()
         {
             if (register == null) return 0;
-            // Starts from 0 and folds in each GUID and each plugin name with
+            // Starts from 0 and folds in each GUID, each iteration and each plugin name with
             // VRayGlobal.GetHashCodeFromObjects, so an empty register hashes to 0.
             int resultHash = 0;
             foreach (var guidRegisterPair in register) {
                 resultHash = VRayGlobal.GetHashCodeFromObjects(resultHash, guidRegisterPair.Key);
                 foreach (var innerRegister in guidRegisterPair.Value) {
-                    resultHash = VRayGlobal.GetHashCodeFromObjects(resultHash, guidRegisterPair.Key);
+                    resultHash = VRayGlobal.GetHashCodeFromObjects(resultHash, innerRegister.Key);
                     foreach (var plugin in innerRegister.Value) {
                         resultHash = VRayGlobal.GetHashCodeFromObjects(resultHash, plugin);
                     }
