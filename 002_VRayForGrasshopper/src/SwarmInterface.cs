@@ -109,11 +109,13 @@ namespace VRayForGrasshopper
             // version; later calls only raise the count, so two callers see 1 then 2 and share one
             // instance. AddRef does not connect: Connect must still be called on Service to
             // receive tags.
-            nRefs++;
-            if(Service == null) {
-                Service = new SwarmInterface(VRayGlobal.AppSDKPath, VRayGlobal.infoRenderEngine.Build, (uint)VRayGlobal.infoRenderEngine.VersionCode);
+            lock (refLock) {
+                nRefs++;
+                if(Service == null) {
+                    Service = new SwarmInterface(VRayGlobal.AppSDKPath, VRayGlobal.infoRenderEngine.Build, (uint)VRayGlobal.infoRenderEngine.VersionCode);
+                }
+                return nRefs;
             }
-            return nRefs;
         }
 
         /// <summary>
@@ -125,15 +127,17 @@ namespace VRayForGrasshopper
             // Each call undoes one AddRef. With two holders, the first Release leaves 1 and
             // changes nothing; the second disconnects, disposes and clears Service, so a later
             // AddRef builds a new one starting again from a count of 1.
-            nRefs--;
-            if( nRefs <= 0 ) {
-                Service.Disconnect();
-                Service.Dispose();
-                Service = null;
-                nRefs = 0;
-            }
+            lock (refLock) {
+                nRefs--;
+                if( nRefs <= 0 ) {
+                    Service.Disconnect();
+                    Service.Dispose();
+                    Service = null;
+                    nRefs = 0;
+                }
 
-            return nRefs;
+                return nRefs;
+            }
         }
 
         /// <summary>
@@ -241,6 +245,7 @@ namespace VRayForGrasshopper
             // Born and Died arrays only during the call.
             pa.Free();
             pr.Free();
+            foreach (var p in a.Concat(r)) marshaller.CleanUpNativeData(p);
         }
 
         /// <summary>
@@ -326,6 +331,11 @@ namespace VRayForGrasshopper
         static int nRefs = 0;
 
         /// <summary>
+        /// Guards the reference counter and the singleton
+        /// </summary>
+        static readonly object refLock = new object();
+
+        /// <summary>
         /// Singleton instance of swarm service
         /// </summary>
         public static SwarmInterface Service { get; private set; } = null;
@@ -398,7 +408,7 @@ namespace VRayForGrasshopper
             // Unsubscribing stops host changes from being forwarded, and clearing Id afterwards
             // means no later event can match this session.
             SwarmInterface.SessionHostsChanged -= Service_SessionHostsChanged;
-            SwarmInterface.Service.StopSession(Id);
+            if (Id != null) SwarmInterface.Service.StopSession(Id);
             Id = null;
             Tags = Enumerable.Empty<string>();
         }
