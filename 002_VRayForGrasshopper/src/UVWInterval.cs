@@ -22,12 +22,12 @@ namespace VRayForGrasshopper
         /// Interval is a struct returned by copy, so each setter rebuilds the whole interval with
         /// one end replaced: with U = (0, 1), setting U1 to 5 makes U = (0, 5).
         /// </summary>
-        public double U0 { get => U.Min; set => U = new Interval(value, U.Max); }
-        public double U1 { get => U.Max; set => U = new Interval(U.Min, value); }
-        public double V0 { get => V.Min; set => V = new Interval(value, V.Max); }
-        public double V1 { get => V.Max; set => V = new Interval(V.Min, value); }
-        public double W0 { get => W.Min; set => W = new Interval(value, W.Max); }
-        public double W1 { get => W.Max; set => W = new Interval(W.Min, value); }
+        public double U0 { get => U.T0; set => U = new Interval(value, U.T1); }
+        public double U1 { get => U.T1; set => U = new Interval(U.T0, value); }
+        public double V0 { get => V.T0; set => V = new Interval(value, V.T1); }
+        public double V1 { get => V.T1; set => V = new Interval(V.T0, value); }
+        public double W0 { get => W.T0; set => W = new Interval(value, W.T1); }
+        public double W1 { get => W.T1; set => W = new Interval(W.T0, value); }
         /// <summary>
         /// True only when all three intervals are valid.
         /// </summary>
