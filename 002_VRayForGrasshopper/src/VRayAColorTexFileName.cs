@@ -133,7 +133,7 @@ namespace VRayForGrasshopper
       set
       {
         m_fltValue = value;
-        m_state = States.Float;
+        State = States.Float;
       }
     }
 
