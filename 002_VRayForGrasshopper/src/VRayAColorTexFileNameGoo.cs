@@ -333,9 +333,7 @@ namespace VRayForGrasshopper
             set
             {
                 fltValue = value;
-                // Assigns the backing field directly, so the State setter's clearing does not run
-                // here.
-                state = States.Float;
+                State = States.Float;
             }
         }
 
