@@ -69,6 +69,7 @@ namespace VRayForGrasshopper
             (param.VolatileData as GH_Structure<VRayAColorTexFileNameGoo>).MergeStructure(this.VolatileData as GH_Structure<VRayAColorTexFileNameGoo>);
 
             param.Attributes = new GH_FloatingParamAttributes(param);
+            param.Attributes.PerformLayout();
             // Places the new parameter to the left of this one, offset by its own width plus 50
             // pixels, at the same height.
             param.Attributes.Pivot = new PointF(Attributes.Pivot.X - param.Attributes.Bounds.Width - 50, Attributes.Pivot.Y);
@@ -155,11 +156,13 @@ namespace VRayForGrasshopper
                 openFileDialog.FileName = System.IO.Path.GetFileName(path);
             }
             var result = openFileDialog.ShowDialog();
+            string fileName = openFileDialog.FileName;
+            openFileDialog.Dispose();
             if (result != DialogResult.OK)
                 return;
 
             VolatileData.Clear();
-            var goo = new VRayAColorTexFileNameGoo(openFileDialog.FileName);
+            var goo = new VRayAColorTexFileNameGoo(fileName);
             VRayGlobal.ClearAndSetPersistentData(this, goo);
             AddVolatileData(new Grasshopper.Kernel.Data.GH_Path(0), 0, goo);
             this.ExpirePreview(refreshNow: true);

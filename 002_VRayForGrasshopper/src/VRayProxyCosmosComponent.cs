@@ -66,6 +66,7 @@ namespace VRayForGrasshopper
             structure.MergeStructure(VolatileData as GH_Structure<CosmosIDGoo>);
 
             param.Attributes = new GH_FloatingParamAttributes(param);
+            param.Attributes.PerformLayout();
             // Places the new parameter to the left, one parameter width plus 50 units away, level
             // with this one.
             param.Attributes.Pivot = new PointF(Attributes.Pivot.X - param.Attributes.Bounds.Width - 50, Attributes.Pivot.Y);
