@@ -30,7 +30,7 @@ namespace VRayAEC
 
 		protected virtual void Dispose(bool disposing)
 		{
-			if (disposing && gcHandle.IsAllocated)
+			if (gcHandle.IsAllocated)
 			{
 				gcHandle.Free();
 			}
