@@ -167,7 +167,7 @@ namespace VRayAEC
             /// Tells the graph walker which paramters to ignore. 
             /// </param>
             /// <returns>The graph walker containing the list of triplets and an iterator over it</returns>
-            public GraphWalker Walk(GraphWalkingMode mode, Int32 filter = 0) => new GraphWalker(graph, mode, filter);
+            public GraphWalker Walk(GraphWalkingMode mode, Int32 filter = 0) => new GraphWalker(graph, mode, filter, ToId);
 
             /// <summary>
             /// The plugin to which this param belongs to by name.
