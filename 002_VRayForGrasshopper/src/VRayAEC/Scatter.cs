@@ -43,18 +43,18 @@ namespace VRayAEC
 		}
 
 		/// <summary>
-		/// When called from the finalizer (disposing false), neither _Destroy nor the sampler's
-		/// Dispose runs; the fields are only cleared.
+		/// When called from the finalizer (disposing false), _Destroy still runs but the sampler's
+		/// Dispose does not; the fields are then cleared.
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
+			if (m_osPtr != IntPtr.Zero)
+			{
+				_Destroy(m_osPtr);
+			}
+
 			if (disposing)
 			{
-				if (m_osPtr != IntPtr.Zero)
-				{
-					_Destroy(m_osPtr);
-				}
-
 				if (m_sampler != null)
 				{
 					m_sampler.Dispose();
