@@ -811,9 +811,9 @@ namespace VRayAEC
 
             using (var alloc = new Allocator<int>())
             {
-                // Unlike the other lookups, a successful call returns alloc.Data without a null
-                // check, so success with no buffer gives null rather than an empty sequence.
-                if (NativeMethods.VRayAEC_Scene_PluginsByCategories(Instance, new[] { category }, 1, alloc.AllocBytes, IntPtr.Zero))
+                // Like the other lookups, success with no buffer gives an empty sequence.
+                if (NativeMethods.VRayAEC_Scene_PluginsByCategories(Instance, new[] { category }, 1, alloc.AllocBytes, IntPtr.Zero)
+                    && alloc.Data != null)
                     return alloc.Data;
             }
 
@@ -1348,7 +1348,9 @@ namespace VRayAEC
             };
 
             // Booleans become 1 or 0 because the parameter block carries them as ints for native.
-            var ret = CreateEnscapeMaterial(pluginName, new ApiMaterialParams {
+            Plugin ret;
+            try {
+            ret = CreateEnscapeMaterial(pluginName, new ApiMaterialParams {
                 materialType = material.MaterialType,
                 bumpMapType = material.BumpMapType,
                 opacity = material.Opacity,
@@ -1391,11 +1393,12 @@ namespace VRayAEC
                 maskIsInverted = material.Textures[3].IsInverted ? 1 : 0,
                 maskFilepath = handles[3].AddrOfPinnedObject(),
         }, metersScale);
-
+            } finally {
             // The pins are released only after the native create call has returned, since that is
             // the last use of the pointers.
             foreach (var handle in handles)
                 handle.Free();
+            }
             return ret;
         }
 
