@@ -956,7 +956,7 @@ namespace VRayAEC
 				builder.Append(" = ");
 				if(value == null) {
 					builder.Append("null");
-				} else if(IsList && (Size % Components) != 0) {
+				} else if(IsList && value is IList l && (l.Count % Components) != 0) {
 					builder.Append("invalid");
 				} else {
 					switch(Type) {
