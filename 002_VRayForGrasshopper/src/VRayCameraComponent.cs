@@ -444,7 +444,7 @@ namespace VRayForGrasshopper
                 {
                     // The named view is loaded into a new standalone viewport rather than any open
                     // view, so capturing its values changes nothing on screen.
-                    RhinoViewport vp = new RhinoViewport();
+                    using RhinoViewport vp = new RhinoViewport();
                     vp.SetViewProjection(doc.NamedViews[viewIndex].Viewport, true);
                     FromViewport(vp, true);
                 }
