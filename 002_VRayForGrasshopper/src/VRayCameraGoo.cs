@@ -158,7 +158,8 @@ namespace VRayForGrasshopper
 					settingsCamera.SettingsCameraType = SettingsCameraType;
 					renderView.Orthographic = ortho;
 					renderView.OrthographicWidth = (float)OrthographicWidth;
-					physCamera.SpecifyFocus = ortho;
+					physCamera.SpecifyFov = ortho;
+					physCamera.SpecifyFocus = true;
 				}
 			}
 			if (IsParamChanged((int)VRayCameraComponent.Inputs.Exposure))
@@ -195,6 +196,7 @@ namespace VRayForGrasshopper
 			{
 				physCamera.UseDof = UseDof;
 				physCamera.FocusDistance = (float)FocusDistance;
+				physCamera.FocalLength = (float)FocalLength;
 			}
 
 			EndUpdateRenderer(renderer, register);
@@ -240,7 +242,8 @@ namespace VRayForGrasshopper
 			if (renderView.Orthographic != ortho)
 			{
 				renderView.Orthographic = ortho;
-				physCamera.SpecifyFocus = ortho;
+				physCamera.SpecifyFov = ortho;
+				physCamera.SpecifyFocus = true;
 			}
 			if (renderView.OrthographicWidth != oZoom)
 			{
