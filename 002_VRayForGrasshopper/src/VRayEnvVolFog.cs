@@ -50,7 +50,7 @@ namespace VRayForGrasshopper
             
 
             foreach ( var light in lights ) {
-                light.AddToRenderer (renderer, register);
+                light?.AddToRenderer (renderer, register);
             }
 
             var plugin = FetchPlugin<EnvironmentFog> (renderer, register, "volumeEnvironmentFog", true);
@@ -78,7 +78,7 @@ namespace VRayForGrasshopper
                 return;
 
             foreach ( var light in lights ) {
-                light.UpdateRenderer (renderer, register);
+                light?.UpdateRenderer (renderer, register);
             }
 
             var plugin = GetPlugin<EnvironmentFog> (renderer, register, "volumeEnvironmentFog", true);
@@ -119,7 +119,7 @@ namespace VRayForGrasshopper
             // Lights are reported after the base call, so their source components also count as
             // active.
             foreach ( var light in lights ) {
-                light.FillActiveComponents (componentIterations);
+                light?.FillActiveComponents (componentIterations);
             }
         }
 
