@@ -452,7 +452,7 @@ namespace VRayForGrasshopper
         /// is reported as an error on the component.
         /// </summary>
         protected void OnSaveAsVRMat(object sender, EventArgs ea) {
-            SaveFileDialog fileDialog = new SaveFileDialog {
+            using SaveFileDialog fileDialog = new SaveFileDialog {
                 AddExtension = true,
                 Filter = Resource.FileTypeFilter_VRMat,
                 DefaultExt = ".vrmat",

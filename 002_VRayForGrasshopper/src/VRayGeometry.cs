@@ -362,11 +362,13 @@ namespace VRayForGrasshopper
 				Title = "Choose output file",
 			};
 
-			if (saveDialog.ShowDialog() != DialogResult.OK)
+			bool confirmed = saveDialog.ShowDialog() == DialogResult.OK;
+			string outputFile = saveDialog.FileName;
+			saveDialog.Dispose();
+			if (!confirmed)
 				return;
 
 			// Prepare renderer
-			string outputFile = saveDialog.FileName;
 			ExportTypes exportType = ExportType(outputFile);
 			// A file extension that ExportType does not recognise ends the export silently.
 			if (exportType == ExportTypes.None)
@@ -570,10 +572,12 @@ namespace VRayForGrasshopper
 			List<Vector> normals = new List<Vector>();
 			Dictionary< int, List<Vector> > texCoords = new Dictionary<int, List<Vector>>();
 
-			foreach (Mesh geomMesh in geomMeshes)
+			foreach (Mesh sourceMesh in geomMeshes)
 			{
-				if (geomMesh == null)
+				if (sourceMesh == null)
 					continue;
+
+				Mesh geomMesh = sourceMesh.DuplicateMesh();
 
 				// Meshes without vertex colours are compacted, and meshes with colours are left as
 				// they are.

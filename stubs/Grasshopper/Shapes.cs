@@ -251,6 +251,11 @@ namespace Rhino.Geometry
             Vertices.AddRange(other.Vertices);
             Faces.AddRange(other.Faces.Select(f => new MeshFace(f.A + o, f.B + o, f.C + o, f.D + o)));
         }
+        public Mesh DuplicateMesh()
+        {
+            var m = new Mesh(); m.Vertices.AddRange(Vertices); m.Faces.AddRange(Faces); m.Normals.AddRange(Normals);
+            m.VertexColors.AddRange(VertexColors); m.TextureCoordinates.AddRange(TextureCoordinates); return m;
+        }
         public bool RebuildNormals() => Normals.ComputeNormals();
         public bool Compact() { Faces.CullDegenerateFaces(); return true; }
         public override bool Transform(Transform t)
