@@ -113,7 +113,7 @@ namespace VRayForGrasshopper {
             where T : VRay.Plugins.Plugin {
             if (String.IsNullOrEmpty(name)) {
                 name     = typeof(T).Name;
-                name     = name.Replace(name[0], Char.ToLower(name[0])); // VRayScene --> vRayScene
+                name     = Char.ToLower(name[0]) + name.Substring(1); // VRayScene --> vRayScene
                 localize = false;
             }
 
@@ -125,7 +125,7 @@ namespace VRayForGrasshopper {
            where T : VRay.Plugins.Plugin {
             if (String.IsNullOrEmpty(name)) {
                 name = typeof(T).Name;
-                name = name.Replace(name[0], Char.ToLower(name[0])); // VRayScene --> vRayScene
+                name = Char.ToLower(name[0]) + name.Substring(1); // VRayScene --> vRayScene
                 localize = false;
             }
 
@@ -143,7 +143,7 @@ namespace VRayForGrasshopper {
         {
             if (String.IsNullOrEmpty(name)) {
                 name     = @class;
-                name     = name.Replace(name[0], Char.ToLower(name[0])); // VRayScene --> vRayScene
+                name     = Char.ToLower(name[0]) + name.Substring(1); // VRayScene --> vRayScene
                 localize = false;
             }
 
@@ -265,8 +265,12 @@ namespace VRayForGrasshopper {
         }
 
         public virtual bool CastTo<T>(out T target) {
-            target = (T)(object)this;
-            return target != null;
+            if (this is T) {
+                target = (T)(object)this;
+                return true;
+            }
+            target = default(T);
+            return false;
         }
 
         public virtual IGH_Goo Duplicate() {
