@@ -783,6 +783,12 @@ namespace VRayForGrasshopper
 					y,
 					format);
 			}
+
+			rVSlPen.Dispose();
+			rKnotPen.Dispose();
+			rTangPen.Dispose();
+			rFillBrush.Dispose();
+			format.Dispose();
 		}
 		
 		#endregion
@@ -913,6 +919,7 @@ namespace VRayForGrasshopper
 							// Any other right press opens a new menu filled with the owner's own
 							// items at the cursor.
 							Owner.AppendMenuItems(menu);
+							menu.Closed += (s, a) => sender.BeginInvoke((Action)menu.Dispose);
 
 							menu.Show(sender.PointToScreen(e.ControlLocation));
 						}
@@ -1052,6 +1059,7 @@ namespace VRayForGrasshopper
 					cur.MovePoint(cv, new Point2d(modForm.textInput1.Value, modForm.textInput2.Value), false);
 					sender.Invalidate();
 				}
+				modForm.Dispose();
 			}
 			// Otherwise, un curve click event, where we add a point.
 			else
