@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 using GH_IO.Serialization;
 
@@ -203,7 +204,7 @@ namespace VRayForGrasshopper
 				Vector2d v1 = points[cv + 2] - newPoint;
 				// The chosen half-vector puts both new handles on one line through the knot. They
 				// point half-way toward cv−2, or half-way toward cv+2 on the other side.
-				Vector2d tang = (v0 < v1) ? v0 * 0.5 : v1 * -0.5;
+				Vector2d tang = (Math.Abs(v0.X) < Math.Abs(v1.X)) ? v0 * 0.5 : v1 * -0.5;
 
 				points[cv - 1] = newPoint + tang;
 				points[cv + 1] = newPoint - tang;
@@ -390,7 +391,7 @@ namespace VRayForGrasshopper
 			foreach (var val in Xs)
 			{
 				int index = -1;
-				for (int i = 0; i < (curve.points.Length - 1); i += 3)
+				for (int i = 0; i < curve.points.Length; i += 3)
 				{
 					if (VRayGlobal.Near(curve.points[i].X, val))
 					{
@@ -407,7 +408,7 @@ namespace VRayForGrasshopper
 					}
 				}
 
-				if (index >= 0)
+				if (index >= 0 && index < curve.points.Length - 1)
 				{
 					// Y is taken from the current curve before insertion, so the new knot lies on
 					// the existing shape.
@@ -509,7 +510,7 @@ namespace VRayForGrasshopper
 			// segment, so the default curve is used instead.
 			if (arr.Length < 8)
 			{
-				curve = new VRayGraphCurve();
+				curve.points = new VRayGraphCurve().points;
 			}
 			else
 			{
@@ -564,8 +565,15 @@ namespace VRayForGrasshopper
 		private void VRayGraphPointForm_Load(object sender, EventArgs e)
 		{
 			// Builds the window icon from the bitmap's handle.
-			Icon = System.Drawing.Icon.FromHandle(Resource.VRay.GetHicon());
+			var hIcon = Resource.VRay.GetHicon();
+			using (var icon = System.Drawing.Icon.FromHandle(hIcon))
+				Icon = (System.Drawing.Icon)icon.Clone();
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				DestroyIcon(hIcon);
 		}
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr handle);
 
 		protected override void Dispose(bool disposing)
 		{
