@@ -108,8 +108,10 @@ namespace VRayForGrasshopper
                     nodes = VRayGlobal.FilterOutLODNodes(nodes, geoCosmos);
                 geoNodes.Add(nodes.ToArray());
             }
-            Node[][] teNodes = new Node[positions.Count][];
             int geoNodesCount = geoList.Count;
+            if (geoNodesCount == 0)
+                return new Node[0][];
+            Node[][] teNodes = new Node[positions.Count][];
             for (int i = 0; i < positions.Count; i++)
                 teNodes[i] = geoNodes[i % geoNodesCount];
             return teNodes;
@@ -158,7 +160,7 @@ namespace VRayForGrasshopper
             Node[][] teNodes = GetNodes(renderer, register);
             VRay.Transform[] teTransforms = GetTransforms();
             var instances = new List<object>() { renderer.Frame };
-            for (int i = 0; i < positions.Count; i++)
+            for (int i = 0; i < teNodes.Length; i++)
             {
                 var instance = new List<object> { i, teTransforms[i], new VRay.Transform(0.0f) };
                 instance.AddRange(teNodes[i]);
