@@ -195,6 +195,7 @@ namespace VRayForGrasshopper
                 // spans 0.5 to 1.5 diameters from the center.
                 rays[i].ToZ = diameter;
                 rays[i].Transform(toWorld * p * toOrigin);
+                boundingBox.Union(rays[i].BoundingBox);
             }
 
             var cache = new LocalPreviewCache
