@@ -181,6 +181,7 @@ namespace VRayForGrasshopper
                     environment.BgTex           = VRayGlobal.Black;
                     if (visible)   
                         environment.BgTex       = bgTex;
+                    environment.RefractTex      = environment.BgTex;
                 }
                 
                 if (IsParamChanged(VRayLightRigDomeComponent.Inputs.BgIntensity))
