@@ -85,7 +85,9 @@ namespace VRayForGrasshopper
                 foreach (IGH_Goo datum in pData)
                 {
                     GH_Point ghPoint = datum as GH_Point;
-                    pTarget.SetPersistentData(ghPoint.Value + sunDir);
+                    if (ghPoint == null)
+                        continue;
+                    pTarget.PersistentData.Append(new GH_Point(ghPoint.Value + sunDir));
                 }
             }
             else if (targSrc)
@@ -97,7 +99,9 @@ namespace VRayForGrasshopper
                 foreach (IGH_Goo datum in pData)
                 {
                     GH_Point ghPoint = datum as GH_Point;
-                    pPosition.SetPersistentData(ghPoint.Value - sunDir);
+                    if (ghPoint == null)
+                        continue;
+                    pPosition.PersistentData.Append(new GH_Point(ghPoint.Value - sunDir));
                 }
             }
             else
