@@ -386,7 +386,7 @@ namespace VRayForGrasshopper
             lightSun.Params.Input[6].AddSource(gH_ClusterInputHook10);
             lightSun.Params.Input[7].AddSource(gH_ClusterInputHook11);
             // The sky texture takes the sun's output as its input 0, so sky and sun stay in step.
-            texSky.Params.Input[0].Sources.Add(lightSun.Params.Output[0]);
+            texSky.Params.Input[0].AddSource(lightSun.Params.Output[0]);
 
             // The same sky output fills all four environment slots, so every slot uses one sky.
             environment.Params.Input[0].AddSource(texSky.Params.Output[0]);

@@ -45,7 +45,7 @@ namespace VRayForGrasshopper.Legacy
                 { 5, 2 },
                 { 6, 3 },
             });
-            newComponent.Params.Input[3].Sources.Add(filePathRelayComponent.Params.Output[0]);
+            newComponent.Params.Input[3].AddSource(filePathRelayComponent.Params.Output[0]);
 
             RewireIncomming(oldComponent, newComponent, new int[,]{
                 { 0, 0 },
