@@ -269,12 +269,14 @@ namespace VRayForGrasshopper {
       if (hasPosition) {
         target.PersistentData.Clear();
         foreach (GH_Point point in position.VolatileData.AllData(false)) {
-          target.SetPersistentData(point.Value + dir);
+          if (point == null) continue;
+          target.PersistentData.Append(new GH_Point(point.Value + dir));
         }
       } else if (hasTarget) {
         position.PersistentData.Clear();
         foreach (GH_Point point in target.VolatileData.AllData(false)) {
-          position.SetPersistentData(point.Value - dir);
+          if (point == null) continue;
+          position.PersistentData.Append(new GH_Point(point.Value - dir));
         }
       } else {
         VRayGlobal.ClearAndSetPersistentData(position, Point3d.Origin - dir);
