@@ -203,18 +203,22 @@ namespace VRayForGrasshopper
             if (Recipients.Count == 0)
                 return;
 
+            bool changed = false;
             foreach (IGH_Goo goo in VolatileData.AllData(true))
             {
                 VRayMaterialProjectGoo project = goo as VRayMaterialProjectGoo;
                 if (project != null)
                     if (project.PrincipalPluginName == e.MaterialName)
                     {
-                        // The continue does not stop the loop, so several values naming the same
-                        // material bump Entropy several times.
-                        Entropy++;
-                        ExpireSolution(true);
-                        continue;
+                        // One value naming the material is enough, so Entropy is bumped once.
+                        changed = true;
+                        break;
                     }
+            }
+            if (changed)
+            {
+                Entropy++;
+                ExpireSolution(true);
             }
         }
         public override void AddedToDocument(GH_Document document)
