@@ -206,8 +206,9 @@ namespace VRayForGrasshopper
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    (Owner as GH_ActiveObject)?.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Cannot load material file \"{SourceFile}\": {e.Message}");
                 }
 
                 EndAddToRenderer(renderer, register);
