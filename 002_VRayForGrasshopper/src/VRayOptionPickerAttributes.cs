@@ -1,7 +1,7 @@
 /*
  * Draws a floating parameter as a two-part capsule, with the nickname on the left and the current
  * option plus a drop-down arrow on the right, and opens the owner's option menu when the arrow is
- * clicked. Layout sizes the three rectangles from measured text, Render paints them on the wires
+ * clicked. Layout sizes the three rectangles from measured text, Render paints them on the objects
  * channel, and RespondToMouseDown hit-tests the arrow rectangle from the last Layout. The shown
  * text comes from the owner's Options and Selection.
  */
@@ -83,13 +83,13 @@ namespace VRayForGrasshopper
         }
 
         /// <summary>
-        /// All custom drawing happens on the wires channel, and other channels use the base
+        /// All custom drawing happens on the objects channel, and other channels use the base
         /// rendering. The heading rounds only its left corners and the selection only its right
         /// ones, so the two read as one capsule.
         /// </summary>
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            if (channel != GH_CanvasChannel.Wires)
+            if (channel != GH_CanvasChannel.Objects)
             {
                 base.Render(canvas, graphics, channel);
             }
