@@ -231,7 +231,7 @@ namespace VRayForGrasshopper
 			if(!packId.IsValid)
 				return;
 			AssetCache asset;
-			if(!assetCache.TryGetValue(packId,out asset))
+			if(!assetCache.TryGetValue(packId,out asset)||asset.PreviewMesh==null)
 				asset=ReadAsset(packId,true);
 			assetCache[packId]=asset;
 		}
@@ -366,7 +366,7 @@ namespace VRayForGrasshopper
 
 				void dd(object a,EventArgs e) // download done
 				{
-					--count;
+					System.Threading.Interlocked.Decrement(ref count);
 				};
 
 				// Subscribed before any download starts, so a quickly finishing download is still
@@ -383,17 +383,17 @@ namespace VRayForGrasshopper
 						var package=CosmosInterface.GetPackage(packageid,true);
 						if(package==null || !package.Identity.IsValid || package.LatestRevision==0)
 						{
-							--count; // early dispatch to handle good and bad packages after all
+							System.Threading.Interlocked.Decrement(ref count); // early dispatch to handle good and bad packages after all
 							continue;
 						}
 						id.Revision=package.LatestRevision;
 					}
 					if(!CosmosInterface.DownloadPacakge(id))
-						--count; // early dispatch to handle good and bad packages after all
+						System.Threading.Interlocked.Decrement(ref count); // early dispatch to handle good and bad packages after all
 				}
 
 				// Polls every 250 ms on a pool thread, leaving the UI thread free.
-				while(count > 0)
+				while(System.Threading.Volatile.Read(ref count) > 0)
 					Task.Delay(250).Wait();
 
 				VRayInterface.SceneCosmosDownload-=dd;
