@@ -457,14 +457,15 @@ namespace VRayForGrasshopper
                     if (i == 0)
                     {
                         string proxyLightBase = pluginName + "_light";
+                        var orderedLights = package.Lights.Select(l => l.File).Distinct().SelectMany(f => package.Lights.Where(l => l.File == f)).ToList();
                         for (int j = 0; j < package.Lights.Count; ++j)
                         {
-                            // Light names are rebuilt by index into package.Lights and paired with
-                            // package.Lights[j]; missing plugins are skipped.
+                            // Light names are rebuilt by index in the same file-grouped order used
+                            // when they were added; missing plugins are skipped.
                             var light = renderer.GetPlugin(string.Format("{0}_{1}", proxyLightBase, j));
                             if (light != null)
                             {
-                                var packageLight = package.Lights[j];
+                                var packageLight = orderedLights[j];
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Plane, VRayProxyCosmosComponent.Inputs.Scale))
                                     light.SetValue("transform", transform * packageLight.Transform);
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Visible, VRayProxyCosmosComponent.Inputs.Lights))
@@ -485,7 +486,7 @@ namespace VRayForGrasshopper
                         if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Plane, VRayProxyCosmosComponent.Inputs.Scale))
                             proxyNode.Transform = transform;
                         if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Visible))
-                            proxyNode.Visible   = visible;
+                            proxyNode.Visible   = visible && i == 0;
                     }
                 }
             }
