@@ -162,11 +162,9 @@ namespace VRayForGrasshopper
         {
             var name = MtlMultiName;
 
-            // An existing MtlMulti for this file and owner is returned unchanged, so the list
-            // below is built only when the name is new.
+            // An existing MtlMulti for this file, owner and iteration is reused, and its list
+            // below is rebuilt so material changes reach it.
             var result = renderer.GetPlugin<MtlMulti>(name);
-            if (result != null)
-                return result;
 
             VRayProxyMeshComponent owner = Owner as VRayProxyMeshComponent;
 
@@ -236,7 +234,8 @@ namespace VRayForGrasshopper
                 }
             }
 
-            result = FetchPlugin<MtlMulti>(renderer, register, name, false);
+            if (result == null)
+                result = FetchPlugin<MtlMulti>(renderer, register, name, false);
             // Materials and ids are matched by list position.
             result.MtlsList = materialRefs;
             result.IdsList = info.FaceIds;
@@ -270,9 +269,9 @@ namespace VRayForGrasshopper
         {
             get
             {
-                // Includes the owner id, so different components using one file get separate
-                // MtlMulti plugins.
-                return string.Format("mtlMulti_{0}_{1}", file.GetHashCode(), OwnerGuid);
+                // Includes the owner id and iteration, so different components or iterations using
+                // one file get separate MtlMulti plugins.
+                return string.Format("mtlMulti_{0}_{1}_{2}", file.GetHashCode(), OwnerGuid, m_iteration);
             }
         }
 
