@@ -295,6 +295,7 @@ namespace VRayForGrasshopper
 			{
 				tlCmp.CurrentFrame = f;
 				tlCmp.ExpireSolution(true);
+				sun = scene.lights.Find(l => l is VRayLightSunGoo) as VRayLightSunGoo;
 
 				// Direction from the target to the sun's position for this frame.
 				sunMat[f] = VRayGlobal.ToTransform(sun.position - sun.target);
@@ -419,7 +420,8 @@ namespace VRayForGrasshopper
 			else if (meetGuids.Count > 1)
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, Resource.RendererDoc_Remark_Active_Component);
 
-			DA.GetData(0, ref scene);
+			if (!DA.GetData(0, ref scene))
+				return;
 
 			// The geometry and light hash goes into the base class's hashMatrix for input 0.
 			hashMatrix[0].Add(VRayGlobal.GetHashCodeFromObjects(scene.geometry, scene.lights));
