@@ -542,8 +542,10 @@ namespace VRayForGrasshopper {
 					// When newly created, the volume is set to apply only to toon materials.
 					volumeToon.ToonMaterialOnly = 1;
 				}
-				volumeList.Add(volumeToon);
-				settingsEnvironment.SetValue("environment_volume", volumeList);
+				if (!volumeList.Contains(volumeToon)) {
+					volumeList.Add(volumeToon);
+					settingsEnvironment.SetValue("environment_volume", volumeList);
+				}
 			} else if (volumeToon != null && volumeList.Contains(volumeToon)) {
 				volumeList.Remove(volumeToon);
 				settingsEnvironment.SetValue("environment_volume", volumeList);
