@@ -90,9 +90,9 @@ namespace VRayForGrasshopper
 
             // Skips resending the map unless the density input changed, so an unchanged map is not
             // touched on every update.
-            if (IsParamChanged(VRayScatteringSurfaceComponent.Inputs.Density) && densityMap != null)
+            if (IsParamChanged(VRayScatteringSurfaceComponent.Inputs.Density))
             {
-                densityMap.UpdateRenderer(renderer, register, this, densityMapParamName, true);
+                densityMapPlugin = densityMap?.UpdateRenderer(renderer, register, this, densityMapParamName, true);
             }
        
             EndAddToRenderer(renderer, register);
@@ -129,7 +129,7 @@ namespace VRayForGrasshopper
             scatter.SurfaceMapOffsetV           = (float)gridOffset.Y;
 
             scatter.SurfaceRandomUseDensity     = useDensity;
-            // Null unless AddToRenderer created a map plugin beforehand.
+            // Null unless AddToRenderer or a density change created a map plugin beforehand.
             scatter.SurfaceRandomDensityMap     = densityMapPlugin;
             scatter.MapChannel = mapChannel;
         }
