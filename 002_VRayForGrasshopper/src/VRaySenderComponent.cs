@@ -519,11 +519,20 @@ namespace VRayForGrasshopper
             // disable all observers from renderer
             recording = true;
 
-            // apply everything from renderer
-            rendererComponent.ApplyAnimation(renderer, false);
-
-            // resume sender observer
-            recording = false;
+            try
+            {
+                // apply everything from renderer
+                rendererComponent.ApplyAnimation(renderer, false);
+            }
+            catch (Exception e)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message);
+            }
+            finally
+            {
+                // resume sender observer
+                recording = false;
+            }
         
             try
             {
