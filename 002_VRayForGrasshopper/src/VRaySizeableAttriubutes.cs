@@ -224,8 +224,8 @@ namespace VRayForGrasshopper
     }
 
     /// <summary>
-    /// The base response is discarded and Ignore returned, so a click that starts sizing still
-    /// reaches other handlers; sizing starts only on a left click inside a hot zone.
+    /// The base response is discarded; Capture is returned while sizing, otherwise Ignore, so other
+    /// handlers still see other clicks; sizing starts only on a left click inside a hot zone.
     /// </summary>
     public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
@@ -235,7 +235,7 @@ namespace VRayForGrasshopper
       {
         StartSizing(e.CanvasLocation);
       }
-      return GH_ObjectResponse.Ignore;
+      return IsSizing ? GH_ObjectResponse.Capture : GH_ObjectResponse.Ignore;
     }
 
     public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
