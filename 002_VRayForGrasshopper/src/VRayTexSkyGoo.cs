@@ -59,7 +59,7 @@ namespace VRayForGrasshopper
             if (IsParamChanged(VRayTexSkyComponent.Inputs.Sun))
             {
                 var texSky = this.FetchPlugin<TexSky>(renderer, register, "texSky");
-                texSky.Sun = sun.GetPrincipalPlugin(renderer);
+                texSky.Sun = sun?.GetPrincipalPlugin(renderer);
             }
 
             EndUpdateRenderer(renderer, register);
