@@ -110,8 +110,11 @@ namespace VRayForGrasshopper
 				{
 					++runTimeEnd;
 				}
-				graphics.FillRectangle(new SolidBrush(Color.FromArgb(100, Color.Gray)),
-					runTimeStart, capsule.Y + 3, runTimeEnd - runTimeStart, capsule.Height - 6);
+				using (SolidBrush rangeBrush = new SolidBrush(Color.FromArgb(100, Color.Gray)))
+				{
+					graphics.FillRectangle(rangeBrush,
+						runTimeStart, capsule.Y + 3, runTimeEnd - runTimeStart, capsule.Height - 6);
+				}
 			}
 
 			// Draw current frame marker
