@@ -113,9 +113,9 @@ namespace VRayForGrasshopper
                 }
                 var principalMaterial = material.GetPrincipalPlugin(renderer);
 
-                // The wrapper is fetched only when the matte input changed and is now on. In every
-                // other case the node is bound directly to the base material.
-                if (IsParamChanged(VRayInfinitePlaneComponent.Inputs.ShadowCatcher) && shadowCatcher)
+                // The wrapper is fetched whenever the matte option is on. Otherwise the node is
+                // bound directly to the base material.
+                if (shadowCatcher)
                 {
                     principalMaterial = FetchWrapperMaterial(renderer, register, principalMaterial);
                 }
