@@ -74,6 +74,36 @@ public class AssetLibraryTests
         Assert.True(GH_Document.EnableSolutions);
         d.Solve();
         Assert.Empty(cosmos.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+        var goo = (VRayProxyCosmosGoo)cosmos.Params.Output[0].VolatileData.AllData(true).Single();
+        Assert.Equal(24, ((VRayProxyCosmosComponent)cosmos).GetAsset(goo.packId).PreviewMesh?.Vertices.Count);
+    }
+
+    [Fact]
+    public void EveryLightOfALightFileIsPlaced()
+    {
+        var d = new Definition(); using var home = new Home(d.Folder);
+        var (render, exporter) = d.Sample();
+        var cosmos = d.Add<VRayProxyCosmosComponent>();
+        var id = MakePackage(d, exporter, true);
+        var dir = Path.Combine(d.PathOf("cosmos"), id);
+        // a light with no intensity parameter (LightAmbientMax) leaves the rest of its file in place
+        File.AppendAllText(Path.Combine(dir, "package.txt"), "34 lights.vrmat\n"); // Light|Med
+        const string T = "Transform(Matrix(Vector(1, 0, 0), Vector(0, 1, 0), Vector(0, 0, 1)), Vector(0, 0, 0))";
+        File.WriteAllText(Path.Combine(dir, "lights.vrmat"), "<vrmat>"
+            + "<plugin name=\"amb\" type=\"LightAmbientMax\" group=\"\"><param name=\"enabled\" type=\"bool\">1</param><param name=\"color\" type=\"color\">Color(1, 1, 1)</param><param name=\"transform\" type=\"transform\">" + T + "</param></plugin>"
+            + "<plugin name=\"omni\" type=\"LightOmni\" group=\"\"><param name=\"enabled\" type=\"bool\">1</param><param name=\"intensity\" type=\"float\">2</param><param name=\"color\" type=\"color\">Color(1, 1, 1)</param><param name=\"transform\" type=\"transform\">" + T + "</param></plugin>"
+            + "</vrmat>");
+        d.Set(cosmos, 0, new CosmosIDGoo(id)); d.Wire(cosmos, 0, render, 7); d.Solve();
+        var scene = d.Export(render);
+        var omni = scene.Single(p => p.Type == "LightOmni");
+        Assert.EndsWith("_light_1", omni.Name);
+        Assert.True(d.Click(render, Resource.Renderer_Menu_RenderInteractive));
+        var renderer = ((VRayRendererComponent)render).Renderer;
+        d.Set(cosmos, (int)VRayProxyCosmosComponent.Inputs.Intensity, 3.0); d.Solve();
+        Assert.Empty(d.Errors);
+        var lit = renderer.GetPlugins<VRay.Plugins.LightOmni>().Single();
+        Assert.Equal("6", lit.GetValue("intensity").ToString());
+        Assert.True(d.Click(render, Resource.Renderer_Menu_Stop));
     }
 
     // The library's folder is "cosmos" under the home folder: each test gets its own home. Solutions and canvas are left on.

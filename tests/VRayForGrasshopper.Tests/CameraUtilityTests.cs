@@ -126,6 +126,8 @@ public class CameraUtilityTests
         a.RespondToMouseDoubleClick(Grasshopper.Instances.ActiveCanvas, new Grasshopper.GUI.GH_CanvasMouseEvent(new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0), corner));
         d.Set(graph, 0, 1.0); d.Solve();
         Assert.Equal(0.5, Number(graph), 6);
+        // a key at the last knot is already there
+        Assert.True(P5b.Click(graph, Resource.Graph_Menu_AddKey)); Assert.Equal(7, graph.curve.points.Length);
     }
 
     [Fact]

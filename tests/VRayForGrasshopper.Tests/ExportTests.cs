@@ -55,5 +55,7 @@ public class ExportTests
         d.Set(exporter, 1, d.PathOf("missing/scene.vrscene")); d.Solve();
         Assert.False(d.Click(exporter, "Export"));
         Assert.False(Directory.Exists(d.PathOf("missing")));
+        d.Set(exporter, 1, ""); d.Solve();
+        Assert.False(d.Click(exporter, "Export"));
     }
 }

@@ -73,13 +73,16 @@ public class GeometryTests
     {
         var d = new Definition();
         var mesh = d.Add<VRayStaticGeometryComponent>(); var brep = d.Add<VRayStaticGeometryComponent>(); var surface = d.Add<VRayStaticGeometryComponent>();
-        d.Set(mesh, 0, P5b.Quad()); d.Set(brep, 0, Brep.CreateFromBox(P5b.UnitBox)); d.Set(surface, 0, new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3)));
+        var quad = P5b.Quad();
+        d.Set(mesh, 0, quad); d.Set(brep, 0, Brep.CreateFromBox(P5b.UnitBox)); d.Set(surface, 0, new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3)));
         d.Set(surface, 2, false);
         Assert.True(P5b.Click(brep, "High"));
         var scene = P5b.Export(d, Geometries, mesh, brep, surface);
         Assert.Empty(d.Errors);
         var faces = scene.OfType("GeomStaticMesh").Select(p => p.Value("faces").Numbers().Count() / 3).OrderBy(n => n);
         Assert.Equal(new[] { 2, 2, 12 }, faces);
+        // the wired mesh itself is neither triangulated nor mapped
+        Assert.Single(quad.Faces); Assert.Empty(quad.TextureCoordinates);
         Assert.Equal(new[] { "0", "1", "1" }, scene.OfType("Node").Select(p => p["visible"]).OrderBy(v => v));
         Assert.True(P5b.Preview(brep) > 0);
         P5b.Answer(d.PathOf("brep.vrmesh")); Assert.True(P5b.Click(brep, "Export..."));
@@ -101,6 +104,25 @@ public class GeometryTests
         Assert.Contains("Vector(0, 5, 0)", inst["instances"]);
         Assert.True(P5b.Click(instancer, Resource.Menu_Preview_BBoxes));
         Assert.True(P5b.Preview(instancer) > 0);
+    }
+
+    [Fact]
+    public void InteractiveRenderFollowsAnInstancerAndAMattePlane()
+    {
+        var d = new Definition(); var (render, _) = d.Sample();
+        var geometry = d.Add<VRayStaticGeometryComponent>(); d.Set(geometry, 0, P5b.Quad());
+        var instancer = d.Add<VRayInstancerComponent>(); d.Wire(geometry, 0, instancer, 0);
+        d.Set(instancer, 1, Transform.Translation(new Vector3d(5, 0, 0)), Transform.Translation(new Vector3d(0, 5, 0)));
+        var plane = d.Add<VRayInfinitePlaneComponent>(); d.Set(plane, 2, true);
+        d.Wire(instancer, 0, render, Geometries); d.Wire(plane, 0, render, Geometries); d.Solve();
+        Assert.True(d.Click(render, Resource.Renderer_Menu_RenderInteractive));
+        var renderer = ((VRayRendererComponent)render).Renderer;
+        instancer.Params.Input[0].RemoveAllSources(); instancer.Params.Input[0].ExpireSolution(false);
+        d.Wire(d.Doc.Objects.OfType<VRayMaterialSimpleComponent>().Single(), 0, plane, 1); d.Solve();
+        Assert.Empty(d.Errors);
+        var node = renderer.GetPlugins<VRay.Plugins.Node>().Single(n => n.Geometry is VRay.Plugins.GeomPlane);
+        Assert.IsType<VRay.Plugins.MtlWrapper>(node.Material);
+        Assert.True(d.Click(render, Resource.Renderer_Menu_Stop));
     }
 
     [Fact]

@@ -35,6 +35,21 @@ public class MaterialTextureTests
     }
 
     [Fact]
+    public void SkyLosesItsSunDuringInteractiveRender()
+    {
+        var d = new Definition(); var (render, _) = d.Sample();
+        var c = d.Add<VRayTexSkyComponent>(); var sun = d.Add<VRayLightSunComponent>();
+        d.Wire(sun, 0, c, 0); d.Wire(c, 0, d.Doc.Objects.OfType<VRayMaterialSimpleComponent>().Single(), 0); d.Solve();
+        Assert.True(d.Click(render, Resource.Renderer_Menu_RenderInteractive));
+        var renderer = ((VRayRendererComponent)render).Renderer;
+        Assert.NotNull(renderer.GetPlugins<VRay.Plugins.TexSky>().Single().Sun);
+        c.Params.Input[0].RemoveAllSources(); c.Params.Input[0].ExpireSolution(false); d.Solve();
+        Assert.Empty(d.Errors);
+        Assert.Null(renderer.GetPlugins<VRay.Plugins.TexSky>().Single().Sun);
+        Assert.True(d.Click(render, Resource.Renderer_Menu_Stop));
+    }
+
+    [Fact]
     public void PresetMetalReflectsItsColour()
     {
         var (d, render) = P5.Start(); var c = d.Add<VRayMaterialPresetComponent>();

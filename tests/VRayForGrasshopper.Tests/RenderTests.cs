@@ -36,6 +36,7 @@ public class RenderTests
     {
         var d = new Definition(); var (render, _) = d.Sample();
         var light = d.Doc.Objects.OfType<VRayLightSphereComponent>().Single();
+        var camera = d.Doc.Objects.OfType<VRayCameraComponent>().Single(); d.Set(camera, 4, 90.0); d.Solve();
         Assert.True(d.Click(render, Resource.Renderer_Menu_RenderInteractive));
         var renderer = ((VRayRendererComponent)render).Renderer;
         Assert.True(VRay.VRayRenderer.IsActiveState(renderer.GetState()));
@@ -44,6 +45,9 @@ public class RenderTests
         Assert.Equal(1, renders);
         var sphere = renderer.GetPlugins<VRay.Plugins.LightSphere>().Single();
         Assert.Equal(new VRay.Vector(7, 8, 9).ToString(), sphere.Transform.Offset.ToString());
+        // the focal length follows the focus distance: 18·50 / (18·0.1 + 50·tan 45°)
+        d.Set(camera, 14, 50.0); d.Solve();
+        Assert.Equal(900 / 51.8, renderer.GetPlugins<VRay.Plugins.CameraPhysical>().Single().FocalLength, 3);
         Assert.True(d.Click(render, Resource.Renderer_Menu_Stop));
         Assert.Equal(VRay.VRayRenderer.RendererState.Stopped, renderer.GetState());
     }

@@ -99,6 +99,16 @@ public class EnvironmentTests
     }
 
     [Fact]
+    public void ARedAerialFogKeepsItsBlueTintInRange()
+    {
+        var loader = SceneTests.Load("-dots");
+        var settings = Settings();
+        settings.volumetricEnvironment = new SceneSettings.VolumetricEnvironment { enabled = 1, type = 0, filterColor = new Vec3(1, 0.5f, 0.05f), lightMultiplier = 2, visibilityRange = 10000 };
+        SceneTests.Send(loader, hd => hd.Handle(Action.Create, settings));
+        Assert.InRange(Get<Fog>("PostProcessing").tint.value.b, 0, 1);
+    }
+
+    [Fact]
     public void ThePhysicalCameraSetsExposureWhiteBalanceVignetteAndDepthOfField()
     {
         SceneTests.Load("-dots", "CameraPhysical cam { exposure=1; use_dof=1; ISO=200; f_number=4; shutter_speed=125; vignetting=1; focus_distance=3; white_balance=Color(1, 0.8, 0.6); }\n");

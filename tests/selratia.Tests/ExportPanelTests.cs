@@ -141,6 +141,32 @@ public class ExportPanelTests
     }
 
     [Fact]
+    public void PanoramaLooksDownThenUpAndGivesBackTheExposureAndTheTemporalSettings()
+    {
+        Open();
+        var environment = GameObject.Find("Sun").GetComponent<EnvironmentController>();
+        var camera = GameObject.Find("Camera").GetComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>();
+        GameObject.Find("PostProcessing").GetComponent<UnityEngine.Rendering.Volume>().profile.TryGet(out UnityEngine.Rendering.HighDefinition.ScreenSpaceReflection ssr);
+        environment.AutoExposureCompensation.Value = 1.5f;
+        var looks = new List<Vector3>();
+        camera.customRender += (c, h) => { if (h.camera.targetTexture != null && Mathf.Abs(h.camera.transform.forward.y) > 0.99f) looks.Add(h.camera.transform.forward); };
+        Ui.Select("Camera Type", 1, panel);
+        Ui.Select("Output Resolution", 0, panel);
+        Export("pano.png");
+        Written(1);
+        Assert.True(looks.First().y < 0 && looks.Last().y > 0); // face 4 looks down, face 5 up
+        Assert.Equal(1.5f, environment.AutoExposureCompensation.Value); // auto exposure was off: the user's compensation stays
+
+        environment.AutoExposureON.Value = true;
+        for (int i = 0; i < 20; i++) UnityEngine.Player.Frame();
+        var before = (camera.TAAQuality, ssr.accumulationFactor.value);
+        Export("pano2.png");
+        Written(2);
+        for (int i = 0; i < 20; i++) UnityEngine.Player.Frame();
+        Assert.Equal(before, (camera.TAAQuality, ssr.accumulationFactor.value));
+    }
+
+    [Fact]
     public void CubemapSixFilesAreNamedByFace()
     {
         Open();

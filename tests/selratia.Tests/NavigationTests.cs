@@ -130,6 +130,7 @@ public class NavigationTests
         Hold(1, Vector2.zero, Keys.escapeKey);
         Assert.False(tool.isActive.Value);
         Assert.Equal(1, QualitySettings.vSyncCount);
+        Assert.Equal(-1, camera.cullingMask); // the picks give the camera back all its layers
     }
 
     [Fact]

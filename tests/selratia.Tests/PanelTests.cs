@@ -72,6 +72,12 @@ public class PanelTests
         Ui.Click("Load", panel);
         Check(TonemappingMode.ACES, 1.5f, 20, -30, 40, -10);
         Assert.Equal(1, Ui.Find("Tonemapping Curve", panel).GetComponentInChildren<Dropdown>().value);
+
+        // on a comma-decimal locale a typed dot still separates the decimals
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { Ui.Type("Exposure", "0.5", panel); } finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        Assert.Equal(0.5f, Post<ColorAdjustments>().postExposure.value);
     }
 
     [Fact]

@@ -166,6 +166,17 @@ Decal sticker {{ base_material=redMtl; decal_material=stickerMtl; width=2; heigh
     }
 
     [Fact]
+    public void APlaneWhoseBlendHasNoLayersAndAnEmptyGeometryBuildWithoutErrors()
+    {
+        var loader = Load("-nodots");
+        Send(loader, h => h.Handle(Action.Create, new ColibriMaterial { name = "emptyBlend", type = MaterialType.Layered }),
+            h => h.Handle(Action.Create, new ColibriNode { name = "ground", isInfinitePlane = 1, material = "emptyBlend", active = 1, worldMatrix = new Mat4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 } }),
+            h => h.Handle(Action.Create, new ColibriGeometry { name = "empty" }));
+        Assert.DoesNotContain("Exception", Viewer.Log.ToString());
+        Assert.True(Drawn(loader) > 2); // the plane, with the fallback material, besides the two nodes
+    }
+
+    [Fact]
     public void DisplacedNodesTakeTheAmountAndTheirUvScale()
     {
         var loader = Load("-nodots", $@"GeomDisplacedMesh disp {{ mesh=quad; displacement_amount=5; max_subdivs=24; }}

@@ -32,4 +32,19 @@ public class SettingsSerializerTests
         new SettingsSerializer().Load(Path.Combine(Path.GetTempPath(), "no-such-settings.xml"), new Dictionary<string, ISetting> { ["p"] = p });
         Assert.Equal(2f, p.Value);
     }
+
+    [Fact]
+    public void AFileThatFailsToLoadIsSavedOver()
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, "<vision-settings version=\"1.0.0\"><entries>");
+        var p = new UIParam<float>(0f);
+        var settings = new Dictionary<string, ISetting> { ["p"] = p };
+        Assert.ThrowsAny<System.Exception>(() => new SettingsSerializer().Load(file, settings));
+        p.Value = 1.5f;
+        new SettingsSerializer().Save(file, settings);
+        var p2 = new UIParam<float>(0f);
+        new SettingsSerializer().Load(file, new Dictionary<string, ISetting> { ["p"] = p2 });
+        Assert.Equal(1.5f, p2.Value);
+    }
 }
