@@ -66,6 +66,7 @@ namespace VRayForGrasshopper
             structure.MergeStructure(VolatileData as GH_Structure<CosmosIDGoo>);
 
             param.Attributes = new GH_FloatingParamAttributes(param);
+            param.Attributes.PerformLayout();
             // Places the new parameter to the left, one parameter width plus 50 units away, level
             // with this one.
             param.Attributes.Pivot = new PointF(Attributes.Pivot.X - param.Attributes.Bounds.Width - 50, Attributes.Pivot.Y);
@@ -370,7 +371,8 @@ namespace VRayForGrasshopper
                                         vrmat.SetValue(vrmat.GetParamId(pluginId, "enabled"), visible && lights && light.Enabled);
                                         // Scales the authored intensity; for example, input 2 on a
                                         // light authored at 1.5 gives 3.
-                                        vrmat.SetValue(vrmat.GetParamId(pluginId, light.IntensityParam), intensity * light.Intensity);
+                                        if (light.IntensityParam != null)
+                                            vrmat.SetValue(vrmat.GetParamId(pluginId, light.IntensityParam), intensity * light.Intensity);
                                         vrmat.SetValue(colorParam, (VRay.Color)(nonLightColor * light.Color));
                                         vrmat.SetMeta(colorParam, new VRay.VRMat.Meta { mask = MetaMaskParamType, paramType = "color" });
                                         // Lights are numbered _0, _1 and so on in visit order,
@@ -455,19 +457,20 @@ namespace VRayForGrasshopper
                     if (i == 0)
                     {
                         string proxyLightBase = pluginName + "_light";
+                        var orderedLights = package.Lights.Select(l => l.File).Distinct().SelectMany(f => package.Lights.Where(l => l.File == f)).ToList();
                         for (int j = 0; j < package.Lights.Count; ++j)
                         {
-                            // Light names are rebuilt by index into package.Lights and paired with
-                            // package.Lights[j]; missing plugins are skipped.
+                            // Light names are rebuilt by index in the same file-grouped order used
+                            // when they were added; missing plugins are skipped.
                             var light = renderer.GetPlugin(string.Format("{0}_{1}", proxyLightBase, j));
                             if (light != null)
                             {
-                                var packageLight = package.Lights[j];
+                                var packageLight = orderedLights[j];
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Plane, VRayProxyCosmosComponent.Inputs.Scale))
                                     light.SetValue("transform", transform * packageLight.Transform);
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Visible, VRayProxyCosmosComponent.Inputs.Lights))
                                     light.SetValue("enabled", visible && lights && packageLight.Enabled);
-                                if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Intensity))
+                                if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Intensity) && packageLight.IntensityParam != null)
                                     light.SetValue(packageLight.IntensityParam, intensity * packageLight.Intensity);
                                 if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Color))
                                     light.SetValue(packageLight.ColorParam, (VRay.Color)(nonLightColor * packageLight.Color));
@@ -483,7 +486,7 @@ namespace VRayForGrasshopper
                         if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Plane, VRayProxyCosmosComponent.Inputs.Scale))
                             proxyNode.Transform = transform;
                         if (IsParamChanged(VRayProxyCosmosComponent.Inputs.Visible))
-                            proxyNode.Visible   = visible;
+                            proxyNode.Visible   = visible && i == 0;
                     }
                 }
             }
