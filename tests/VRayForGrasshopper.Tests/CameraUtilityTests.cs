@@ -11,7 +11,7 @@ using Xunit;
 // The camera, its utilities, Domain³, Graph, Timeline and the render elements, as a user runs them.
 public class CameraUtilityTests
 {
-    static double Number(IGH_Component c, int output = 0) => P5b.Out<GH_Number>(c, output).Value;
+    static double Number(IGH_Component c, int output = 0) => ComponentSteps.Out<GH_Number>(c, output).Value;
     static IGH_Param Input(IGH_Component c, string name) => c.Params.Input.Single(p => p.Name == name);
     // A key pressed in a menu's text box.
     static void Type(ToolStripTextBox box, string text, Keys key)
@@ -29,11 +29,11 @@ public class CameraUtilityTests
         d.Set(camera, 9, 4.0); d.Set(camera, 10, 125.0); d.Set(camera, 11, 200.0); d.Set(camera, 14, 12.0);
         d.Solve();
         // the type comes from the picker "Show controls" puts beside the input, its second option chosen from its menu
-        Assert.True(P5b.Click(camera, Resource.Component_Menu_ShowControls));
+        Assert.True(ComponentSteps.Click(camera, Resource.Component_Menu_ShowControls));
         var type = d.Doc.Objects.OfType<IGH_Param>().Single(p => p.Recipients.Contains(camera.Params.Input[0]));
         var menu = new ContextMenuStrip(); type.AppendMenuItems(menu);
         menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == Resource.OptionPicker_Menu_SetOption).DropDownItems[1].PerformClick();
-        var scene = P5b.Export(d, (int)VRayRendererComponent.Inputs.Camera, camera);
+        var scene = ComponentSteps.Export(d, (int)VRayRendererComponent.Inputs.Camera, camera);
         Assert.Empty(d.Errors);
         var physical = scene.OfType("CameraPhysical").Single();
         Assert.Equal("1", physical["exposure"]); Assert.Equal("4", physical["f_number"]); Assert.Equal("200", physical["iso"]);
@@ -41,7 +41,7 @@ public class CameraUtilityTests
         Assert.Equal("1", scene.OfType("RenderView").Single()["stereo_on"]);
         Assert.Equal("7", scene.OfType("SettingsCamera").Single()["type"]); // orthographic
         Assert.Equal(Math.Log(1000, 2), Number(camera, 2), 6);
-        Assert.True(P5b.Preview(camera) > 0);
+        Assert.True(ComponentSteps.Preview(camera) > 0);
     }
 
     [Fact]
@@ -51,10 +51,10 @@ public class CameraUtilityTests
         var camera = d.Add<VRayCameraComponent>(); d.Solve();
         var view = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
         view.SetCameraLocations(new Point3d(1, 2, 3), new Point3d(4, 5, 6));
-        Assert.True(P5b.Click(camera, Resource.Camera_Menu_FromRhino)); d.Solve();
+        Assert.True(ComponentSteps.Click(camera, Resource.Camera_Menu_FromRhino)); d.Solve();
         Assert.Equal(new Point3d(4, 5, 6), camera.Params.Input[2].VolatileData.AllData(true).OfType<GH_Point>().Single().Value);
         view.SetCameraLocations(Point3d.Origin, new Point3d(9, 9, 9));
-        Assert.True(P5b.Click(camera, Resource.Camera_Menu_SetRhinoView));
+        Assert.True(ComponentSteps.Click(camera, Resource.Camera_Menu_SetRhinoView));
         Assert.Equal(new Point3d(4, 5, 6), view.CameraLocation);
     }
 
@@ -80,9 +80,9 @@ public class CameraUtilityTests
         d.Set(intervals, 0, new Interval(1, 2)); d.Set(intervals, 2, new Interval(-3, 3));
         for (int i = 0; i < 6; i++) Program.Set(Input(numbers, new[] { "U Min", "U Max", "V Min", "V Max", "W Min", "W Max" }[i]), (double)(i * 2));
         d.Solve();
-        var a = P5b.Out<VRayUtilInterval3DGoo>(intervals).Value;
+        var a = ComponentSteps.Out<VRayUtilInterval3DGoo>(intervals).Value;
         Assert.Equal((new Interval(1, 2), new Interval(0, 1), new Interval(-3, 3)), (a.U, a.V, a.W));
-        var b = P5b.Out<VRayUtilInterval3DGoo>(numbers).Value;
+        var b = ComponentSteps.Out<VRayUtilInterval3DGoo>(numbers).Value;
         Assert.Equal((new Interval(0, 2), new Interval(4, 6), new Interval(8, 10)), (b.U, b.V, b.W));
     }
 
@@ -98,10 +98,10 @@ public class CameraUtilityTests
         Assert.Equal(new Interval(0, 5), param.VolatileData.AllData(true).OfType<VRayUtilInterval3DGoo>().Single().Value.U);
         // prompts: six numbers typed on the command line make one domain; "multiple" asks until a prompt is cancelled
         foreach (var n in new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }) Rhino.Input.RhinoGet.Typed.Enqueue(n);
-        Assert.True(P5b.Click(param, "Set multiple Domain³")); d.Solve();
+        Assert.True(ComponentSteps.Click(param, "Set multiple Domain³")); d.Solve();
         Assert.Equal(new[] { new Interval(5, 6), new Interval(11, 12) }, param.VolatileData.AllData(true).OfType<VRayUtilInterval3DGoo>().Select(g => g.Value.W));
         foreach (var n in new double[] { 1, 2, 3 }) Rhino.Input.RhinoGet.Typed.Enqueue(n);
-        Assert.True(P5b.Click(param, "Set one Domain³")); d.Solve();
+        Assert.True(ComponentSteps.Click(param, "Set one Domain³")); d.Solve();
         Assert.Equal(2, param.VolatileDataCount);
     }
 
@@ -112,7 +112,7 @@ public class CameraUtilityTests
         var graph = (VRayGraphComponent)d.Add(new VRayGraphComponent().ComponentGuid);
         d.Set(graph, 0, 0.3); d.Solve();
         Assert.Equal(graph.curve.Solution(0.3), Number(graph), 6);
-        Assert.True(P5b.Click(graph, Resource.Graph_Menu_AddKey));
+        Assert.True(ComponentSteps.Click(graph, Resource.Graph_Menu_AddKey));
         Assert.Equal(0.3, graph.curve.points[3].X); Assert.Equal(Number(graph), graph.curve.points[3].Y, 6);
         // double-click the last knot (the graph's top right corner) and answer its dialog with y = 0.5
         var timer = new Timer { Interval = 20 };
@@ -127,7 +127,7 @@ public class CameraUtilityTests
         d.Set(graph, 0, 1.0); d.Solve();
         Assert.Equal(0.5, Number(graph), 6);
         // a key at the last knot is already there
-        Assert.True(P5b.Click(graph, Resource.Graph_Menu_AddKey)); Assert.Equal(7, graph.curve.points.Length);
+        Assert.True(ComponentSteps.Click(graph, Resource.Graph_Menu_AddKey)); Assert.Equal(7, graph.curve.points.Length);
     }
 
     [Fact]
@@ -139,7 +139,7 @@ public class CameraUtilityTests
         var menu = new ContextMenuStrip(); timeline.AppendMenuItems(menu);
         var box = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == Resource.Timeline_Menu_CurrentFrame).DropDownItems.OfType<ToolStripTextBox>().Single();
         Type(box, "4", Keys.Return); d.Solve();
-        Assert.Equal(4, P5b.Out<GH_Integer>(timeline, 1).Value);
+        Assert.Equal(4, ComponentSteps.Out<GH_Integer>(timeline, 1).Value);
         Assert.Equal(1.0, Number(timeline, 2), 6);
         // start and end make the range that "play range" plays; one past the last frame is no range
         Assert.True(Program.Item(timeline, Resource.Timeline_Menu_PlayRange).Enabled);
@@ -155,9 +155,9 @@ public class CameraUtilityTests
         d.Set(denoiser, 0, 1); d.Set(denoiser, 2, 1);
         d.Set(analysis, 0, 2); d.Set(analysis, 1, new Interval(10, 500));
         // the input is grafted: each element makes its own scene
-        var den = P5b.Export(d, (int)VRayRendererComponent.Inputs.RenderElements, denoiser).OfType("RenderChannelDenoiser").Single();
+        var den = ComponentSteps.Export(d, (int)VRayRendererComponent.Inputs.RenderElements, denoiser).OfType("RenderChannelDenoiser").Single();
         Assert.Equal("1", den["engine"]); Assert.Equal("1", den["mode"]);
-        var la = P5b.Export(d, (int)VRayRendererComponent.Inputs.RenderElements, analysis).OfType("RenderChannelLightingAnalysis").Single();
+        var la = ComponentSteps.Export(d, (int)VRayRendererComponent.Inputs.RenderElements, analysis).OfType("RenderChannelLightingAnalysis").Single();
         Assert.Empty(d.Errors);
         Assert.Equal("2", la["quantity"]); Assert.Equal("500", la["max_value"]);
     }

@@ -7,7 +7,7 @@ using Xunit;
 // The Environment component and the volumes in its Volumetric input (4), into the Render component's Environment input (8).
 public class EnvironmentTests
 {
-    static (Definition d, IGH_Component render, IGH_Component env) Start() { var (d, render) = P5.Start(); return (d, render, d.Add<VRayEnvironmentComponent>()); }
+    static (Definition d, IGH_Component render, IGH_Component env) Start() { var (d, render) = RenderSteps.Start(); return (d, render, d.Add<VRayEnvironmentComponent>()); }
 
     [Fact]
     public void SlotsFromColourTextureAndFile()

@@ -9,7 +9,7 @@ using VRScene;
 using Xunit;
 
 // Helpers for the scene-building tests: a Render component fed by components, and the viewport preview of an output.
-public static class P5b
+public static class ComponentSteps
 {
     public static IGH_Component Render(Definition d, int input, params IGH_Component[] from)
     {
@@ -73,19 +73,19 @@ public class GeometryTests
     {
         var d = new Definition();
         var mesh = d.Add<VRayStaticGeometryComponent>(); var brep = d.Add<VRayStaticGeometryComponent>(); var surface = d.Add<VRayStaticGeometryComponent>();
-        var quad = P5b.Quad();
-        d.Set(mesh, 0, quad); d.Set(brep, 0, Brep.CreateFromBox(P5b.UnitBox)); d.Set(surface, 0, new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3)));
+        var quad = ComponentSteps.Quad();
+        d.Set(mesh, 0, quad); d.Set(brep, 0, Brep.CreateFromBox(ComponentSteps.UnitBox)); d.Set(surface, 0, new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3)));
         d.Set(surface, 2, false);
-        Assert.True(P5b.Click(brep, "High"));
-        var scene = P5b.Export(d, Geometries, mesh, brep, surface);
+        Assert.True(ComponentSteps.Click(brep, "High"));
+        var scene = ComponentSteps.Export(d, Geometries, mesh, brep, surface);
         Assert.Empty(d.Errors);
         var faces = scene.OfType("GeomStaticMesh").Select(p => p.Value("faces").Numbers().Count() / 3).OrderBy(n => n);
         Assert.Equal(new[] { 2, 2, 12 }, faces);
         // the wired mesh itself is neither triangulated nor mapped
         Assert.Single(quad.Faces); Assert.Empty(quad.TextureCoordinates);
         Assert.Equal(new[] { "0", "1", "1" }, scene.OfType("Node").Select(p => p["visible"]).OrderBy(v => v));
-        Assert.True(P5b.Preview(brep) > 0);
-        P5b.Answer(d.PathOf("brep.vrmesh")); Assert.True(P5b.Click(brep, "Export..."));
+        Assert.True(ComponentSteps.Preview(brep) > 0);
+        ComponentSteps.Answer(d.PathOf("brep.vrmesh")); Assert.True(ComponentSteps.Click(brep, "Export..."));
         var data = VRay.Proxy.ReadFullData(new VRay.Proxy.ReadParams { file = d.PathOf("brep.vrmesh") }, new VRay.Proxy.ReadDataFlags { Vertices = true });
         Assert.Equal(24, data.vertices.Length);
     }
@@ -94,23 +94,23 @@ public class GeometryTests
     public void InstancerPlacesOneInstancePerTransform()
     {
         var d = new Definition();
-        var geometry = d.Add<VRayStaticGeometryComponent>(); d.Set(geometry, 0, P5b.Quad());
+        var geometry = d.Add<VRayStaticGeometryComponent>(); d.Set(geometry, 0, ComponentSteps.Quad());
         var instancer = d.Add<VRayInstancerComponent>();
         d.Wire(geometry, 0, instancer, 0);
         d.Set(instancer, 1, Transform.Translation(new Vector3d(5, 0, 0)), Transform.Translation(new Vector3d(0, 5, 0)), Transform.Translation(new Vector3d(0, 0, 5)));
-        var scene = P5b.Export(d, Geometries, instancer);
+        var scene = ComponentSteps.Export(d, Geometries, instancer);
         Assert.Empty(d.Errors);
         var inst = scene.OfType("Instancer").Single();
         Assert.Contains("Vector(0, 5, 0)", inst["instances"]);
-        Assert.True(P5b.Click(instancer, Resource.Menu_Preview_BBoxes));
-        Assert.True(P5b.Preview(instancer) > 0);
+        Assert.True(ComponentSteps.Click(instancer, Resource.Menu_Preview_BBoxes));
+        Assert.True(ComponentSteps.Preview(instancer) > 0);
     }
 
     [Fact]
     public void InteractiveRenderFollowsAnInstancerAndAMattePlane()
     {
         var d = new Definition(); var (render, _) = d.Sample();
-        var geometry = d.Add<VRayStaticGeometryComponent>(); d.Set(geometry, 0, P5b.Quad());
+        var geometry = d.Add<VRayStaticGeometryComponent>(); d.Set(geometry, 0, ComponentSteps.Quad());
         var instancer = d.Add<VRayInstancerComponent>(); d.Wire(geometry, 0, instancer, 0);
         d.Set(instancer, 1, Transform.Translation(new Vector3d(5, 0, 0)), Transform.Translation(new Vector3d(0, 5, 0)));
         var plane = d.Add<VRayInfinitePlaneComponent>(); d.Set(plane, 2, true);
@@ -134,14 +134,14 @@ public class GeometryTests
         var proxy = d.Add<VRayProxyMeshComponent>();
         d.Set(proxy, 2, 2.0);
         // the file comes from a picker made by "Show controls", through its open dialog
-        Assert.True(P5b.Click(proxy, Resource.Component_Menu_ShowControls));
+        Assert.True(ComponentSteps.Click(proxy, Resource.Component_Menu_ShowControls));
         var picker = d.Doc.Objects.OfType<VRayDefaultFilePicker>().Single(p => p.Recipients.Contains(proxy.Params.Input[0]));
-        P5b.Answer(d.PathOf("box.vrmesh")); P5b.DoubleClick(picker);
-        var scene = P5b.Export(d, Geometries, proxy);
+        ComponentSteps.Answer(d.PathOf("box.vrmesh")); ComponentSteps.DoubleClick(picker);
+        var scene = ComponentSteps.Export(d, Geometries, proxy);
         Assert.Empty(d.Errors);
         Assert.EndsWith("box.vrmesh\"", scene.OfType("GeomMeshFile").Single()["file"]);
-        Assert.True(P5b.Click(proxy, Resource.ProxyMesh_Menu_Preview_WholeMesh));
-        Assert.True(P5b.Preview(proxy) > 0);
+        Assert.True(ComponentSteps.Click(proxy, Resource.ProxyMesh_Menu_Preview_WholeMesh));
+        Assert.True(ComponentSteps.Preview(proxy) > 0);
     }
 
     [Fact]
@@ -151,14 +151,14 @@ public class GeometryTests
         Assert.True(d.Click(exporter, "Export"));
         var proxy = d.Add<VRayProxySceneComponent>();
         d.Set(proxy, 0, d.PathOf("scene.vrscene")); d.Set(proxy, 1, false);
-        var scene = P5b.Export(d, Geometries, proxy);
+        var scene = ComponentSteps.Export(d, Geometries, proxy);
         Assert.Empty(d.Errors);
         var vrscene = scene.OfType("VRayScene").Single();
         Assert.EndsWith("scene.vrscene\"", vrscene["filepath"]);
         // no host renderer here to export the host document's scene: the menu item warns and keeps the file
-        Assert.True(P5b.Click(proxy, Resource.ProxyScene_Menu_GetFromRhino));
+        Assert.True(ComponentSteps.Click(proxy, Resource.ProxyScene_Menu_GetFromRhino));
         Assert.NotEmpty(((GH_ActiveObject)proxy).RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-        Assert.True(P5b.Preview(proxy) > 0);
+        Assert.True(ComponentSteps.Preview(proxy) > 0);
     }
 
     [Fact]
@@ -167,12 +167,12 @@ public class GeometryTests
         var d = new Definition();
         var clipper = d.Add<VRayGeomClipperComponent>();
         d.Set(clipper, 0, 0); d.Set(clipper, 1, new Plane(new Point3d(0, 0, 1), Vector3d.ZAxis));
-        var scene = P5b.Export(d, Geometries, clipper);
+        var scene = ComponentSteps.Export(d, Geometries, clipper);
         Assert.Empty(d.Errors);
         var clip = scene.OfType("VRayClipper").Single();
         Assert.Equal("0", clip["invert_inside"]);
         Assert.Contains("Vector(0, 0, 1)", clip["transform"]);
-        P5b.Preview(clipper); // a plane clipper has nothing to draw
+        ComponentSteps.Preview(clipper); // a plane clipper has nothing to draw
     }
 
     [Fact]
@@ -182,11 +182,11 @@ public class GeometryTests
         var plane = d.Add<VRayInfinitePlaneComponent>();
         d.Set(plane, 0, Brep.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(-3, 1))));
         d.Set(plane, 2, true); d.Set(plane, 4, true);
-        var scene = P5b.Export(d, Geometries, plane);
+        var scene = ComponentSteps.Export(d, Geometries, plane);
         Assert.Empty(d.Errors);
         var node = scene.OfType("Node").Single(n => scene.Any(g => g.Type == "GeomPlane" && n["geometry"] == g.Name));
         Assert.Contains("Vector(0, 0, -3)", node["transform"]);
         Assert.Equal("MtlWrapper", scene.Single(p => p.Name == node["material"]).Type);
-        Assert.True(P5b.Preview(plane) > 0);
+        Assert.True(ComponentSteps.Preview(plane) > 0);
     }
 }

@@ -27,7 +27,7 @@ public class MaterialTextureTests
     [Fact]
     public void SimpleMaterial()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayMaterialSimpleComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayMaterialSimpleComponent>();
         d.Set(c, 0, Color.Red); d.Set(c, 2, 0.4); d.Set(c, 3, 2.0);
         var brdf = Shade(d, render, c.Params.Output[0]).One("BRDFVRayMtl");
         Assert.Equal("Color(1, 0, 0)", brdf["diffuse"]); Assert.Equal("0.4", brdf["reflect_glossiness"]); Assert.Equal("2", brdf["fresnel_ior"]);
@@ -52,7 +52,7 @@ public class MaterialTextureTests
     [Fact]
     public void PresetMetalReflectsItsColour()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayMaterialPresetComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayMaterialPresetComponent>();
         d.Set(c, 0, 3); d.Set(c, 1, Color.Lime);
         var brdf = Shade(d, render, c.Params.Output[0]).One("BRDFVRayMtl");
         Assert.Equal("Color(0, 0, 0)", brdf["diffuse"]); Assert.Equal("Color(0, 1, 0)", brdf["reflect"]); Assert.Equal("25", brdf["fresnel_ior"]);
@@ -61,7 +61,7 @@ public class MaterialTextureTests
     [Fact]
     public void VRMatFileTypedIntoTheParameter()
     {
-        var (d, render) = P5.Start(); var preset = d.Add<VRayMaterialPresetComponent>(); d.Set(preset, 0, 3); d.Solve();
+        var (d, render) = RenderSteps.Start(); var preset = d.Add<VRayMaterialPresetComponent>(); d.Set(preset, 0, 3); d.Solve();
         VRayGlobal.SaveAsVRMat(preset.Params.Output[0].VolatileData.AllData(true).Cast<VRayMaterialGoo>().ToArray(), d.PathOf("metal.vrmat"));
         var param = d.Put<VRayMaterialVRMatFloatingParam>();
         Program.Set(param, d.PathOf("metal.vrmat"));
@@ -71,7 +71,7 @@ public class MaterialTextureTests
     [Fact]
     public void BitmapFromAnImageWithItsTransferFunction()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayTexBitmapComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayTexBitmapComponent>();
         string image = d.Image("wood.png"); d.Set(c, 1, image); d.Set(c, 2, 1);
         var (_, bitmap, scene) = Diffuse(d, render, c); var buffer = scene.Named(bitmap["bitmap"]);
         Assert.Equal(image, buffer.Value("file").Atom); Assert.Equal("0", buffer["transfer_function"]);
@@ -80,7 +80,7 @@ public class MaterialTextureTests
     [Fact]
     public void RampColoursAndPositions()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayTexRampComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayTexRampComponent>();
         d.Set(c, 2, Color.Red, Color.Blue); d.Set(c, 3, 0.25, 0.75);
         var ramp = Diffuse(d, render, c).diffuse;
         Assert.Equal("List(AColor(1, 0, 0, 1), AColor(0, 0, 1, 1))", ramp["colors"]); Assert.Equal("List(0.25, 0.75)", ramp["positions"]);
@@ -89,7 +89,7 @@ public class MaterialTextureTests
     [Fact]
     public void SkyOfASun()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayTexSkyComponent>(); var sun = d.Add<VRayLightSunComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayTexSkyComponent>(); var sun = d.Add<VRayLightSunComponent>();
         d.Wire(sun, 0, c, 0);
         var (_, sky, scene) = Diffuse(d, render, c);
         Assert.Equal("TexSky", sky.Type); Assert.Equal(scene.One("SunLight").Name, sky["sun"]);
@@ -98,7 +98,7 @@ public class MaterialTextureTests
     [Fact]
     public void CombineColourWithAnImage()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayTexCombineColorComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayTexCombineColorComponent>();
         string image = d.Image("mask.png"); d.Set(c, 0, Color.Blue); d.Set(c, 1, image); d.Set(c, 2, 0.5);
         var (_, combine, scene) = Diffuse(d, render, c);
         Assert.Equal("Color(0, 0, 1)", combine["color"]); Assert.Equal("0.5", combine["texture_multiplier"]);
@@ -115,7 +115,7 @@ public class MaterialTextureTests
     [Fact]
     public void UvwChannel()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayUVWGenChannelComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayUVWGenChannelComponent>();
         d.Set(c, 0, 2); d.Set(c, 2, new Vector3d(0.5, 0, 0));
         var uvw = Uvw(d, render, c);
         Assert.Equal("2", uvw["uvw_channel"]); Assert.Contains("Vector(0.5, 0, 0)", uvw["uvw_transform"]);
@@ -124,7 +124,7 @@ public class MaterialTextureTests
     [Fact]
     public void UvwEnvironmentMappingPicker()
     {
-        var (d, render) = P5.Start(); var c = d.Add<VRayUVWGenEnvironmentComponent>();
+        var (d, render) = RenderSteps.Start(); var c = d.Add<VRayUVWGenEnvironmentComponent>();
         d.Set(c, 0, 1);
         Assert.Equal("\"cubic\"", Uvw(d, render, c)["mapping_type"]);
     }
@@ -132,7 +132,7 @@ public class MaterialTextureTests
     [Fact]
     public void ColourTextureFileParamNumberMenuAndProxy()
     {
-        var (d, render) = P5.Start(); var param = d.Put<VRayAColorTexFileNameParam>();
+        var (d, render) = RenderSteps.Start(); var param = d.Put<VRayAColorTexFileNameParam>();
         var number = Program.Item(param, Resource.AColorTexFileName_Menu_Number);
         number.DropDownItems[0].Text = "0.25"; number.DropDownItems[1].PerformClick();
         var goo = param.PersistentData.AllData(true).Cast<VRayAColorTexFileNameGoo>().Single();

@@ -26,9 +26,9 @@ public class ScatterTests
         var proxy = d.Add<VRayProxyMeshComponent>(); d.Set(proxy, 0, d.PathOf("box.vrmesh"));
         var light = d.Add<VRayLightSphereComponent>();
         var surface = d.Add<VRayScatteringSurfaceComponent>(); d.Set(surface, 1, 50);
-        var scatter = Scatter(d, Geometry(d, Brep.CreateFromBox(P5b.UnitBox)), surface, Geometry(d, P5b.Quad()), light, proxy);
+        var scatter = Scatter(d, Geometry(d, Brep.CreateFromBox(ComponentSteps.UnitBox)), surface, Geometry(d, ComponentSteps.Quad()), light, proxy);
         d.Set(scatter, (int)VRayScatterComponent.Inputs.MaxCount, 7); d.Set(scatter, (int)VRayScatterComponent.Inputs.Seed, 42);
-        var scene = P5b.Export(d, Geometries, scatter);
+        var scene = ComponentSteps.Export(d, Geometries, scatter);
         Assert.Empty(d.Errors);
         var geom = scene.OfType("GeomScatter").Single();
         Assert.Equal("42", geom["seed"]); Assert.Equal("7", geom["instance_count_limit"]); Assert.Equal("50", geom["surface_random_count"]);
@@ -37,8 +37,8 @@ public class ScatterTests
         Assert.Single(scene.OfType("GeomInstancer"));
         foreach (var type in new[] { Resource.Menu_Preview_Full, Resource.Menu_Preview_BBoxes, Resource.Menu_Preview_Points })
         {
-            Assert.True(P5b.Click(scatter, type)); d.Solve();
-            Assert.True(P5b.Preview(scatter) > 0, type);
+            Assert.True(ComponentSteps.Click(scatter, type)); d.Solve();
+            Assert.True(ComponentSteps.Preview(scatter) > 0, type);
         }
     }
 
@@ -47,8 +47,8 @@ public class ScatterTests
     {
         var d = new Definition();
         var volume = d.Add<VRayScatteringVolumeComponent>(); d.Set(volume, 0, 12);
-        var scatter = Scatter(d, Geometry(d, Brep.CreateFromBox(P5b.UnitBox)), volume, Geometry(d, P5b.Quad()));
-        var geom = P5b.Export(d, Geometries, scatter).OfType("GeomScatter").Single();
+        var scatter = Scatter(d, Geometry(d, Brep.CreateFromBox(ComponentSteps.UnitBox)), volume, Geometry(d, ComponentSteps.Quad()));
+        var geom = ComponentSteps.Export(d, Geometries, scatter).OfType("GeomScatter").Single();
         Assert.Empty(d.Errors);
         Assert.Equal("12", geom["volume_random_count"]);
         Assert.Equal(((int)VRayScatteringGoo.ScatteringMode.Volume).ToString(), geom["scatter_type"]);
@@ -60,8 +60,8 @@ public class ScatterTests
         var d = new Definition();
         var spline = d.Add<VRayScatteringSplineComponent>(); d.Set(spline, 0, 0.25);
         var curve = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 3, 0) });
-        var scatter = Scatter(d, Geometry(d, curve), spline, Geometry(d, P5b.Quad()));
-        var geom = P5b.Export(d, Geometries, scatter).OfType("GeomScatter").Single();
+        var scatter = Scatter(d, Geometry(d, curve), spline, Geometry(d, ComponentSteps.Quad()));
+        var geom = ComponentSteps.Export(d, Geometries, scatter).OfType("GeomScatter").Single();
         Assert.Empty(d.Errors);
         Assert.Equal("0.25", geom["spline_spacing"]);
         Assert.Equal(new[] { 3.0 }, geom.Value("spline_vertex_counts").Numbers());
@@ -72,12 +72,12 @@ public class ScatterTests
     {
         var d = new Definition();
         var byMesh = d.Add<VRayScatteringAreaModifierComponent>(); var byCurve = d.Add<VRayScatteringAreaModifierComponent>();
-        d.Wire(Geometry(d, P5b.Quad(2)), 0, byMesh, 0); d.Set(byMesh, 3, 0.5);
+        d.Wire(Geometry(d, ComponentSteps.Quad(2)), 0, byMesh, 0); d.Set(byMesh, 3, 0.5);
         d.Wire(Geometry(d, new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(1, 1, 0) })), 0, byCurve, 0); d.Set(byCurve, 5, 1);
-        var scatter = Scatter(d, Geometry(d, Brep.CreateFromBox(P5b.UnitBox)), null, Geometry(d, P5b.Quad()));
+        var scatter = Scatter(d, Geometry(d, Brep.CreateFromBox(ComponentSteps.UnitBox)), null, Geometry(d, ComponentSteps.Quad()));
         d.Wire(byMesh, 0, scatter, (int)VRayScatterComponent.Inputs.AreaModifiers); d.Wire(byCurve, 0, scatter, (int)VRayScatterComponent.Inputs.AreaModifiers);
-        Assert.True(P5b.Click(byMesh, Resource.Component_Menu_ShowControls));
-        var scene = P5b.Export(d, Geometries, scatter);
+        Assert.True(ComponentSteps.Click(byMesh, Resource.Component_Menu_ShowControls));
+        var scene = ComponentSteps.Export(d, Geometries, scatter);
         Assert.Empty(d.Errors);
         var geom = scene.OfType("GeomScatter").Single();
         Assert.Equal(2, geom.Value("area_modifiers").Args.Count);

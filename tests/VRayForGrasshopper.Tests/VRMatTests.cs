@@ -12,8 +12,8 @@ public class VRMatTests
         var d = new Definition(); var (render, _) = d.Sample();
         var material = d.Doc.Objects.OfType<VRayMaterialSimpleComponent>().Single();
         d.Set(material, 3, 2.5); d.Solve();
-        P5b.Answer(d.PathOf("m.vrmat"));
-        Assert.True(P5b.Click(material, Resource.Generic_Menu_SaveVRMat));
+        ComponentSteps.Answer(d.PathOf("m.vrmat"));
+        Assert.True(ComponentSteps.Click(material, Resource.Generic_Menu_SaveVRMat));
         Assert.True(System.IO.File.Exists(d.PathOf("m.vrmat")));
         d.Set(material, 3, 1.3);
         var param = new VRayMaterialVRMatFloatingParam(); d.Doc.AddObject(param, false);
