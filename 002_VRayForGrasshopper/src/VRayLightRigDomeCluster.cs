@@ -49,7 +49,7 @@ namespace VRayForGrasshopper
             // the default values set below.
             var visible = new GH_ClusterInputHook();
             var lightOn = new GH_ClusterInputHook();
-            var texInterpolation = new GH_ClusterInputHook();
+            var texFilePath = new GH_ClusterInputHook();
             var sampleSubdivs = new GH_ClusterInputHook();
             var lightTimesSamples = new GH_ClusterInputHook();
             var gradRotation = new GH_ClusterInputHook();
@@ -64,7 +64,7 @@ namespace VRayForGrasshopper
 
             workNode.AddObject(visible, false, int.MaxValue);
             workNode.AddObject(lightOn, false, int.MaxValue);
-            workNode.AddObject(texInterpolation, false, int.MaxValue);
+            workNode.AddObject(texFilePath, false, int.MaxValue);
             workNode.AddObject(sampleSubdivs, false, int.MaxValue);
             workNode.AddObject(lightTimesSamples, false, int.MaxValue);
             workNode.AddObject(gradRotation, false, int.MaxValue);
@@ -100,7 +100,7 @@ namespace VRayForGrasshopper
             bgIntensity.Attributes.Pivot = new PointF(276, 235);
             lightTimesSamples.Attributes.Pivot = new PointF(669, 119);
             gradRotation.Attributes.Pivot = new PointF(-50, 154);
-            texInterpolation.Attributes.Pivot = new PointF(277, 40);
+            texFilePath.Attributes.Pivot = new PointF(277, 40);
             // Names -------------------------------------------
             booleanParam.Name = Resource.RigDome_Visible_Name;
             booleanParam.NickName = Resource.RigDome_Visible_Nickname;
@@ -122,7 +122,7 @@ namespace VRayForGrasshopper
             booleanParam.AddSource(lightOn);
             numberParam.AddSource(bgIntensity);
             gradientComp.Params.Input[1].AddSource(gradRotation);
-            textureComp.Params.Input[1].AddSource(texInterpolation);
+            textureComp.Params.Input[1].AddSource(texFilePath);
             textureComp.Params.Input[3].AddSource(gradientComp.Params.Output[0]);
             lightComp.Params.Input[0].AddSource(visible);
             lightComp.Params.Input[2].AddSource(textureComp.Params.Output[0]);
