@@ -355,8 +355,8 @@ internal class InputManager : MonoBehaviour
 		else if (zoom)
 		{
             fpsController.PushInteractionTimed(1.9f);
-            float y3 = UnityEngine.InputSystem.Mouse.current.delta.ReadValue().y;
-			camControler.onZoom(y3);
+            float zoomDelta = UnityEngine.InputSystem.Mouse.current.delta.ReadValue().y;
+			camControler.onZoom(zoomDelta);
         }
 		else if (inZoomAtStartOfFrame)
 		{

@@ -204,8 +204,8 @@ public class LightManager {
         // only where HDRP shape sizes and the emissive area are set.
         float width = light.width * 2 * scale.x;
         float height = light.height * 2 * scale.y;
-        var params2 = new PhotoLightParams(light, scale);
-        var lightIntensityLumens = CalculateLightMult(params2);
+        var photoParams = new PhotoLightParams(light, scale);
+        var lightIntensityLumens = CalculateLightMult(photoParams);
 
         var shapeName = light.name + "_shape";
 
@@ -313,11 +313,11 @@ public class LightManager {
         if (shapeAngle < 6) {
             shapeAngle = Mathf.Pow(shapeAngle, 0.5f) * 2.493f;
         }
-        var params2 = new PhotoLightParams(light);
+        var photoParams = new PhotoLightParams(light);
         // Scales with the square of the cone's share of π. With 10 watts, colour intensity 1, both
         // angles 1 rad and default scales: 10 × 0.00209439 / 2.42 ≈ 0.00867, then × 10000 × (1/π)²
         // ≈ 8.78 lumens.
-        var lightIntensityLumens = CalculateLightMult(params2) * 10000 * Mathf.Pow(fullAngle / Mathf.PI, 2);
+        var lightIntensityLumens = CalculateLightMult(photoParams) * 10000 * Mathf.Pow(fullAngle / Mathf.PI, 2);
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
             lightData.cbLight = light;
@@ -439,8 +439,8 @@ public class LightManager {
         lightData.cbLight = light;
         Light lightType = null;
         HDAdditionalLightData hdLightType = null;
-        var params2 = new PhotoLightParams(light, maxIntensityInCandela);
-        var lightIntensityLumens = CalculateLightMult(params2);
+        var photoParams = new PhotoLightParams(light, maxIntensityInCandela);
+        var lightIntensityLumens = CalculateLightMult(photoParams);
         if (lights.ContainsKey(light.name)) {
             lightData = lights[light.name];
             lightData.cbLight = light;
@@ -492,8 +492,8 @@ public class LightManager {
         var scale = Convert.ExtractScale(light.transform);
         // The largest axis scale sizes the sphere, so non-uniform scale still yields a round bulb.
         var scaleFactor = Mathf.Max(scale.x, Mathf.Max(scale.y, scale.z));
-        var params2 = new PhotoLightParams(light, scaleFactor);
-        var lightIntensityLumens = CalculateLightMult(params2);
+        var photoParams = new PhotoLightParams(light, scaleFactor);
+        var lightIntensityLumens = CalculateLightMult(photoParams);
         var sphereRadius = light.shpereRadius * scaleFactor;
 
         var sphereName = light.name + "_sphere";

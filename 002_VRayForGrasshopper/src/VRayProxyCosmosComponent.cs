@@ -364,14 +364,14 @@ namespace VRayForGrasshopper
 				// it to 0.
 				int count=ids.Count();
 
-				void dd(object a,EventArgs e) // download done
+				void OnDownloadDone(object a,EventArgs e) // download done
 				{
 					System.Threading.Interlocked.Decrement(ref count);
 				};
 
 				// Subscribed before any download starts, so a quickly finishing download is still
 				// counted.
-				VRayInterface.SceneCosmosDownload+=dd;
+				VRayInterface.SceneCosmosDownload+=OnDownloadDone;
 
 				foreach(var packageid in ids)
 				{
@@ -396,7 +396,7 @@ namespace VRayForGrasshopper
 				while(System.Threading.Volatile.Read(ref count) > 0)
 					Task.Delay(250).Wait();
 
-				VRayInterface.SceneCosmosDownload-=dd;
+				VRayInterface.SceneCosmosDownload-=OnDownloadDone;
 			});
 
 			// Runs after the awaited task, on the context the menu handler was called from.

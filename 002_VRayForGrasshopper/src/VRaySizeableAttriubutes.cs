@@ -205,19 +205,19 @@ namespace VRayForGrasshopper
                                       bottomValue - topValue);
 
       // ExpireLayout runs only when the pivot or size actually changed.
-      bool flag1 = newPivot != Pivot;
-      if (flag1)
+      bool pivotChanged = newPivot != Pivot;
+      if (pivotChanged)
       {
         Pivot = newPivot;
       }
 
-      bool flag2 = newClientSize != ClientSize;
-      if (flag2)
+      bool sizeChanged = newClientSize != ClientSize;
+      if (sizeChanged)
       {
         ClientSize = newClientSize;
       }
 
-      if (flag1 || flag2)
+      if (pivotChanged || sizeChanged)
       {
         ExpireLayout();
       }

@@ -34,17 +34,17 @@ namespace VUI
             // The off sprite is the name with an _Off suffix, for example "Grid" and "Grid_Off".
             // With switchIcon false both sprites are the same, so only the colour or the tooltip
             // can change.
-            string str = switchIcon ? name + "_Off" : name;
+            string offIconName = switchIcon ? name + "_Off" : name;
             this.onImg = StyleSheet.LoadIcon(name);
-            this.offImg = StyleSheet.LoadIcon(str);
+            this.offImg = StyleSheet.LoadIcon(offIconName);
 
             // A param's current value wins over the state argument, so the initial sprite and the
             // toggle state match the shared value.
             state = param?.GetValue() ?? state;
 
-            string name1 = state ? name : str;
+            string initialIconName = state ? name : offIconName;
 
-            base.Init(name1, state && tooltipTextOn != null ? tooltipTextOn : tooltipText, size);
+            base.Init(initialIconName, state && tooltipTextOn != null ? tooltipTextOn : tooltipText, size);
 
             // Adding the toggle component
           this.toggle = MainGO.AddComponent<Toggle>();
