@@ -126,8 +126,7 @@ namespace VRayForGrasshopper
                 return null;
             }
 
-            var cache = new PreviewCache { boundingBox = geometry.Boundingbox };
-            return cache;
+            return new PreviewCache { boundingBox = geometry.Boundingbox };
         }
 
         /// <seealso cref="IVRayGoo.DrawViewportWires"/>

@@ -151,7 +151,7 @@ namespace VRayForGrasshopper
             DA.GetData((int)Inputs.Ground, ref goo.groundColor);
             DA.GetData((int)Inputs.PhotonRadius, ref goo.photonRadius);
             DA.GetData((int)Inputs.CausticSubdivs, ref goo.causticSubdivs);
-            DA.SetData((int)0, goo);
+            DA.SetData(0, goo);
 
             // Stores one hash per input per iteration, in the same enum-indexed slots used to read
             // the inputs.

@@ -89,17 +89,17 @@ namespace VRayForGrasshopper
                 sun.IntensityMultiplier = (float)intensity;
 
                 // Turbidity through HorizonOffset are fixed here and are not inputs.
-                sun.Turbidity           = (float)2.5f;
-                sun.Ozone               = (float)0.35f;
-                sun.SizeMultiplier      = (float)1.0f;
+                sun.Turbidity           = 2.5f;
+                sun.Ozone               = 0.35f;
+                sun.SizeMultiplier      = 1.0f;
                 sun.SkyModel            = 3;
 
-                sun.HorizIllum          = (float)25000.0f;
+                sun.HorizIllum          = 25000.0f;
                 sun.ColorMode           = 0;
                 sun.FilterColor         = VRayGlobal.ToVRayColor(filterColor);
                 sun.GroundAlbedo        = VRayGlobal.ToVRayColor(groundColor);
-                sun.BlendAngle          = (float)5.739f;
-                sun.HorizonOffset       = (float)0.0f;
+                sun.BlendAngle          = 5.739f;
+                sun.HorizonOffset       = 0.0f;
 
                 // Example: the default position minus the origin target gives the vector (0.5,
                 // 0.5, 0.707).
