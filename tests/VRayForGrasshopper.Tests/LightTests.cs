@@ -8,7 +8,7 @@ using VRayForGrasshopper;
 using VRScene;
 using Xunit;
 
-// Shared steps of the scene-building tests: a Render component alone (default camera, light, environment), the plugins of one type, the preview.
+// Shared steps of the scene-building tests: a Render component alone (default camera, light, environment), the plugins of one type.
 static class RenderSteps
 {
     public static (Definition d, IGH_Component render) Start() { var d = new Definition(); return (d, (IGH_Component)d.Add(Program.Render)); }
@@ -18,14 +18,6 @@ static class RenderSteps
     public static T Put<T>(this Definition d) where T : IGH_DocumentObject, new() { var o = (T)Grasshopper.Instances.ComponentServer.EmitObject(new T().ComponentGuid); d.Doc.AddObject(o, false); return o; }
     public static ScenePlugin One(this List<ScenePlugin> s, string type) => s.Single(p => p.Type == type);
     public static ScenePlugin Named(this List<ScenePlugin> s, string name) => s.Single(p => p.Name == name);
-    // Draws the component's output values on a display pipeline as the viewport would; gives what was drawn.
-    public static int Draw(IGH_Component c)
-    {
-        var pipe = new Rhino.Display.DisplayPipeline { Viewport = new Rhino.Display.RhinoViewport() };
-        foreach (var g in c.Params.Output.SelectMany(p => p.VolatileData.AllData(true)).OfType<IGH_PreviewData>())
-        { g.DrawViewportWires(new GH_PreviewWireArgs(pipe, Color.Yellow, 1)); g.DrawViewportMeshes(new GH_PreviewMeshArgs(pipe, new Rhino.Display.DisplayMaterial())); }
-        return pipe.DrawCount;
-    }
     public static string Image(this Definition d, string name) { using (var b = new Bitmap(4, 4)) b.Save(d.PathOf(name)); return d.PathOf(name); }
 }
 
@@ -40,7 +32,7 @@ public class LightTests
         var rect = d.Into(render, c, 6).One("LightRectangle");
         Assert.Equal("1", rect["is_disc"]); Assert.Equal("4", rect["u_size"]);
         Assert.Contains("Vector(1, 2, 3)", rect["transform"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -50,7 +42,7 @@ public class LightTests
         d.Set(c, 1, new Point3d(0, 0, 5)); d.Set(c, 2, Point3d.Origin); d.Set(c, 4, 2.5);
         var light = d.Into(render, c, 6).One("MayaLightDirect");
         Assert.Equal("2.5", light["intensity"]); Assert.Contains("Vector(0, 0, 1)), Vector(0, 0, 5)", light["transform"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -75,7 +67,7 @@ public class LightTests
         d.Set(c, 1, new Point3d(4, 5, 6)); d.Set(c, 4, 2);
         var omni = d.Into(render, c, 6).One("LightOmni");
         Assert.Equal("2", omni["units"]); Assert.Contains("Vector(4, 5, 6)", omni["transform"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -89,7 +81,7 @@ public class LightTests
         toggle.Value = false; toggle.ExpireSolution(false);
         var sphere = d.Into(render, c, 6).One("LightSphere");
         Assert.Equal("0", sphere["enabled"]); Assert.Equal("0.75", sphere["radius"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -99,7 +91,7 @@ public class LightTests
         d.Set(c, 6, 60.0); d.Set(c, 7, -30.0);
         var spot = d.Into(render, c, 6).One("LightSpot");
         Assert.Equal(System.Math.PI / 3, spot.Value("cone_angle").Number, 5); Assert.Equal(-System.Math.PI / 6, spot.Value("penumbra_angle").Number, 5);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -111,7 +103,7 @@ public class LightTests
         d.Set(c, 2, ies); d.Set(c, 5, 1); d.Set(c, 6, 0.3);
         var light = d.Into(render, c, 6).One("LightIES");
         Assert.Equal(ies, light.Value("ies_file").Atom); Assert.Equal("0.3", light["ies_light_diameter"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -123,7 +115,7 @@ public class LightTests
         Assert.Equal("3", dome["intensity"]);
         var bitmap = scene.Named(dome["dome_tex"]);
         Assert.Equal(image, scene.Named(bitmap["bitmap"]).Value("file").Atom);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -134,7 +126,7 @@ public class LightTests
         var scene = d.Into(render, c, 6); var light = scene.One("LightMesh");
         Assert.Equal("12", light["intensity"]);
         Assert.Equal("GeomStaticMesh", scene.Named(light["geometry"]).Type);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -147,7 +139,7 @@ public class LightTests
         try { Assert.True(d.Click(c, Resource.LightSun_Menu_FromDocSun)); } finally { sun.Enabled = false; sun.Vector = -Vector3d.ZAxis; }
         var light = d.Into(render, c, 6).One("SunLight");
         Assert.Contains("Vector(0, 3, 4)", light["transform"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     [Fact]
@@ -158,7 +150,7 @@ public class LightTests
         var scene = d.Into(render, c, 6);
         // the sun reaches the scene and its sky references it (the Render's environment then fills the environment slots)
         Assert.Equal(scene.One("SunLight").Name, scene.One("TexSky")["sun"]); Assert.Equal("0.5", scene.One("SunLight")["intensity_multiplier"]);
-        Assert.True(RenderSteps.Draw(c) > 0);
+        Assert.True(ComponentSteps.Preview(c) > 0);
     }
 
     // The clusters give a light (output 0) and an environment (output 1).
