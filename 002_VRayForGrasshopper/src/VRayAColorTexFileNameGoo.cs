@@ -199,6 +199,9 @@ namespace VRayForGrasshopper
             int tempMode = (int)state;
             if (reader.TryGetInt32("State", ref tempMode))
                 state = (States)tempMode;
+            // Write keeps no texture, so a saved Texture state comes back empty.
+            if (state == States.Texture && texture == null)
+                state = States.None;
 
             // "AColor2" stores float components. Data saved under the older "AColor" key is read
             // as a System.Drawing.Color instead. If neither key exists, the colour becomes the

@@ -380,7 +380,7 @@ namespace VRayForGrasshopper
             var dmesh = new Mesh();
             dmesh.Vertices.AddVertices(vertices.Select(v => new Point3f(v.X, v.Y, v.Z)));
             dmesh.Faces.Count = faces.Count / 3;
-            for (int i = 0; i < faces.Count; i += 3)
+            for (int i = 0; i + 2 < faces.Count; i += 3)
                 dmesh.Faces.SetFace(i / 3, faces[i + 0], faces[i + 1], faces[i + 2]);
             // Removes degenerate triangles before normals are computed, so the final face count
             // can be lower than faces.Count / 3.

@@ -142,6 +142,9 @@ public class GeometryTests
         Assert.EndsWith("box.vrmesh\"", scene.OfType("GeomMeshFile").Single()["file"]);
         Assert.True(ComponentSteps.Click(proxy, Resource.ProxyMesh_Menu_Preview_WholeMesh));
         Assert.True(ComponentSteps.Preview(proxy) > 0);
+        // a preview whose index list ends in a partial triple keeps its whole faces
+        var corners = new[] { new VRay.Vector(0, 0, 0), new VRay.Vector(1, 0, 0), new VRay.Vector(0, 1, 0) };
+        Assert.Equal(1, VRayGlobal.MakeMesh(corners, new[] { 0, 1, 2, 0 }).Faces.Count);
     }
 
     [Fact]

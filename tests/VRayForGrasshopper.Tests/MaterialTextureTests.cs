@@ -141,5 +141,12 @@ public class MaterialTextureTests
         var proxy = goo.EmitProxy(); Assert.True(proxy.FromString("0.4")); Assert.Equal(goo.ToString(), proxy.FormatInstance());
         var material = d.Add<VRayMaterialSimpleComponent>(); material.Params.Input[2].AddSource(param);
         Assert.Equal("0.4", Shade(d, render, material.Params.Output[0]).One("BRDFVRayMtl")["reflect_glossiness"]);
+        // a stored texture is not saved, so the reopened value is empty rather than a texture without one
+        var bitmap = d.Add<VRayTexBitmapComponent>(); d.Set(bitmap, 1, d.Image("uv.png")); d.Solve();
+        param.SetPersistentData(bitmap.Params.Output[0].VolatileData.AllData(true).Single());
+        Assert.Equal(VRayAColorTexFileNameGoo.States.Texture, param.PersistentData.AllData(true).Cast<VRayAColorTexFileNameGoo>().Single().State);
+        var chunk = new GH_IO.Serialization.GH_Chunk("Param"); param.Write(chunk);
+        var reopened = new VRayAColorTexFileNameParam(); reopened.Read(chunk);
+        Assert.Equal("Not Set", reopened.PersistentData.AllData(true).Single().ToString());
     }
 }

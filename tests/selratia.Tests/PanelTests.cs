@@ -180,6 +180,15 @@ public class PanelTests
     }
 
     [Fact]
+    public void ProgressBarStretchesItsSoftMaximumToTheBoundValue()
+    {
+        var progress = new UIParam<float>(130);
+        var bar = VUI.ComponentFactory.Create<VUI.ProgressBar>(new GameObject("Bars"), "ProgressBar").Init(progress, maxValue: 100);
+        Assert.Equal(130, progress.Value);
+        Assert.Equal(130, bar.MainGO.GetComponentInChildren<Slider>().value);
+    }
+
+    [Fact]
     public void TooltipShowsAfterHoveringASecond()
     {
         Ui.Start();

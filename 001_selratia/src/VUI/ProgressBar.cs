@@ -61,8 +61,12 @@ namespace VUI
             }
 
             AddSlider(MainGO, "Slider", param, cb, defaultValue, minValue, maxValue, wholeNumbers);
+            // A bound value goes through the param's own path, so a soft end stretches to it
+            // rather than the value being clamped and written back.
+            if (param != null)
+                updateSliderValue(defaultValue);
             // The slider was left at 0, so any different starting value (clamped to the range)
-            // fires onValueChanged once and reaches the param and cb.
+            // fires onValueChanged once and reaches the param and cb; a bound value is in place.
             slider.value = defaultValue;
 
             SetInteractable(interactable);

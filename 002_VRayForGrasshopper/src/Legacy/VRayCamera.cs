@@ -262,7 +262,7 @@ namespace VRayForGrasshopper.Legacy
 		override public IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
 		{
 			var from = target as VRayCameraComponent5;
-			var to = new VRayCameraComponent();
+			var to = new VRayForGrasshopper.VRayCameraComponent();
 
 			// Slot 12 is left out of this map because RewireIncomming throws when the persistent
 			// goo types differ. Every other input keeps its index.

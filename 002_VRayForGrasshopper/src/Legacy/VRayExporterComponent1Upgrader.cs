@@ -28,7 +28,7 @@ namespace VRayForGrasshopper.Legacy
             var old = target as VRayExporterComponent1;
             if (old == null)
                 return null;
-            var upgraded = new VRayExporterComponent();
+            var upgraded = new VRayForGrasshopper.VRayExporterComponent();
 
             RewireIncomming(old, upgraded, new[,]
             {

@@ -19,7 +19,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var component = target as VRayLightRectComponent;
-            var newComponent = new VRayForGrasshopper.VRayLightRectComponent();
+            var newComponent = new VRayLightRectComponent2();
 
 
             // Old input 6, the trailing number, appears twice. Its connection is copied into both

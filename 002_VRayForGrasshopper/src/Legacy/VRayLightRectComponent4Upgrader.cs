@@ -23,7 +23,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var subject = target as VRayLightRectComponent4;
-            var modern = new VRayLightRectComponent();
+            var modern = new VRayForGrasshopper.VRayLightRectComponent();
 
             // Inputs 0 to 3 keep their index, and legacy 4 to 8 move up one slot, to 5 to 9.
             // Replacement input 4 therefore starts with no wire.

@@ -22,7 +22,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var old = target as VRayLightRigSunSystemComponent1;
-            var upgraded = new VRayLightRigSunSystemComponent();
+            var upgraded = new VRayForGrasshopper.VRayLightRigSunSystemComponent();
 
             foreach (var att in old.Params.Output[0].Recipients.Select(rcp => rcp.Attributes.Parent))
             {

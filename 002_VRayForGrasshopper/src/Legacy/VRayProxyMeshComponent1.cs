@@ -84,7 +84,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var subject = target as VRayProxyMeshComponent2;
-            var modern = new VRayProxyMeshComponent();
+            var modern = new VRayForGrasshopper.VRayProxyMeshComponent();
 
             // All five inputs map onto the same indices, 0 to 4, including the boolean at 4 that
             // the previous step left unwired.

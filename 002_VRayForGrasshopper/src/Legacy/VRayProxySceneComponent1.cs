@@ -52,7 +52,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var subject = target as VRayProxySceneComponent2;
-            var modern = new VRayProxySceneComponent();
+            var modern = new VRayForGrasshopper.VRayProxySceneComponent();
 
             // Each row pairs a legacy input index (first column) with a replacement input index.
             // All five inputs, 0 to 4, keep their positions.

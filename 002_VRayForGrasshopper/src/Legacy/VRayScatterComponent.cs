@@ -22,7 +22,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var component = target as VRayScatterComponent;
-            var newComponent = new VRayForGrasshopper.VRayScatterComponent();
+            var newComponent = new VRayScatterComponent2();
 
             // Example: old input 3, the bbox-free geom_source picker, goes to new input 4, and old
             // input 10, map_channels, goes to new input 11.

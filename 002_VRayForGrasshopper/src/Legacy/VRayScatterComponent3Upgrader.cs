@@ -20,7 +20,7 @@ namespace VRayForGrasshopper.Legacy
         public override IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
         {
             var oldComponent = target as VRayScatterComponent3;
-            var newComponent = new VRayScatterComponent();
+            var newComponent = new VRayForGrasshopper.VRayScatterComponent();
 
             // Every row maps an index to itself. If the new component's input order changes, these
             // rows must change with it.

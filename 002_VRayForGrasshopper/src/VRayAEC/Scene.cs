@@ -61,6 +61,10 @@ namespace VRayAEC
         /// shared by all events, and Release unsubscribes it from the scene before destroying it.
         /// </summary>
         IntPtr callbacks;
+        /// <summary>
+        /// The delegate behind callbacks, held for as long as native code may invoke it.
+        /// </summary>
+        NativeMethods.OnNotifyDelegate onNotify;
 
         /// <summary>
         /// Creates and owns a new native scene, then attaches one callback object that routes every
@@ -69,7 +73,7 @@ namespace VRayAEC
         public Scene()
         {
             Instance = Alloc();
-            callbacks = NativeMethods.VRayAEC_Callbacks_Create(OnNotify, IntPtr.Zero);
+            callbacks = NativeMethods.VRayAEC_Callbacks_Create(onNotify = OnNotify, IntPtr.Zero);
             NativeMethods.VRayAEC_Scene_Subscribe(Instance, callbacks);
             // Starts with no events enabled so native sends nothing until a handler is added;
             // Subscribe later widens the mask to the events that actually have handlers.
